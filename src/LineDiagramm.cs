@@ -1,0 +1,173 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+[ExecuteInEditMode()]
+public class LineDiagramm : MonoBehaviour {
+
+    [SerializeField] GameObject linePrefab;
+    [SerializeField] GameObject pointPrefab;
+
+    GameObject lineDiagramm;
+    [SerializeField] Dictionary<float, float> values;
+    float scaleX;
+    float scaleY;
+
+    List<LineRenderer> lines = new List<LineRenderer>();
+    List<GameObject> points = new List<GameObject>();
+
+
+	// Use this for initialization
+	void Start () {
+        
+	}
+	
+	// Update is called once per frame
+	void Update () {
+    }
+
+    public void Show ()
+    {
+        if (values == null)
+        {
+            Debug.LogError("No Values assigned. Use SetValues(Dictonary<float,float>) first.");
+            return;
+        }
+
+        float lastKey = 0;
+        bool isFirst = true;
+        //CREATE PREFABS
+        foreach (float key in values.Keys)
+        {
+            if (isFirst)
+            {
+                isFirst = false;
+                lastKey = key;
+
+                GameObject point = (GameObject)GameObject.Instantiate(pointPrefab);
+                point.transform.parent = this.transform;
+                point.transform.localPosition = new Vector3(key * scaleX, values[key] * scaleY, 0);
+                point.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+
+                points.Add(point);
+
+                continue;
+            }
+
+            //Draw Line
+            GameObject line = (GameObject)Instantiate(linePrefab);
+
+            line.SetActive(false);
+            line.transform.parent = this.transform;
+            line.SetActive(true);
+            line.transform.localPosition = Vector3.zero;
+            line.transform.localRotation = new Quaternion(0, 0, 0, 0);
+
+            LineRenderer renderer = line.GetComponent<LineRenderer>();
+
+            renderer.SetVertexCount(2);
+            renderer.SetWidth(0.2f, 0.2f);
+            renderer.SetPosition(0, new Vector3(lastKey * scaleX, values[lastKey] * scaleY, 0));
+            renderer.SetPosition(1, new Vector3(key * scaleX, values[key] * scaleY, 0));
+
+            lines.Add(renderer);
+
+            GameObject point2 = (GameObject)GameObject.Instantiate(pointPrefab);
+            point2.transform.parent = this.transform;
+            point2.transform.localPosition = new Vector3(key * scaleX, values[key] * scaleY, 0);
+            point2.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+
+            points.Add(point2);
+
+            lastKey = key;
+        }
+        
+    }
+
+    public void Hide ()
+    {
+        foreach (GameObject point in points)
+        {
+            Destroy(point);
+        }
+
+        points.Clear();
+        lines.Clear();
+        values.Clear() ;
+
+    }
+
+    float FindMaximumX () 
+    {
+        float rX = 0;
+
+        foreach (float key in values.Keys)
+        {
+            if (key > rX)
+            {
+                rX = key;
+            }
+        }
+
+        return rX;
+    }
+
+    float FindMaximumY ()
+    {
+        float rY = 0;
+
+        foreach (float key in values.Values)
+        {
+            if (key > rY)
+            {
+                rY = key;
+            }
+        }
+
+        return rY;
+    }
+
+    void ScaleDiagramm(float factor)
+    {
+        float lastKey = 0;
+        bool isFirst = true;
+        int i = 0;
+
+        foreach (float key in values.Keys)
+        {
+            if (isFirst)
+            {
+                isFirst = false;
+                lastKey = key;
+
+
+
+                continue;
+            }
+
+            //Draw Line
+            LineRenderer renderer = lines[i];
+            renderer.SetPosition(0, new Vector3(lastKey * factor, values[lastKey] * factor, 0));
+            renderer.SetPosition(1, new Vector3(key * factor, values[key] * factor, 0));
+
+            lastKey = key;
+            i++;
+        }
+
+    }
+
+    public void SetValues(Dictionary<float,float> _values)
+    {
+        if(values == null)
+        {
+            values = new Dictionary<float, float>();
+        }
+
+        values = _values;
+    }
+
+    public void SetScaleFactors(float _x, float _y)
+    {
+        scaleX = _x;
+        scaleY = _y;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lorsavo.MagicLens.Core.MLLayerStack
+{
+	public enum RenderStrategyType
+	{
+		StaticBackground,
+		StaticBlurBackground,
+		SimpleForward,
+	}
+}

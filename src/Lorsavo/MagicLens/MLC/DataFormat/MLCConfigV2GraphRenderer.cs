@@ -1,0 +1,12 @@
+using JetBrains.Annotations;
+using UnityEngine;
+using System.Xml.Serialization;
+
+namespace Lorsavo.MagicLens.MLC.DataFormat
+{
+  public class MLCConfigV2GraphRenderer
+  {
+    [XmlAttribute("id")]
+    public string Id { get; set; }
+  }
+}

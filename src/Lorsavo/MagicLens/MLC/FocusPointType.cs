@@ -1,0 +1,8 @@
+namespace Lorsavo.MagicLens.MLC
+{
+    public enum FocusPointType
+    {
+        Position,
+        Model
+    }
+}

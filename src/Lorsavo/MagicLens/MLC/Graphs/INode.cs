@@ -1,0 +1,7 @@
+namespace Lorsavo.MagicLens.MLC.Graphs
+{
+    public interface INode
+    {
+        string Id { get; }
+    }
+}

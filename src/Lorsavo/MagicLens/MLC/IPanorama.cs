@@ -1,0 +1,17 @@
+using Lorsavo.MagicLens.Core.Async;
+using Lorsavo.MagicLens.Experience.AssetBundle;
+using UnityEngine;
+
+namespace Lorsavo.MagicLens.MLC
+{
+    public interface IPanorama
+    {
+        float Height { get; }
+
+        float Radius { get; }
+
+        float Rotation { get; }
+
+        Vector2 HorizontalRange { get; }
+    }
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+
+namespace Lorsavo.MagicLens.MLC
+{
+	public class MagicLensShaderSetup
+	{
+		public static void SetupGlobalShaderVariable()
+		{
+			bool isAntiAlisingAndroidIosMetal = false;
+			
+			switch(SystemInfo.graphicsDeviceType)
+			{
+				case GraphicsDeviceType.Direct3D11:
+				case GraphicsDeviceType.Direct3D12:
+				case GraphicsDeviceType.Metal:
+					isAntiAlisingAndroidIosMetal = (QualitySettings.antiAliasing == 0);
+					break;
+			}
+
+			if (isAntiAlisingAndroidIosMetal)
+			{
+				Shader.EnableKeyword("MLC_FLIP_RT_UV");
+			}
+			else
+			{
+				Shader.DisableKeyword("MLC_FLIP_RT_UV");
+			}
+
+		}
+	}
+}

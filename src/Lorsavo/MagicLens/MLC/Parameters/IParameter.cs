@@ -1,0 +1,7 @@
+namespace Lorsavo.MagicLens.MLC.Parameters
+{
+    public interface IParameter : IEntity
+    {
+        object Value { get; set; }
+    }
+}

@@ -1,0 +1,134 @@
+using Lorsavo.MagicLens.Core.IoC;
+using Lorsavo.MagicLens.Core.UnityUtils.UnityExtensions;
+using Lorsavo.MagicLens.Core.UnityUtils.UnityExtensions.Standard;
+using Lorsavo.MagicLens.Experience.FocusManagement;
+using Lorsavo.MagicLens.Experience.ObjectRotation;
+using UnityEngine;
+
+namespace Lorsavo.MagicLens.MLC {
+    public class ScreenRelativeObjectRotatorZoom : MonoBehaviour
+    {
+        [RangeAttribute(0, 1)]
+        [SerializeField]
+        private float rotationAnimationZoomIn = .45f;
+
+        [SerializeField]
+        private EasingFunctions.EasingType rotationAnimationZoomInEase;
+
+        [SerializeField]
+        private Vector2 startEuler;
+
+        private ScreenRelativeObjectRotator objectRotator;
+
+        private bool enableColliders;
+
+        private bool axisSet;
+
+        private Quaternion rotationCurrent = Quaternion.identity;
+
+        [SerializeField]
+        private bool deactivateColliderOnNotRotate;
+        private void Awake()
+        {
+            IoCContainer.Instance.BuildUp(this);
+            objectRotator = GetComponent<ScreenRelativeObjectRotator>();
+            EnableRotator(false);
+            FocusPointClickHandler click =  GetComponent<FocusPointClickHandler>();
+            if (click != null)
+            {
+                click.SetDisableHandlerOnFocused(false);
+            }
+            UpdateCollider();
+        }
+
+        private void UpdateCollider()
+        {
+            if (deactivateColliderOnNotRotate)
+            {
+                GetComponent<Collider>().enabled = true;
+            }
+        }
+
+        public void EnableColliders(bool enable)
+        {
+            enableColliders = enable;
+            if (enableColliders)
+            {
+                EnableRotator(true);
+            }
+            else
+            {
+                EnableRotator(false);
+
+                objectRotator.DisableOwnAxisHandling();
+
+                axisSet = false;
+            }
+
+            UpdateCollider();
+
+            if (!enableColliders)
+            {
+                rotationCurrent = objectRotator.RotationCurrentLocal;
+            }
+        }
+
+        public void HandleLayerTransition(float percentage, bool isFadingIn)
+        {
+            if (percentage == 0f)
+            {
+                rotationCurrent = Quaternion.identity;
+            }
+            else if (percentage == 1f)
+            {
+                rotationCurrent = objectRotator.RotationCurrentLocal;
+            }
+
+            if (percentage >= rotationAnimationZoomIn)
+            {
+                if (!axisSet)
+                {
+                    axisSet = true;
+                    objectRotator.SetRotationAxis();
+                }
+                float animFactor = Mathf.InverseLerp(rotationAnimationZoomIn, 1, percentage).Ease(rotationAnimationZoomInEase);
+                
+                objectRotator.ResetManualRotation();
+                objectRotator.Rotate(startEuler * animFactor);
+
+                //needed when modelrotation is active
+                objectRotator.DoCorrect(animFactor);
+
+                objectRotator.RotationCurrentLocal *= Quaternion.Lerp(Quaternion.identity, rotationCurrent, animFactor); ;
+            }
+        }
+
+
+        private void EnableRotator(bool enable)
+        {
+            foreach (IScreenRelativeObjectRotatorDriver driver in gameObject.GetComponentsByInterface<IScreenRelativeObjectRotatorDriver>())
+            {
+                driver.SetEnabled(enable);
+            }
+            objectRotator.enabled = enable;
+        }
+        private Quaternion ConvertRotationViewer2World(float rotateLeftRight, float rotateUpDown)
+        {
+            Matrix4x4 matrix = objectRotator.GetViewerSystem2WorldMatrix();
+
+            Vector3 axisUp = objectRotator.axisUp;
+            Vector3 axisRight = objectRotator.axisRight;
+            Vector3 axisUpTransformed = matrix.MultiplyVector(axisUp);
+            Vector3 axisRightTransformed = matrix.MultiplyVector(axisRight);
+
+            Quaternion rotDelta = Quaternion.identity;
+
+            rotDelta *= Quaternion.AngleAxis(rotateLeftRight, axisUpTransformed);
+            rotDelta *= Quaternion.AngleAxis(-rotateUpDown, axisRightTransformed);
+
+            return rotDelta;
+        }
+
+
+    }
+}

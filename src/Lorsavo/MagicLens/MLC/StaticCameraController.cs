@@ -1,0 +1,21 @@
+using UnityEngine;
+using Lorsavo.MagicLens.Core.Utils.Events;
+using Lorsavo.MagicLens.Core.Tracker.Events;
+
+namespace Lorsavo.MagicLens.MLC {
+
+    public class StaticCameraController : CameraController {
+
+        public StaticCameraController(): base() {
+        }
+
+        public void SetPose(Vector3 position, Quaternion rotation) {
+            Position = position;
+            Rotation = rotation;
+            OnCameraPose();
+        }
+
+
+    }
+
+}
