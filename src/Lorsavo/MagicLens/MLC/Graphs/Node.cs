@@ -25,7 +25,7 @@ namespace Lorsavo.MagicLens.MLC.Graphs
 		public string Thumbnail { get; private set; }
 		public bool IsStartLevel { get; private set; }
 
-		public Core.IExecutable ActionItem { get; set; }
+		public IExecutable ActionItem { get; set; }
 
 		public void DoAction()
 		{
