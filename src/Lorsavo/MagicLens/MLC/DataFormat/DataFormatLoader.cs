@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using Lorsavo.MagicLens.Core.UnityUtils;
 using Lorsavo.MagicLens.Core.Repository;
-using Lorsavo.MagicLens.Core.Utils.Events;
 using Lorsavo.MagicLens.Core.Tracker;
 
 using Lorsavo.MagicLens.Core.Logger;

@@ -4,7 +4,6 @@ using Lorsavo.MagicLens.Core.Logs;
 using Lorsavo.MagicLens.Core.MLLayerStack;
 using Lorsavo.MagicLens.Core.Repository;
 using Lorsavo.MagicLens.Core.Utils.Extensions;
-using Lorsavo.MagicLens.Core.Utils.Promise;
 using Lorsavo.MagicLens.MLC.Graphs.Controllers;
 using Lorsavo.MagicLens.MLC.UI;
 using System;
