@@ -63,6 +63,7 @@ namespace UnityEngine
             Time.timeScale = 1f;
             Time.frameCount = 0;
             SetClock(0f);
+            ResetServices();
             Raise(Resetting);
         }
 
@@ -74,6 +75,7 @@ namespace UnityEngine
             unscaledClock += FrameDuration;
             scaledClock += FrameDuration * Time.timeScale;
             SetClock(FrameDuration);
+            BeginFrameInput();
             Raise(FrameStarted);
             foreach (Behaviour behaviour in behaviours.ToArray())
             {

@@ -8,8 +8,6 @@ namespace UnityEngine
 {
     public sealed class GameObject : Object
     {
-        private static readonly Type requireComponentAttribute = SerializedData.EngineType("RequireComponent");
-
         internal readonly List<Component> components = new List<Component>();
         private Transform transformComponent;
         private bool active = true;
@@ -187,15 +185,10 @@ namespace UnityEngine
 
         private void AddRequiredComponents(Type componentType)
         {
-            if (requireComponentAttribute == null)
+            foreach (RequireComponent attribute in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                return;
-            }
-            foreach (object attribute in componentType.GetCustomAttributes(requireComponentAttribute, true))
-            {
-                foreach (FieldInfo field in requireComponentAttribute.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                foreach (Type required in new[] { attribute.m_Type0, attribute.m_Type1, attribute.m_Type2 })
                 {
-                    Type required = field.GetValue(attribute) as Type;
                     if (required != null && GetComponent(required) == null)
                     {
                         AddComponent(required);

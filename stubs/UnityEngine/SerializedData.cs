@@ -15,14 +15,7 @@ namespace UnityEngine
         /// <summary>Nesting limit for plain serializable classes, as Unity's.</summary>
         private const int MaxDepth = 10;
 
-        private static readonly Type serializeFieldAttribute = EngineType("SerializeField");
         private static readonly Dictionary<Type, List<FieldInfo>> fieldCache = new Dictionary<Type, List<FieldInfo>>();
-
-        /// <summary>An engine attribute type by its Unity name (with or without the Attribute suffix), if defined.</summary>
-        internal static Type EngineType(string name)
-        {
-            return typeof(Object).Assembly.GetType("UnityEngine." + name) ?? typeof(Object).Assembly.GetType("UnityEngine." + name + "Attribute");
-        }
 
         internal static List<FieldInfo> Fields(Type type)
         {
@@ -38,7 +31,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        bool marked = field.IsPublic || (serializeFieldAttribute != null && field.IsDefined(serializeFieldAttribute, false));
+                        bool marked = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
                         bool notSerialized = field.IsDefined(typeof(NonSerializedAttribute), false);
                         if (marked && !notSerialized && !field.IsInitOnly && CanSerialize(field.FieldType))
                         {
