@@ -62,6 +62,10 @@ namespace UnityEngine
         {
             foreach (FieldInfo field in SerializedData.Fields(holder.GetType()))
             {
+                if (field.DeclaringType.Assembly == typeof(Object).Assembly)
+                {
+                    continue; // the engine's own components keep their defaults (null sprite, no content...)
+                }
                 object value = field.GetValue(holder);
                 if (value == null)
                 {

@@ -1,0 +1,27 @@
+// Stand-in for the Unity engine (UnityEngine.UI.VerticalLayoutGroup): children in a column.
+namespace UnityEngine.UI
+{
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        public override void CalculateLayoutInputHorizontal()
+        {
+            base.CalculateLayoutInputHorizontal();
+            CalcAlongAxis(0, true);
+        }
+
+        public override void CalculateLayoutInputVertical()
+        {
+            CalcAlongAxis(1, true);
+        }
+
+        public override void SetLayoutHorizontal()
+        {
+            SetChildrenAlongAxis(0, true);
+        }
+
+        public override void SetLayoutVertical()
+        {
+            SetChildrenAlongAxis(1, true);
+        }
+    }
+}
