@@ -1,0 +1,115 @@
+// Stand-in for the Unity engine: the host's display (no Unity counterpart), a text dump of what the UI shows.
+// Root canvases come topmost first (higher sorting order first, then later in the hierarchy first), each followed by
+// its visible objects in hierarchy order, indented by depth. An object gets a line when it shows something: its
+// Text in quotes, [button] / [button, disabled], [toggle on/off], [input: "text"]; an object that shows nothing
+// gets no line, its name prefixes its children's ("Panel/Title"), so every line gives the path to tap.
+// Inactive objects, disabled canvases and CanvasGroups with alpha 0 hide their subtree.
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine.UI;
+
+namespace UnityEngine
+{
+    public static partial class EngineHost
+    {
+        /// <summary>The visible UI as text; withRects adds each shown object's screen rectangle in pixels
+        /// (left,bottom widthxheight).</summary>
+        public static string DumpScreen(bool withRects = false)
+        {
+            List<GameObject> order = new List<GameObject>(SceneObjects());
+            List<Canvas> canvases = new List<Canvas>();
+            foreach (Canvas canvas in Canvas.enabledCanvases)
+            {
+                if (canvas.isRootCanvas)
+                {
+                    canvases.Add(canvas);
+                }
+            }
+            canvases.Sort((a, b) => a.sortingOrder != b.sortingOrder ? b.sortingOrder.CompareTo(a.sortingOrder)
+                : order.IndexOf(b.gameObject).CompareTo(order.IndexOf(a.gameObject)));
+            StringBuilder dump = new StringBuilder();
+            foreach (Canvas canvas in canvases)
+            {
+                if (Hidden(canvas.gameObject))
+                {
+                    continue;
+                }
+                dump.Append(canvas.name).Append('\n');
+                foreach (Transform child in canvas.transform)
+                {
+                    DumpObject(child, 1, "", withRects, dump);
+                }
+            }
+            return dump.ToString();
+        }
+
+        private static bool Hidden(GameObject gameObject)
+        {
+            Canvas canvas = gameObject.GetComponent<Canvas>();
+            CanvasGroup group = gameObject.GetComponent<CanvasGroup>();
+            return !gameObject.activeInHierarchy || (canvas != null && !canvas.enabled) || (group != null && group.enabled && group.alpha <= 0f);
+        }
+
+        private static void DumpObject(Transform transform, int depth, string prefix, bool withRects, StringBuilder dump)
+        {
+            GameObject gameObject = transform.gameObject;
+            if (Hidden(gameObject))
+            {
+                return;
+            }
+            string shown = Describe(gameObject);
+            if (shown.Length == 0)
+            {
+                foreach (Transform child in transform)
+                {
+                    DumpObject(child, depth, prefix + gameObject.name + "/", withRects, dump);
+                }
+                return;
+            }
+            dump.Append(' ', depth * 2).Append(prefix).Append(gameObject.name).Append(shown);
+            RectTransform rect = transform as RectTransform;
+            if (withRects && rect != null)
+            {
+                Vector3[] corners = new Vector3[4];
+                rect.GetWorldCorners(corners);
+                Vector2 min = UIGeometry.WorldToScreen(rect, corners[0]);
+                Vector2 max = UIGeometry.WorldToScreen(rect, corners[2]);
+                dump.AppendFormat(" @({0},{1} {2}x{3})", Mathf.RoundToInt(min.x), Mathf.RoundToInt(min.y),
+                    Mathf.RoundToInt(max.x - min.x), Mathf.RoundToInt(max.y - min.y));
+            }
+            dump.Append('\n');
+            foreach (Transform child in transform)
+            {
+                DumpObject(child, depth + 1, "", withRects, dump);
+            }
+        }
+
+        private static string Describe(GameObject gameObject)
+        {
+            StringBuilder shown = new StringBuilder();
+            Text text = gameObject.GetComponent<Text>();
+            InputField parentField = gameObject.GetComponentInParent<InputField>();
+            if (text != null && text.isActiveAndEnabled && text.color.a > 0f && text.text.Length > 0
+                && (parentField == null || !parentField.isActiveAndEnabled || parentField.textComponent != text))
+            {
+                shown.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+            }
+            Button button = gameObject.GetComponent<Button>();
+            if (button != null && button.isActiveAndEnabled)
+            {
+                shown.Append(button.IsInteractable() ? " [button]" : " [button, disabled]");
+            }
+            Toggle toggle = gameObject.GetComponent<Toggle>();
+            if (toggle != null && toggle.isActiveAndEnabled)
+            {
+                shown.Append(toggle.isOn ? " [toggle on]" : " [toggle off]");
+            }
+            InputField field = gameObject.GetComponent<InputField>();
+            if (field != null && field.isActiveAndEnabled)
+            {
+                shown.Append(" [input: \"").Append(field.text).Append("\"]");
+            }
+            return shown.ToString();
+        }
+    }
+}
