@@ -14,6 +14,10 @@ namespace UnityEngine
 
         public static NPOTSupport npotSupport { get { return NPOTSupport.Full; } }
 
+        public static bool SupportsTextureFormat(TextureFormat format) { return true; }
+
+        public static bool SupportsRenderTextureFormat(RenderTextureFormat format) { return true; }
+
         // Stable per machine and user, as Unity's hash of the hardware is.
         public static string deviceUniqueIdentifier
         {

@@ -1,0 +1,24 @@
+// Stand-in for the Unity engine (UnityEngine.Networking.DownloadHandler): receives the response body when the
+// request is done.
+using System.Text;
+
+namespace UnityEngine.Networking
+{
+    public abstract class DownloadHandler
+    {
+        public bool isDone { get; private set; }
+
+        public virtual byte[] data { get; private set; }
+
+        public virtual string text
+        {
+            get { return data == null ? null : Encoding.UTF8.GetString(data); }
+        }
+
+        internal virtual void Receive(byte[] body)
+        {
+            data = body;
+            isDone = true;
+        }
+    }
+}
