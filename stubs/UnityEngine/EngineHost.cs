@@ -23,6 +23,9 @@ namespace UnityEngine
         /// <summary>After the pending Start calls, before Update (input and event processing).</summary>
         public static event Action BeforeUpdate;
 
+        /// <summary>After Update and the coroutines it resumes, before LateUpdate (animations).</summary>
+        public static event Action AfterUpdate;
+
         /// <summary>After LateUpdate, before the end-of-frame coroutines (rendering).</summary>
         public static event Action AfterLateUpdate;
 
@@ -94,6 +97,7 @@ namespace UnityEngine
                 }
             }
             Coroutine.ResumeWaiting(false);
+            Raise(AfterUpdate);
             foreach (Behaviour behaviour in behaviours.ToArray())
             {
                 if (behaviour.started && behaviour.isActiveAndEnabled)
