@@ -45,16 +45,6 @@ namespace UnityEngine
             }
         }
 
-        public AnimationEvent[] events
-        {
-            get { return eventList.ToArray(); }
-            set
-            {
-                eventList.Clear();
-                eventList.AddRange(value);
-            }
-        }
-
         internal override Object CloneObject()
         {
             AnimationClip copy = new AnimationClip { legacy = legacy, frameRate = frameRate, wrapMode = wrapMode };
@@ -71,11 +61,6 @@ namespace UnityEngine
             {
                 curves.Add(new Binding { path = relativePath, type = type, property = propertyName, curve = curve });
             }
-        }
-
-        public void ClearCurves()
-        {
-            curves.Clear();
         }
 
         public void AddEvent(AnimationEvent evt)

@@ -19,8 +19,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; }
 
-        public float weight { get; set; } = 1f;
-
         public float speed { get; set; } = 1f;
 
         public float time { get; set; }

@@ -62,11 +62,6 @@ namespace UnityEngine
             get { return Enabled().ToArray(); }
         }
 
-        public static int allCamerasCount
-        {
-            get { return Enabled().Count; }
-        }
-
         private static List<Camera> Enabled()
         {
             List<Camera> cameras = new List<Camera>();

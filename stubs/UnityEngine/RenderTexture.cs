@@ -42,8 +42,6 @@ namespace UnityEngine
 
         public bool autoGenerateMips { get; set; } = true;
 
-        public int antiAliasing { get; set; } = 1;
-
         public bool Create()
         {
             created = true;

@@ -70,11 +70,6 @@ namespace UnityEngine
             get { return 2000; }
         }
 
-        public bool isSupported
-        {
-            get { return true; }
-        }
-
         #region Global properties and keywords
 
         public static void SetGlobalFloat(string name, float value) { globals[PropertyToID(name)] = value; }
@@ -88,17 +83,6 @@ namespace UnityEngine
         public static void SetGlobalTexture(int nameID, Texture value) { globals[nameID] = value; }
         public static void SetGlobalMatrix(string name, Matrix4x4 value) { globals[PropertyToID(name)] = value; }
         public static void SetGlobalMatrix(int nameID, Matrix4x4 value) { globals[nameID] = value; }
-
-        public static float GetGlobalFloat(string name) { return Global(name, 0f); }
-        public static Vector4 GetGlobalVector(string name) { return Global(name, Vector4.zero); }
-        public static Color GetGlobalColor(string name) { return Global(name, Vector4.zero); }
-        public static Texture GetGlobalTexture(string name) { return Global<Texture>(name, null); }
-
-        private static T Global<T>(string name, T fallback)
-        {
-            object value;
-            return globals.TryGetValue(PropertyToID(name), out value) && value is T ? (T)value : fallback;
-        }
 
         public static void EnableKeyword(string keyword) { globalKeywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { globalKeywords.Remove(keyword); }

@@ -96,18 +96,6 @@ namespace UnityEngine
         {
         }
 
-        public bool Resize(int width, int height)
-        {
-            Allocate(width, height);
-            return true;
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            this.format = format;
-            return Resize(width, height);
-        }
-
         /// <summary>Copies a rectangle of the active render texture (or the screen) to (destX, destY); the source
         /// is blank, so the pixels there become opaque black.</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)

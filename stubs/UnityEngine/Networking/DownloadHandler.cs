@@ -8,14 +8,14 @@ namespace UnityEngine.Networking
     {
         public bool isDone { get; private set; }
 
-        public virtual byte[] data { get; private set; }
+        public byte[] data { get; private set; }
 
-        public virtual string text
+        public string text
         {
             get { return data == null ? null : Encoding.UTF8.GetString(data); }
         }
 
-        internal virtual void Receive(byte[] body)
+        internal void Receive(byte[] body)
         {
             data = body;
             isDone = true;

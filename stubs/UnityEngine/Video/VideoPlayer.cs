@@ -48,8 +48,6 @@ namespace UnityEngine.Video
             }
         }
 
-        public VideoSource source { get; set; } = VideoSource.Url;
-
         public bool playOnAwake
         {
             get { return m_PlayOnAwake; }
@@ -75,10 +73,6 @@ namespace UnityEngine.Video
         }
 
         public RenderTexture targetTexture { get; set; }
-
-        public bool waitForFirstFrame { get; set; } = true;
-
-        public bool skipOnDrop { get; set; } = true;
 
         #endregion
 
