@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Canvas): headless. A root canvas (not world space) takes the screen:
-// its RectTransform is sized to the screen divided by the scale factor (from its CanvasScaler) and placed so that
-// world units are screen pixels, as Unity places an overlay canvas.
+// its RectTransform is sized to the screen (or its camera's pixel rectangle) divided by the scale factor (from its
+// CanvasScaler) and placed as Unity places it: an overlay canvas so that world units are screen pixels, a camera
+// canvas planeDistance in front of its camera, filling the view.
 using System.Collections.Generic;
 using UnityEngine.UI;
 
@@ -15,6 +16,18 @@ namespace UnityEngine
         [SerializeField] private int m_SortingOrder;
         [SerializeField] private float m_PlaneDistance = 100f;
         [SerializeField] private float m_ScaleFactor = 1f;
+        [SerializeField] private Camera m_Camera;
+
+        public Camera worldCamera
+        {
+            get { return m_Camera; }
+            set { m_Camera = value; }
+        }
+
+        private bool HasCamera
+        {
+            get { return m_RenderMode == RenderMode.ScreenSpaceCamera && m_Camera != null; }
+        }
 
         public RenderMode renderMode
         {
@@ -65,7 +78,11 @@ namespace UnityEngine
         /// <summary>The screen rectangle the canvas covers, in pixels.</summary>
         public Rect pixelRect
         {
-            get { return new Rect(0f, 0f, Screen.width, Screen.height); }
+            get
+            {
+                Canvas root = rootCanvas;
+                return root.HasCamera ? root.m_Camera.pixelRect : new Rect(0f, 0f, Screen.width, Screen.height);
+            }
         }
 
         internal override void EngineEnable()
@@ -93,17 +110,29 @@ namespace UnityEngine
             CanvasScaler scaler = GetComponent<CanvasScaler>();
             if (scaler != null && scaler.enabled)
             {
-                m_ScaleFactor = scaler.ScaleFactorFor(new Vector2(Screen.width, Screen.height));
+                m_ScaleFactor = scaler.ScaleFactorFor(pixelRect.size);
             }
-            float scale = m_ScaleFactor;
+            Rect pixels = pixelRect;
+            Vector2 size = pixels.size / m_ScaleFactor;
             RectTransform rect = (RectTransform)transform;
             rect.anchorMin = Vector2.zero;
             rect.anchorMax = Vector2.zero;
             rect.pivot = new Vector2(0.5f, 0.5f);
-            rect.sizeDelta = new Vector2(Screen.width / scale, Screen.height / scale);
+            rect.sizeDelta = size;
+            if (!HasCamera)
+            {
+                rect.localScale = new Vector3(m_ScaleFactor, m_ScaleFactor, m_ScaleFactor);
+                rect.rotation = Quaternion.identity;
+                rect.position = new Vector3(pixels.center.x, pixels.center.y, 0f);
+                return;
+            }
+            Transform view = m_Camera.transform;
+            float viewHeight = m_Camera.orthographic ? 2f * m_Camera.orthographicSize
+                : 2f * m_PlaneDistance * Mathf.Tan(m_Camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float scale = viewHeight / size.y;
             rect.localScale = new Vector3(scale, scale, scale);
-            rect.rotation = Quaternion.identity;
-            rect.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            rect.rotation = view.rotation;
+            rect.position = view.position + view.forward * m_PlaneDistance;
         }
     }
 }

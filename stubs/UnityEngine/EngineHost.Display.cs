@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine: the host's display (no Unity counterpart), a text dump of what the UI shows.
-// Root canvases come topmost first (higher sorting order first, then later in the hierarchy first), each followed by
-// its visible objects in hierarchy order, indented by depth. An object gets a line when it shows something: its
-// Text in quotes, [button] / [button, disabled], [toggle on/off], [input: "text"]; an object that shows nothing
+// Root canvases come topmost first (overlay canvases above camera canvases, higher camera depth first, higher
+// sorting order first, then later in the hierarchy first; a camera canvas shows only while its camera is enabled and
+// sees its layer), each followed by its visible objects in hierarchy order, indented by depth. An object gets a line
+// when it shows something: its Text in quotes, [button] / [button, disabled], [image: <sprite name>], [toggle
+// on/off], [input: "text"]; an object that shows nothing
 // gets no line, its name prefixes its children's ("Panel/Title"), so every line gives the path to tap.
 // Inactive objects, disabled canvases and CanvasGroups with alpha 0 hide their subtree.
 using System.Collections.Generic;
@@ -20,13 +22,27 @@ namespace UnityEngine
             List<Canvas> canvases = new List<Canvas>();
             foreach (Canvas canvas in Canvas.enabledCanvases)
             {
-                if (canvas.isRootCanvas)
+                Camera camera = UIGeometry.CanvasCamera(canvas.transform);
+                if (canvas.isRootCanvas && (camera == null || (camera.isActiveAndEnabled && (camera.cullingMask & (1 << canvas.gameObject.layer)) != 0)))
                 {
                     canvases.Add(canvas);
                 }
             }
-            canvases.Sort((a, b) => a.sortingOrder != b.sortingOrder ? b.sortingOrder.CompareTo(a.sortingOrder)
-                : order.IndexOf(b.gameObject).CompareTo(order.IndexOf(a.gameObject)));
+            canvases.Sort((a, b) =>
+            {
+                Camera cameraA = UIGeometry.CanvasCamera(a.transform);
+                Camera cameraB = UIGeometry.CanvasCamera(b.transform);
+                if ((cameraA == null) != (cameraB == null))
+                {
+                    return cameraA == null ? -1 : 1;
+                }
+                if (cameraA != null && cameraA.depth != cameraB.depth)
+                {
+                    return cameraB.depth.CompareTo(cameraA.depth);
+                }
+                return a.sortingOrder != b.sortingOrder ? b.sortingOrder.CompareTo(a.sortingOrder)
+                    : order.IndexOf(b.gameObject).CompareTo(order.IndexOf(a.gameObject));
+            });
             StringBuilder dump = new StringBuilder();
             foreach (Canvas canvas in canvases)
             {
@@ -93,6 +109,11 @@ namespace UnityEngine
                 && (parentField == null || !parentField.isActiveAndEnabled || parentField.textComponent != text))
             {
                 shown.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+            }
+            Image image = gameObject.GetComponent<Image>();
+            if (image != null && image.isActiveAndEnabled && image.sprite != null && image.color.a > 0f)
+            {
+                shown.Append(" [image: ").Append(image.sprite.name).Append(']');
             }
             Button button = gameObject.GetComponent<Button>();
             if (button != null && button.isActiveAndEnabled)

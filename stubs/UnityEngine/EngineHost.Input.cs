@@ -2,7 +2,7 @@
 // named by its path from a scene root ("Root/Child/Grandchild") and runs through the player loop, one frame per step
 // (press, moves, release): the fingers appear in Input.touches (fingerId from 0, positions in screen pixels) and the
 // EventSystem hits the named object with them. The pointer starts at the centre of the object's screen rectangle
-// (UI under a canvas) or at its screen point.
+// (UI under a canvas) or at its screen point in the camera that shows it.
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -123,14 +123,19 @@ namespace UnityEngine
             return target != null;
         }
 
-        /// <summary>Where a pointer on the object starts: the centre of its rectangle (UI under a canvas), else the
-        /// screen centre.</summary>
+        /// <summary>Where a pointer on the object starts: the centre of its rectangle (UI under a canvas), else its
+        /// screen point in the highest camera that shows its layer, else the screen centre.</summary>
         internal static Vector2 ScreenPoint(GameObject target)
         {
             RectTransform rect = target.transform as RectTransform;
             if (rect != null && target.GetComponentInParent<Canvas>() != null)
             {
                 return UIGeometry.ScreenCenter(rect);
+            }
+            Camera camera = UIGeometry.SeeingCamera(target);
+            if (camera != null)
+            {
+                return camera.WorldToScreenPoint(target.transform.position);
             }
             return new Vector2(Screen.width / 2f, Screen.height / 2f);
         }

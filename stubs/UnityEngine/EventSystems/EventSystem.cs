@@ -77,6 +77,11 @@ namespace UnityEngine.EventSystems
                 RaycastResult hit = new RaycastResult();
                 hit.gameObject = target;
                 hit.module = target.GetComponentInParent<BaseRaycaster>();
+                if (hit.module == null && target.GetComponentInParent<Canvas>() == null)
+                {
+                    Camera camera = UIGeometry.SeeingCamera(target);
+                    hit.module = camera == null ? null : camera.GetComponent<PhysicsRaycaster>();
+                }
                 hit.screenPosition = eventData.position;
                 hit.worldPosition = target.transform.position;
                 raycastResults.Add(hit);

@@ -2,9 +2,15 @@
 // objects; keeps its layer mask.
 namespace UnityEngine.EventSystems
 {
+    [RequireComponent(typeof(Camera))]
     public class PhysicsRaycaster : BaseRaycaster
     {
         [SerializeField] protected LayerMask m_EventMask = -1;
+
+        public override Camera eventCamera
+        {
+            get { return GetComponent<Camera>() ?? Camera.main; }
+        }
 
         public LayerMask eventMask
         {

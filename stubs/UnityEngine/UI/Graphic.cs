@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.UI.Graphic): headless base of UI graphics (colour, raycast target,
-// its canvas); it draws nothing, and marks its layout dirty when enabled or disabled.
+// its canvas, material); it draws nothing, and marks its layout dirty when enabled or disabled.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -11,6 +11,40 @@ namespace UnityEngine.UI
     {
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private bool m_RaycastTarget = true;
+        [SerializeField] protected Material m_Material;
+
+        private static Material defaultMaterialValue;
+
+        /// <summary>The material graphics use when none is set (one shared "UI/Default" material, as Unity's).</summary>
+        public static Material defaultGraphicMaterial
+        {
+            get
+            {
+                if (defaultMaterialValue == null)
+                {
+                    defaultMaterialValue = new Material(Shader.Find("UI/Default"));
+                }
+                return defaultMaterialValue;
+            }
+        }
+
+        public virtual Material defaultMaterial
+        {
+            get { return defaultGraphicMaterial; }
+        }
+
+        public virtual Material material
+        {
+            get { return m_Material != null ? m_Material : defaultMaterial; }
+            set
+            {
+                if (m_Material != value)
+                {
+                    m_Material = value;
+                    SetMaterialDirty();
+                }
+            }
+        }
 
         public virtual Color color
         {

@@ -11,9 +11,23 @@ namespace UnityEngine.UI
             Filled = 3
         }
 
+        [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Type m_Type = Type.Simple;
         [SerializeField] private bool m_PreserveAspect;
         [SerializeField] private float m_FillAmount = 1f;
+
+        public Sprite sprite
+        {
+            get { return m_Sprite; }
+            set
+            {
+                if (m_Sprite != value)
+                {
+                    m_Sprite = value;
+                    SetAllDirty();
+                }
+            }
+        }
 
         public Type type
         {

@@ -3,7 +3,14 @@ namespace UnityEngine.UI
 {
     public class RawImage : MaskableGraphic
     {
+        [SerializeField] private Texture m_Texture;
         [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
+
+        public Texture texture
+        {
+            get { return m_Texture; }
+            set { m_Texture = value; }
+        }
 
         public Rect uvRect
         {

@@ -203,7 +203,9 @@ namespace UnityEngine.UI
 
         private Vector2 LocalPoint(Vector2 screenPosition)
         {
-            return viewRect.InverseTransformPoint(UIGeometry.ScreenToWorld(viewRect, screenPosition));
+            Vector2 local;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, screenPosition, UIGeometry.CanvasCamera(viewRect), out local);
+            return local;
         }
 
         private static float RubberDelta(float overStretching, float viewSize)
