@@ -55,7 +55,7 @@ namespace UnityEngine
 
         public bool isRootCanvas
         {
-            get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
+            get { return rootCanvas == this; }
         }
 
         public Canvas rootCanvas

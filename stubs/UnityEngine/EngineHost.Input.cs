@@ -103,7 +103,7 @@ namespace UnityEngine
         #region Engine side
 
         /// <summary>An active object by its path from a scene root, or null.</summary>
-        public static GameObject FindTarget(string path)
+        internal static GameObject FindTarget(string path)
         {
             return GameObject.Find("/" + path.Trim('/'));
         }
