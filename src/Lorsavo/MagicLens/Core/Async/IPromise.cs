@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 namespace Lorsavo.MagicLens.Core.Async
 {
@@ -42,5 +43,10 @@ namespace Lorsavo.MagicLens.Core.Async
         /// Runs the callback with the value once resolved.
         /// </summary>
         void OnResolved(Action<T> onResolved);
+
+        /// <summary>
+        /// A coroutine on the behaviour that ends once the promise has settled: yield it to wait for the promise.
+        /// </summary>
+        Coroutine WaitFor(MonoBehaviour behaviour);
     }
 }

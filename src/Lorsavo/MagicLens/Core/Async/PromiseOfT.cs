@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Lorsavo.MagicLens.Core.Logger;
+using UnityEngine;
 
 namespace Lorsavo.MagicLens.Core.Async
 {
@@ -217,7 +219,20 @@ namespace Lorsavo.MagicLens.Core.Async
             });
         }
 
+        public Coroutine WaitFor(MonoBehaviour behaviour)
+        {
+            return behaviour.StartCoroutine(WaitUntilSettled());
+        }
+
         #endregion
+
+        private IEnumerator WaitUntilSettled()
+        {
+            while (!isSettled)
+            {
+                yield return null;
+            }
+        }
 
         /// <summary>
         /// Settles this promise as the given one settles.
