@@ -1,4 +1,3 @@
-using GUI_00_LIB;
 using Lorsavo.MagicLens.MLC.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Lorsavo.MagicLens.MLC.Containers;
 using Lorsavo.MagicLens.MLC.Session;
 
 namespace Lorsavo.MagicLens.MLC

@@ -1,5 +1,4 @@
 using Lorsavo.MagicLens.Core;
-using Lorsavo.MagicLens.Core.Calibration;
 using Lorsavo.MagicLens.Core.InputController;
 using Lorsavo.MagicLens.Core.MLLayerStack;
 using Lorsavo.MagicLens.Core.UI;

@@ -1,5 +1,4 @@
 using Lorsavo.MagicLens.Core.Async;
-using Lorsavo.MagicLens.Experience.AssetBundle;
 using UnityEngine;
 
 namespace Lorsavo.MagicLens.MLC

@@ -1,9 +1,7 @@
 using Lorsavo.MagicLens.Core;
-using Lorsavo.MagicLens.Core.EventBroker;
 using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.Core.Repository;
 using Lorsavo.MagicLens.Core.UnityUtils;
-using Lorsavo.MagicLens.Core.UnityUtils.Platforms;
 using Lorsavo.MagicLens.MLC.Authorization;
 using System;
 using UnityEngine;

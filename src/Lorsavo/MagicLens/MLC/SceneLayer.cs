@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.MLC.Authorization;
-using Lorsavo.MagicLens.MLC.DomainModel;
 using Lorsavo.MagicLens.MLC.OnlineSync;
-using Lorsavo.MagicLens.MLC.Repository;
 using Lorsavo.MagicLens.MLC.UI;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -13,7 +11,6 @@ using Lorsavo.MagicLens.Core.Logger;
 using Lorsavo.MagicLens.Core.UnityUtils;
 using Lorsavo.MagicLens.Core.Repository;
 using Lorsavo.MagicLens.Core.MLLayerStack;
-using Lorsavo.MagicLens.Core.Tasks;
 
 namespace Lorsavo.MagicLens.MLC
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Lorsavo.MagicLens.Core.Logger;
-using Lorsavo.MagicLens.MLC.Tracker;
 using ICSharpCode.SharpZipLib.Zip;
 using Lorsavo.MagicLens.Core.UnityUtils;
-using Lorsavo.MagicLens.MLC.Repository.ResourceLoader;
 using Lorsavo.MagicLens.Core.Repository;
 
 namespace Lorsavo.MagicLens.MLC

@@ -1,10 +1,8 @@
 using System;
 using Lorsavo.MagicLens.Core.Localization;
 using Lorsavo.MagicLens.Core.MLLayerStack;
-using Lorsavo.MagicLens.Core.MLLayerStack.Views;
 using Lorsavo.MagicLens.Core.UI;
 using Lorsavo.MagicLens.Experience;
-using Lorsavo.MagicLens.MLC.Controllers;
 using Lorsavo.MagicLens.MLC.Session;
 using Logger = Lorsavo.MagicLens.Core.Logger.Logger;
 using LoggerFactory = Lorsavo.MagicLens.Core.Logger.LoggerFactory;

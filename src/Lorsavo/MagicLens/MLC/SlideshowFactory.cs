@@ -1,7 +1,6 @@
 using Logger = Lorsavo.MagicLens.Core.Logger.Logger;
 using LoggerFactory = Lorsavo.MagicLens.Core.Logger.LoggerFactory;
 using ILogger = Lorsavo.MagicLens.Core.Logger.ILogger;
-using Lorsavo.MagicLens.MLC.Controllers;
 using Lorsavo.MagicLens.Core.Utils;
 
 namespace Lorsavo.MagicLens.MLC

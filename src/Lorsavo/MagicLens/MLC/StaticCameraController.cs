@@ -1,5 +1,4 @@
 using UnityEngine;
-using Lorsavo.MagicLens.Core.Tracker.Events;
 
 namespace Lorsavo.MagicLens.MLC {
 

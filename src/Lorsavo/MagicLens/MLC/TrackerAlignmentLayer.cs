@@ -3,8 +3,6 @@ using UnityEngine.EventSystems;
 using Lorsavo.MagicLens.Core.MLLayerStack;
 using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.Core.Tracker;
-using Lorsavo.MagicLens.Experience.Tracker;
-using Lorsavo.MagicLens.Experience.Settings;
 using Lorsavo.MagicLens.Core.Logger;
 
 namespace Lorsavo.MagicLens.MLC

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Lorsavo.MagicLens.Core.Tracker;
-using Lorsavo.MagicLens.Core.Tracker.Events;
 
 namespace Lorsavo.MagicLens.MLC {
 

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Lorsavo.MagicLens.Core.UI;
 using Lorsavo.MagicLens.Core.MLLayerStack;
-using Lorsavo.MagicLens.Core.MLLayerStack.MonoBehaviourStack;
-using Lorsavo.MagicLens.MLC.Popup;
 
 namespace Lorsavo.MagicLens.MLC.Localization
 {    

@@ -1,7 +1,6 @@
 using Lorsavo.MagicLens.Core.Localization;
 using Lorsavo.MagicLens.Core.Logger;
 using Lorsavo.MagicLens.Core.MLLayerStack;
-using Lorsavo.MagicLens.Core.MLLayerStack.MonoBehaviourStack;
 using UnityEngine;
 
 namespace Lorsavo.MagicLens.MLC.Localization

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GUI_00_LIB;
 using Lorsavo.MagicLens.Core.UnityUtils;
 
 namespace Lorsavo.MagicLens.MLC.UI {

@@ -1,4 +1,3 @@
-using GUI_00_LIB;
 using UnityEngine;
 using UnityEngine.UI;
 using Lorsavo.MagicLens.MLC.Annotation;

@@ -1,10 +1,8 @@
 using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.Core.InputController;
-using Lorsavo.MagicLens.Core.Logs;
 using Lorsavo.MagicLens.Core.MLLayerStack;
 using Lorsavo.MagicLens.Core.Repository;
 using Lorsavo.MagicLens.Core.Utils.Extensions;
-using Lorsavo.MagicLens.MLC.Graphs.Controllers;
 using Lorsavo.MagicLens.MLC.UI;
 using System;
 using System.Collections.Generic;

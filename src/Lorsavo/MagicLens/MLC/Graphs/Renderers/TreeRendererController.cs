@@ -1,5 +1,4 @@
 using Lorsavo.MagicLens.Core.MLLayerStack;
-using MLApp.MLObjectManagement;
 
 namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 {
