@@ -86,7 +86,7 @@ namespace Lorsavo.MagicLens.MLC
       if (Model == null)
         return true;
 
-      return Model.State >= UnityModelState.Loaded;
+      return Model.State >= EntityState.Loaded;
 
     }
 

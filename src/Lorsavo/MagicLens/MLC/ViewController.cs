@@ -193,7 +193,7 @@ namespace Lorsavo.MagicLens.MLC
         {
             foreach (Model model in view.Models)
             {
-                if (model.LoadLevel < ModelLoadLevel.Visibilty && model.State < EntityState.Loaded)
+                if (model.LoadLevel < ModelLoadLevel.ModelShow && model.State < EntityState.Loaded)
                 {
                     return false;
                 }
