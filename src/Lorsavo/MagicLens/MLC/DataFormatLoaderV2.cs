@@ -9,7 +9,6 @@ using Lorsavo.MagicLens.MLC.Graphs;
 using Lorsavo.MagicLens.MLC.Graphs.Renderers;
 using Lorsavo.MagicLens.MLC.Localization;
 using Lorsavo.MagicLens.MLC.Parameters;
-using MainMenuScene = global::MainMenuScene;
 using ParameterFactory = Lorsavo.MagicLens.MLC.Parameters.ParameterFactory;
 using UnityEngine;
 

@@ -214,7 +214,7 @@ namespace Lorsavo.MagicLens.MLC
             return default(T);
         }
 
-        public void Release<T>(T layer) where T : IMLLayer
+        public void Release<T>(T layer) where T : class, IMLLayer
         {
             if (! layerDict.ContainsKey(typeof(T)))
             {
