@@ -33,5 +33,19 @@ namespace Lorsavo.MagicLens.Core.UnityUtils.UnityExtensions
             }
             return found;
         }
+
+        /// <summary>
+        /// The world bounds of the renderers in the object and its descendants (inactive ones too when asked);
+        /// empty when there is none.
+        /// </summary>
+        public static NBounds CalculateBounds(this GameObject gameObject, bool includeInactive)
+        {
+            NBounds bounds = new NBounds();
+            foreach (Renderer renderer in gameObject.GetComponentsInChildren<Renderer>(includeInactive))
+            {
+                bounds.Encapsulate(renderer.bounds);
+            }
+            return bounds;
+        }
     }
 }
