@@ -1,6 +1,5 @@
 using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.Core.UnityUtils.UnityExtensions;
-using Lorsavo.MagicLens.Core.UnityUtils.UnityExtensions.Standard;
 using Lorsavo.MagicLens.Experience.FocusManagement;
 using Lorsavo.MagicLens.Experience.ObjectRotation;
 using UnityEngine;
