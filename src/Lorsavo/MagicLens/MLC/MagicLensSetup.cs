@@ -353,6 +353,7 @@ namespace Lorsavo.MagicLens.MLC
 			iocContainer.Register<AlertScreen>(new AlertScreen(alertScreenBehaviour));
 
 			iocContainer.Register<NativeInputController>().AsSingleton();
+			iocContainer.Resolve<NativeInputController>();
 
 			iocContainer.Register<WebViewBehaviour>(this.webViewBehaviour);
 
