@@ -3,6 +3,7 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
+using LayerStackArgs = Lorsavo.MagicLens.Core.MLLayerStack.MLLayerStack.LayerStackArgs;
 
 namespace Lorsavo.MagicLens.Core.MLLayerStack
 {

@@ -5,6 +5,7 @@ using Lorsavo.MagicLens.Core.UnityUtils;
 using Lorsavo.MagicLens.Core.Utils;
 using UnityEngine;
 using UnityEngine.Rendering;
+using LayerStackArgs = Lorsavo.MagicLens.Core.MLLayerStack.MLLayerStack.LayerStackArgs;
 
 namespace Lorsavo.MagicLens.Core.MLLayerStack
 {
