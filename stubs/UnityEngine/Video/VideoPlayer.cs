@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Video.VideoPlayer): headless; nothing is decoded or shown. A video
 // is prepared at the next frame (its length from the host: EngineHost.SetVideoLength / DefaultVideoLength; a
-// missing local file is an error), plays by the frame clock at 30 frames a second, and at its end raises
-// loopPointReached, then wraps when looping or stops. Its texture is a blank render texture of its size.
+// missing local file is an error), plays by the frame clock at 30 frames a second, and at its end wraps when
+// looping or stops, then raises loopPointReached. Its texture is a blank render texture of its size.
 using System;
 using System.IO;
 
@@ -221,7 +221,6 @@ namespace UnityEngine.Video
                 time += Time.deltaTime * m_PlaybackSpeed;
                 if (time >= length)
                 {
-                    Raise(loopPointReached);
                     if (m_Looping)
                     {
                         time = length > 0 ? time % length : 0;
@@ -232,6 +231,7 @@ namespace UnityEngine.Video
                         isPlaying = false;
                         playRequested = false;
                     }
+                    Raise(loopPointReached);
                 }
             }
             else if (preparing)
