@@ -1,0 +1,6 @@
+namespace Lorsavo.MagicLens.MLC
+{
+    public class SlideshowPageItemImage : SlideshowPageItemLoadable
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lorsavo.MagicLens.MLC
+{
+    public class SlideshowPageItemText : SlideshowPageItem
+    {
+        public string Value { get; set; }
+    }
+}
