@@ -11,10 +11,14 @@ namespace Lorsavo.MagicLens.MLC
         /// </summary>
         public string Src { get; set; }
 
+        /// <summary>
+        /// Set by the model factory when it creates the item (ISlideshowPageItemLoaderFactory.CreateImageLoader /
+        /// CreateVideoLoader), so the item can load before it is built.
+        /// </summary>
         public ISlideshowPageItemLoader Loader { get; set; }
 
         /// <summary>
-        /// The builder of the item's built object, set when the item is built.
+        /// The builder of the item's built object, set when the builder is created (ISlideshowBuilderFactory).
         /// </summary>
         public ISlideshowPageItemBuilder Builder { get; set; }
     }
