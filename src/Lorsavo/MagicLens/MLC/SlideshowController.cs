@@ -3,6 +3,7 @@ using Lorsavo.MagicLens.Core.Localization;
 using Lorsavo.MagicLens.Core.MLLayerStack;
 using Lorsavo.MagicLens.Core.UI;
 using Lorsavo.MagicLens.Experience;
+using ObjectFader = Lorsavo.MagicLens.Experience.ObjectFader;
 using Lorsavo.MagicLens.MLC.Session;
 using Logger = Lorsavo.MagicLens.Core.Logger.Logger;
 using LoggerFactory = Lorsavo.MagicLens.Core.Logger.LoggerFactory;
@@ -50,8 +51,8 @@ namespace Lorsavo.MagicLens.MLC
     {
       if (Layer != null)
       {
-        if (Layer.Transition.TransitionState == ObjectFader.FadeState.HIDING ||
-            Layer.Transition.TransitionState == ObjectFader.FadeState.HIDDEN)
+        if (Layer.Transition.TransitionState != ObjectFader.FadeState.HIDING &&
+            Layer.Transition.TransitionState != ObjectFader.FadeState.HIDDEN)
         {
           Log.Info ("Slideshow is already open. Just going to page: " + page);
           Layer.SetPage (page);
