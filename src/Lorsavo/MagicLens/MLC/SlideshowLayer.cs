@@ -53,7 +53,7 @@ namespace Lorsavo.MagicLens.MLC
 			IoCContainer.Instance.BuildUp(this);
 
 			slideShowBehaviour.SnapScrollRect.PageChangedWithGestureEvent += HandleSnapScrollRect_PageChangedEvent;
-			slideShowBehaviour.ZoomGestureDispatcher.AddGestureReceiver(GestureDispatcher.GestureType.SingleTap, slideShowBehaviour.CameraZoomBehaviour);
+			slideShowBehaviour.ZoomGestureDispatcher.AddGestureReceiver((int)GestureDispatcher.GestureType.SingleTap, slideShowBehaviour.CameraZoomBehaviour);
 			SlideshowPageItemVideoBuilder.VideoMask = slideShowBehaviour.SpriteMaskVideo;
 
 			fullscreenFader = Fader.Create(unityProvider);

@@ -1,0 +1,108 @@
+using System;
+using Lorsavo.MagicLens.Core.Logger;
+using UnityEngine;
+using ILogger = Lorsavo.MagicLens.Core.Logger.ILogger;
+
+namespace Lorsavo.MagicLens.Core.Tracker
+{
+    /// <summary>
+    /// The app's tracker: runs the tracking device with the configured tracking data and reports its camera
+    /// projection and target poses while tracking is not paused.
+    /// </summary>
+    public class MetaTracker : ITracker
+    {
+        private static readonly ILogger Log = LoggerFactory.GetLoggerForClass();
+
+        public event EventHandler<TrackerProjectionMatrixArgs> ProjectionMatrixEvent;
+
+        public event EventHandler<TrackerTargetUpdateArgs> TargetUpdateEvent;
+
+        public MetaTracker()
+        {
+            Device = new TrackingDevice();
+            Device.TargetUpdateEvent += HandleDeviceTargetUpdate;
+            TrackerStatus = TrackerStatus.Paused;
+        }
+
+        public TrackingDevice Device { get; private set; }
+
+        public bool IsInitialized
+        {
+            get { return Device.TrackingConfigId != null; }
+        }
+
+        public TrackerStatus TrackerStatus { get; private set; }
+
+        public Matrix4x4? ProjectionMatrix { get; private set; }
+
+        public Texture CameraFrameTexture
+        {
+            get { return Device.CameraFrame; }
+        }
+
+        public Vector2 FrameScale
+        {
+            get { return Vector2.one; }
+        }
+
+        public Vector2 FrameOffset
+        {
+            get { return Vector2.zero; }
+        }
+
+        public void Initialize(string trackingConfigId)
+        {
+            Log.Info("Initialize tracker with tracking config: " + trackingConfigId);
+            Device.Open(trackingConfigId);
+
+            ProjectionMatrix = Device.ProjectionMatrix;
+            EventHandler<TrackerProjectionMatrixArgs> handler = ProjectionMatrixEvent;
+            if (handler != null)
+            {
+                handler(this, new TrackerProjectionMatrixArgs(ProjectionMatrix.Value));
+            }
+        }
+
+        public void StartTracking()
+        {
+            if (!IsInitialized)
+            {
+                Log.Warn("StartTracking: the tracker is not initialized");
+                return;
+            }
+
+            TrackerStatus = TrackerStatus.Tracking;
+        }
+
+        public void PauseTracking()
+        {
+            TrackerStatus = TrackerStatus.Paused;
+        }
+
+        public bool IsTargetFound(string targetId)
+        {
+            return TrackerStatus == TrackerStatus.Tracking && Device.IsTargetFound(targetId);
+        }
+
+        public bool TryGetTargetLostImage(out Texture2D targetLostImage)
+        {
+            // the tracking device brings no target lost image of its own
+            targetLostImage = null;
+            return false;
+        }
+
+        private void HandleDeviceTargetUpdate(object sender, TrackerTargetUpdateArgs e)
+        {
+            if (TrackerStatus != TrackerStatus.Tracking)
+            {
+                return;
+            }
+
+            EventHandler<TrackerTargetUpdateArgs> handler = TargetUpdateEvent;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+    }
+}

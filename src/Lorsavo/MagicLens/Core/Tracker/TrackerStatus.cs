@@ -1,0 +1,8 @@
+namespace Lorsavo.MagicLens.Core.Tracker
+{
+    public enum TrackerStatus
+    {
+        Paused,
+        Tracking
+    }
+}

@@ -1,0 +1,67 @@
+// Stand-in for the AR camera and tracking SDK behind MetaTracker: headless, its camera frame is a blank texture;
+// a target is found, moved or lost only when the host says so (FindTarget, LoseTarget).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Lorsavo.MagicLens.Core.Tracker
+{
+    public class TrackingDevice
+    {
+        private const int FrameWidth = 640;
+        private const int FrameHeight = 480;
+        private const float FieldOfView = 60f;
+
+        private readonly HashSet<string> foundTargets = new HashSet<string>();
+
+        /// <summary>
+        /// Raised with the camera pose in target space whenever the host finds or moves a target.
+        /// </summary>
+        public event EventHandler<TrackerTargetUpdateArgs> TargetUpdateEvent;
+
+        public string TrackingConfigId { get; private set; }
+
+        public Texture2D CameraFrame { get; private set; }
+
+        public Matrix4x4 ProjectionMatrix
+        {
+            get { return Matrix4x4.Perspective(FieldOfView, (float)FrameWidth / FrameHeight, 0.05f, 1000f); }
+        }
+
+        public void Open(string trackingConfigId)
+        {
+            TrackingConfigId = trackingConfigId;
+            if (CameraFrame == null)
+            {
+                CameraFrame = new Texture2D(FrameWidth, FrameHeight);
+            }
+        }
+
+        public bool IsTargetFound(string targetName)
+        {
+            return foundTargets.Contains(targetName);
+        }
+
+        /// <summary>
+        /// Host input: the target is in view, the camera at the given pose in target space.
+        /// </summary>
+        public void FindTarget(string targetName, Vector3 cameraPosition, Quaternion cameraRotation)
+        {
+            foundTargets.Add(targetName);
+
+            EventHandler<TrackerTargetUpdateArgs> handler = TargetUpdateEvent;
+            if (handler != null)
+            {
+                handler(this, new TrackerTargetUpdateArgs(targetName, true, cameraPosition, cameraRotation));
+            }
+        }
+
+        /// <summary>
+        /// Host input: the target is out of view.
+        /// </summary>
+        public void LoseTarget(string targetName)
+        {
+            foundTargets.Remove(targetName);
+        }
+    }
+}
