@@ -132,7 +132,7 @@ namespace Lorsavo.MagicLens.MLC
             return menuItem;
         }
 
-        public HierarchicalMenuItem AddMenuItem(UnityEngine.Events.UnityAction buttonAction)
+        public HierarchicalMenuItem AddMenuItem(UnityEngine.Events.UnityAction buttonAction = null)
         {
             var menuItem = this.menuItems.AddItem();
             this.menuItems.MaskTransform.SetSizeDeltaY(this.menuItems.MaskTransform.sizeDelta.y + 40f);

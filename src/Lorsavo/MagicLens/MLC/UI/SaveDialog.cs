@@ -1,0 +1,81 @@
+using System;
+using Lorsavo.MagicLens.Core.UnityUtils;
+using Lorsavo.MagicLens.MLC.Session;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Lorsavo.MagicLens.MLC.UI
+{
+    /// <summary>
+    /// Modal dialog of the UI layer asking whether the running session is to be saved. It answers its caller
+    /// with true (save) or false (cancel); the back button cancels it while it is open.
+    /// </summary>
+    public class SaveDialog : MonoBehaviourWithLogger
+    {
+        #region ActionCancel
+        private class ActionCancel : IExecutable
+        {
+            private readonly SaveDialog dialog;
+
+            public ActionCancel(SaveDialog dialog)
+            {
+                this.dialog = dialog;
+            }
+
+            public void Execute()
+            {
+                dialog.Close(false);
+            }
+        }
+        #endregion
+
+        [SerializeField] private Button saveButton;
+        [SerializeField] private Button cancelButton;
+        [SerializeField] private RawImage backgroundImage;
+
+        private Action<bool> done;
+        private HistoryStack historyStack;
+        private ActionCancel cancelAction;
+
+        public void Show(Action<bool> done, ISessionManager sessionManager, LayerStackManager layerStackManager, HistoryStack historyStack)
+        {
+            Log.Info("Show save dialog for session " + sessionManager.CurrentSession.Id);
+
+            this.done = done;
+            this.historyStack = historyStack;
+
+            cancelAction = new ActionCancel(this);
+            historyStack.Push(cancelAction);
+
+            gameObject.SetActive(true);
+        }
+
+        public void SetBackground(Texture background)
+        {
+            backgroundImage.texture = background;
+        }
+
+        private void Awake()
+        {
+            saveButton.onClick.AddListener(() => Close(true));
+            cancelButton.onClick.AddListener(() => Close(false));
+        }
+
+        private void Close(bool isSave)
+        {
+            gameObject.SetActive(false);
+
+            if (historyStack.Peek() == cancelAction)
+            {
+                historyStack.Pop();
+            }
+
+            Action<bool> callback = done;
+            done = null;
+            if (callback != null)
+            {
+                callback(isSave);
+            }
+        }
+    }
+}
