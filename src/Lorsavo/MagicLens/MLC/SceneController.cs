@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using Lorsavo.MagicLens.Core.Logger;
+using Lorsavo.MagicLens.Core.MLLayerStack;
+using UnityEngine;
+
+namespace Lorsavo.MagicLens.MLC
+{
+    /// <summary>
+    /// Shows and hides a scene: acquires its layer from the <see cref="LayerStackManager"/>, pushes it onto the layer
+    /// stack and shows the scene's view; when the layer has faded out it hides the view, cleans up the history and
+    /// releases the layer. Subclasses set up the layer's cameras for their kind of scene.
+    /// </summary>
+    public abstract class SceneController
+    {
+        private static readonly ILogger Log = LoggerFactory.GetLoggerForClass();
+
+        public event EventHandler<SceneEventArgs> SceneVisibleEvent;
+        public event EventHandler<SceneEventArgs> SceneHiddenEvent;
+
+        protected HistoryStack historyStack;
+        protected CameraController activeCameraController;
+        protected Matrix4x4 transitionMatrix;
+        protected bool pushToHistory;
+
+        private Scene scene;
+        private ActionHideLayer hideAction;
+        private bool popHistoryOnHide;
+        private readonly List<Model> models = new List<Model>();
+
+        protected SceneController(SceneManager sceneManager, LayerStackManager layerStackManager, HistoryStack historyStack)
+        {
+            this.SceneManager = sceneManager;
+            this.LayerStackManager = layerStackManager;
+            this.historyStack = historyStack;
+            this.transitionMatrix = Matrix4x4.identity;
+        }
+
+        public EntityState State { get; private set; }
+
+        public SceneLayer Layer { get; private set; }
+
+        /// <summary>
+        /// The camera controller that currently drives the scene's cameras.
+        /// </summary>
+        public CameraController CameraController
+        {
+            get { return activeCameraController; }
+        }
+
+        public View ActiveView
+        {
+            get { return SceneManager.GetActiveView(scene); }
+        }
+
+        protected SceneManager SceneManager { get; private set; }
+
+        protected LayerStackManager LayerStackManager { get; private set; }
+
+        public virtual void Initialize(Scene scene)
+        {
+            this.scene = scene;
+            this.hideAction = new ActionHideLayer(LayerStackManager);
+            State = EntityState.Initialized;
+        }
+
+        public void Show(bool pushToHistory = true)
+        {
+            if (!SceneManager.IsShowAllowed(scene))
+            {
+                Log.WarnFormat("Scene '{0}' is already shown.", scene.Id);
+                return;
+            }
+
+            this.pushToHistory = pushToHistory;
+            this.popHistoryOnHide = true;
+            this.transitionMatrix = Matrix4x4.identity;
+
+            if (pushToHistory)
+            {
+                historyStack.Push(hideAction);
+            }
+
+            Layer = AcquireSceneLayer();
+            Layer.FadeInEndEvent += HandleLayerFadeInEnd;
+            Layer.FadeOutStartEvent += HandleLayerFadeOutStart;
+            Layer.FadeOutEndEvent += HandleLayerFadeOutEnd;
+            Layer.ProjectionTransitionEvent += HandleProjectionTransition;
+            Layer.ZoomChangedEvent += HandleZoomChanged;
+            SceneManager.ViewChangedEvent += HandleViewChanged;
+
+            State = EntityState.FadingIn;
+            ShowScene();
+        }
+
+        public void Hide(bool popHistory = true)
+        {
+            if (Layer == null)
+            {
+                return;
+            }
+
+            this.popHistoryOnHide = popHistory;
+            Layer.Hide();
+        }
+
+        /// <summary>
+        /// Puts a shown model of this scene into the scene's layer.
+        /// </summary>
+        public void AddModel(Model model)
+        {
+            if (!models.Contains(model))
+            {
+                models.Add(model);
+            }
+
+            Transform modelTransform = model.UnityModel.Transform;
+            if (Layer == null || modelTransform == null)
+            {
+                return;
+            }
+
+            if (model.UnityModel.ModelType == ModelType.Toon)
+            {
+                Layer.AddToonObject(modelTransform);
+            }
+            else
+            {
+                Layer.AddVirtualObject(modelTransform, scene.Id, model.Id);
+            }
+        }
+
+        public IEnumerable<Model> GetModels()
+        {
+            return models;
+        }
+
+        public void AddActionPoint(ActionPoint actionPoint)
+        {
+            Layer.AddActionPoint(actionPoint);
+        }
+
+        public void ShowActionPoint(ActionPoint actionPoint, bool show, bool immediate)
+        {
+            Layer.ShowActionPoint(actionPoint, show, immediate);
+        }
+
+        protected abstract SceneLayer AcquireSceneLayer();
+
+        protected abstract void ReleaseSceneLayer();
+
+        /// <summary>
+        /// Applies the transition, zoom and camera projection to the layer's cameras.
+        /// </summary>
+        protected abstract void UpdateProjectionMatrix();
+
+        protected virtual void ShowScene()
+        {
+            SceneManager.ShowScene(scene);
+            Layer.Show(scene);
+        }
+
+        protected virtual void HideScene()
+        {
+            SceneManager.ViewChangedEvent -= HandleViewChanged;
+
+            View activeView = ActiveView;
+            if (activeView != null)
+            {
+                activeView.Hide();
+            }
+
+            SceneManager.HideScene(scene);
+            models.Clear();
+
+            if (popHistoryOnHide)
+            {
+                historyStack.RemoveHistoryAfter(hideAction);
+                if (historyStack.Peek() == hideAction)
+                {
+                    historyStack.Pop();
+                }
+            }
+        }
+
+        private void HandleLayerFadeInEnd(object sender, MLLayerStack.LayerStackArgs e)
+        {
+            State = EntityState.Visible;
+            OnSceneEvent(SceneVisibleEvent);
+        }
+
+        private void HandleLayerFadeOutStart(object sender, MLLayerStack.LayerStackArgs e)
+        {
+            State = EntityState.FadingOut;
+        }
+
+        private void HandleLayerFadeOutEnd(object sender, MLLayerStack.LayerStackArgs e)
+        {
+            Layer.FadeInEndEvent -= HandleLayerFadeInEnd;
+            Layer.FadeOutStartEvent -= HandleLayerFadeOutStart;
+            Layer.FadeOutEndEvent -= HandleLayerFadeOutEnd;
+            Layer.ProjectionTransitionEvent -= HandleProjectionTransition;
+            Layer.ZoomChangedEvent -= HandleZoomChanged;
+
+            HideScene();
+
+            ReleaseSceneLayer();
+            Layer = null;
+
+            State = EntityState.Hidden;
+            OnSceneEvent(SceneHiddenEvent);
+        }
+
+        private void HandleViewChanged(object sender, ViewChangedEventArgs e)
+        {
+            if (e.Scene == scene)
+            {
+                Layer.SetView(e.ActiveView, e.PreviousView);
+            }
+        }
+
+        private void HandleProjectionTransition(object sender, ProjectionTransitionEventArgs e)
+        {
+            transitionMatrix = e.TRSMatrix;
+            UpdateProjectionMatrix();
+        }
+
+        private void HandleZoomChanged(object sender, ZoomChangedEventArgs e)
+        {
+            activeCameraController.ZoomMatrix = e.TRSMatrix;
+            UpdateProjectionMatrix();
+        }
+
+        private void OnSceneEvent(EventHandler<SceneEventArgs> handler)
+        {
+            if (handler != null)
+            {
+                handler(this, new SceneEventArgs(scene));
+            }
+        }
+    }
+}
