@@ -1,0 +1,342 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using Lorsavo.MagicLens.MLC;
+using UnityEngine;
+
+namespace MagicLens.Host
+{
+    /// <summary>
+    /// The start: does Unity's part for the MagicLens scene. It sets the data paths and the screen, loads the scene,
+    /// runs the player loop and turns typed lines into touches, keys and screen dumps. The app's own output (its log,
+    /// what the engine stand-in prints) goes to stderr or a log file; the replies to typed lines go to stdout.
+    /// </summary>
+    public static class Program
+    {
+        private const int GestureFrames = 10;
+        private const float StartUpSeconds = 10f;
+
+        private const string Usage =
+@"usage: dotnet run --project host -- [options]
+  --content <dir>       content folder (Application.streamingAssetsPath; default: the shipped StreamingAssets)
+  --data <dir>          persistent data folder (Application.persistentDataPath; default: a temp folder)
+  --config <id>         MLC config resource id (default mlc_config.xml)
+  --login               use the login service (MagicLensSetup.useLoginService)
+  --azure-login         log in through Azure (useAzureLogin)
+  --auto-login <user> <password>   log in automatically with these credentials (autoLogin)
+  --screen <w>x<h>      screen size in pixels (default 2048x1536)
+  --dpi <dpi>           screen dots per inch (default 264)
+  --fps <n>             frames per second of the player loop; 0 runs frames as fast as possible (default 60)
+  --log <file>          write the app's log to this file instead of stderr";
+
+        private const string Help =
+@"commands:
+  tap <path>              tap the object (path as 'screen' prints it, or from a scene root; name#2 = 2nd of that name)
+  doubletap <path>        two taps
+  drag <path> <dx> <dy>   drag from the object by dx, dy pixels
+  pinch <path> <factor>   pinch on the object (factor < 1 closes the fingers, > 1 opens them)
+  key <KeyCode>           press and release a key (e.g. Escape)
+  wait <seconds>          run frames for that long
+  screen                  print what the screen shows (layer stack top first)
+  quit                    end the host";
+
+        private static TextWriter output;
+
+        public static int Main(string[] args)
+        {
+            output = Console.Out;
+            MagicLensScene.Options options = new MagicLensScene.Options();
+            int fps = 60;
+            int width = 2048, height = 1536;
+            float dpi = 264f;
+            string content = null, data = null, log = null;
+            try
+            {
+                for (int i = 0; i < args.Length; i++)
+                {
+                    switch (args[i])
+                    {
+                        case "--content": content = Path.GetFullPath(args[++i]); break;
+                        case "--data": data = Path.GetFullPath(args[++i]); break;
+                        case "--config": options.ConfigResourceId = args[++i]; break;
+                        case "--login": options.UseLoginService = true; break;
+                        case "--azure-login": options.UseAzureLogin = true; break;
+                        case "--auto-login":
+                            options.AutoLogin = true;
+                            options.AutoLoginUser = args[++i];
+                            options.AutoLoginPassword = args[++i];
+                            break;
+                        case "--screen":
+                            string[] size = args[++i].Split('x');
+                            width = int.Parse(size[0], CultureInfo.InvariantCulture);
+                            height = int.Parse(size[1], CultureInfo.InvariantCulture);
+                            break;
+                        case "--dpi": dpi = float.Parse(args[++i], CultureInfo.InvariantCulture); break;
+                        case "--fps": fps = int.Parse(args[++i], CultureInfo.InvariantCulture); break;
+                        case "--log": log = args[++i]; break;
+                        default: throw new ArgumentException(args[i]);
+                    }
+                }
+            }
+            catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException)
+            {
+                Console.Error.WriteLine(Usage);
+                return 2;
+            }
+
+            Console.SetOut(log != null ? new StreamWriter(log) { AutoFlush = true } : Console.Error);
+            EngineHost.SetDataPaths(content, data, null);
+            EngineHost.SetScreen(width, height, dpi);
+            EngineHost.SceneLoadRequested += name =>
+            {
+                if (name == MagicLensScene.Name)
+                {
+                    MagicLensScene.Load(options);
+                }
+                else
+                {
+                    Reply("scene '" + name + "' is not part of this host");
+                }
+            };
+            MagicLensScene.Load(options);
+            RunStartUp();
+            Reply("ready (type 'help' for commands)");
+
+            BlockingCollection<string> lines = new BlockingCollection<string>();
+            Thread reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                {
+                    lines.Add(line);
+                }
+                lines.CompleteAdding();
+            });
+            reader.IsBackground = true;
+            reader.Start();
+
+            TimeSpan frameTime = TimeSpan.FromSeconds(fps > 0 ? 1.0 / fps : 0);
+            DateTime next = DateTime.UtcNow;
+            while (!EngineHost.QuitRequested)
+            {
+                string line;
+                while (lines.TryTake(out line))
+                {
+                    if (!Run(line.Trim()) || EngineHost.QuitRequested)
+                    {
+                        return 0;
+                    }
+                }
+                if (lines.IsCompleted)
+                {
+                    return 0;
+                }
+                EngineHost.Step();
+                next += frameTime;
+                TimeSpan wait = next - DateTime.UtcNow;
+                if (wait > TimeSpan.Zero)
+                {
+                    lines.TryTake(out line, wait);
+                    if (line != null && (!Run(line.Trim()) || EngineHost.QuitRequested))
+                    {
+                        return 0;
+                    }
+                }
+                else
+                {
+                    next = DateTime.UtcNow;
+                }
+            }
+            Reply("the app quit");
+            return 0;
+        }
+
+        /// <summary>Runs frames until the start-up has shown its first layer (the main menu) and its transition
+        /// has ended, or until the start-up waits for something else (login, no content) for some seconds.</summary>
+        private static void RunStartUp()
+        {
+            bool shown = false;
+            LayerStackManager manager = UnityEngine.Object.FindObjectOfType<LayerStackManager>();
+            EventHandler<Lorsavo.MagicLens.Core.MLLayerStack.MLLayerStack.LayerStackArgs> handler = (sender, e) => shown = true;
+            manager.LayerStack.LayerFadeInEndEvent += handler;
+            EngineHost.RunUntil(() => shown || EngineHost.QuitRequested, Mathf.CeilToInt(StartUpSeconds / EngineHost.FrameDuration));
+            manager.LayerStack.LayerFadeInEndEvent -= handler;
+        }
+
+        /// <summary>Runs one typed line; false ends the host.</summary>
+        private static bool Run(string line)
+        {
+            string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return true;
+            }
+            try
+            {
+                switch (words[0])
+                {
+                    case "tap":
+                        return Gesture(words, 2, path => EngineHost.Tap(path));
+                    case "doubletap":
+                        return Gesture(words, 2, path => EngineHost.DoubleTap(path));
+                    case "drag":
+                        return Gesture(words, 4, path => EngineHost.Drag(path, new Vector2(Number(words[2]), Number(words[3])), GestureFrames));
+                    case "pinch":
+                        return Gesture(words, 3, path => EngineHost.Pinch(path, Number(words[2]), GestureFrames));
+                    case "key":
+                        EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
+                        EngineHost.RunFrames(2);
+                        Reply("ok");
+                        return true;
+                    case "wait":
+                        EngineHost.RunFor(Number(words[1]));
+                        Reply("ok");
+                        return true;
+                    case "screen":
+                        output.Write(EngineHost.DumpScreen());
+                        Reply(".");
+                        return true;
+                    case "quit":
+                        return false;
+                }
+            }
+            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException)
+            {
+                Reply("bad arguments: " + line);
+                return true;
+            }
+            Reply(Help);
+            return true;
+        }
+
+        private static float Number(string text)
+        {
+            return float.Parse(text, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A gesture on the object the path names; its path segments may pick the n-th of several
+        /// siblings of the same name ("Button#2"), which the gesture then gets under a name of its own.</summary>
+        private static bool Gesture(string[] words, int count, Func<string, bool> gesture)
+        {
+            if (words.Length != count)
+            {
+                throw new ArgumentException();
+            }
+            GameObject target = Resolve(words[1]);
+            if (target == null)
+            {
+                Reply("no active object at " + words[1]);
+                return true;
+            }
+            // Objects of the path that share their name with an active sibling get a name of their own meanwhile.
+            List<KeyValuePair<GameObject, string>> renamed = new List<KeyValuePair<GameObject, string>>();
+            for (Transform t = target.transform; t != null; t = t.parent)
+            {
+                if (Siblings(t).FindAll(s => s.name == t.name && s.gameObject.activeInHierarchy).Count > 1)
+                {
+                    renamed.Add(new KeyValuePair<GameObject, string>(t.gameObject, t.name));
+                    t.name = t.name + "#" + t.GetInstanceID();
+                }
+            }
+            try
+            {
+                gesture(PathOf(target.transform));
+            }
+            finally
+            {
+                foreach (KeyValuePair<GameObject, string> entry in renamed)
+                {
+                    if (entry.Key)
+                    {
+                        entry.Key.name = entry.Value;
+                    }
+                }
+            }
+            Reply("ok");
+            return true;
+        }
+
+        /// <summary>The active object at a path from a scene root, or from a root canvas as 'screen' prints it.</summary>
+        private static GameObject Resolve(string path)
+        {
+            string[] parts = path.Trim('/').Split('/');
+            List<Transform> starts = new List<Transform>();
+            foreach (GameObject root in EngineHost.RootObjects)
+            {
+                if (root.activeInHierarchy)
+                {
+                    starts.Add(root.transform);
+                    foreach (Canvas canvas in root.GetComponentsInChildren<Canvas>())
+                    {
+                        if (canvas.isRootCanvas && canvas.gameObject != root)
+                        {
+                            starts.Add(canvas.transform);
+                        }
+                    }
+                }
+            }
+            List<Transform> matches = Pick(starts, parts[0]);
+            for (int i = 1; i < parts.Length && matches.Count > 0; i++)
+            {
+                List<Transform> children = new List<Transform>();
+                foreach (Transform child in matches[0])
+                {
+                    children.Add(child);
+                }
+                matches = Pick(children, parts[i]);
+            }
+            return matches.Count > 0 && matches[0].gameObject.activeInHierarchy ? matches[0].gameObject : null;
+        }
+
+        /// <summary>The active transforms named as the segment says ("name", or "name#n" for the n-th of them).</summary>
+        private static List<Transform> Pick(List<Transform> candidates, string segment)
+        {
+            int index = 1;
+            int hash = segment.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(segment.Substring(hash + 1), out index))
+            {
+                segment = segment.Substring(0, hash);
+            }
+            else
+            {
+                index = 1;
+            }
+            List<Transform> named = candidates.FindAll(t => t.name == segment && t.gameObject.activeInHierarchy);
+            return index >= 1 && index <= named.Count ? named.GetRange(index - 1, 1) : new List<Transform>();
+        }
+
+        private static List<Transform> Siblings(Transform transform)
+        {
+            List<Transform> siblings = new List<Transform>();
+            if (transform.parent == null)
+            {
+                foreach (GameObject root in EngineHost.RootObjects)
+                {
+                    siblings.Add(root.transform);
+                }
+            }
+            else
+            {
+                foreach (Transform child in transform.parent)
+                {
+                    siblings.Add(child);
+                }
+            }
+            return siblings;
+        }
+
+        private static string PathOf(Transform transform)
+        {
+            return transform.parent == null ? transform.name : PathOf(transform.parent) + "/" + transform.name;
+        }
+
+        private static void Reply(string text)
+        {
+            output.WriteLine(text);
+            output.Flush();
+        }
+    }
+}
