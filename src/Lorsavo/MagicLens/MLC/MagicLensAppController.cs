@@ -214,6 +214,7 @@ namespace Lorsavo.MagicLens.MLC
         {
             if (State < EntityState.Loaded && isLogoLoaded && AllModelsLoaded())
             {
+                State = EntityState.Loaded;
                 OnMagicLensAppLoaded();
             }
         }
