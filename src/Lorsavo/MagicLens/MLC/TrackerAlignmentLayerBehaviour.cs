@@ -3,14 +3,10 @@ using Lorsavo.MagicLens.Core.Logger;
 using Lorsavo.MagicLens.Experience.Settings;
 using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.Experience.MLInteraction;
-using Lorsavo.MagicLens.Experience.Log;
 using Lorsavo.MagicLens.Core.Tracker;
-using Lorsavo.MagicLens.Experience.Tracker;
 using UnityEngine.EventSystems;
 using System;
-using Lorsavo.MagicLens.Core.MLInteractions.InteractionDetector.InputHandler;
 using System.Collections.Generic;
-using Lorsavo.MagicLens.Core.MLInteractions.InteractionDetector;
 
 namespace Lorsavo.MagicLens.MLC
 {
@@ -119,7 +115,7 @@ namespace Lorsavo.MagicLens.MLC
             }
             else
             {
-                TrackerUtils.ConvertToCameraPose(trackerUpdateArgs.Position, trackerUpdateArgs.Rotation, ref updatedCameraPosition, ref updatedCameraRotation);
+                TrackerUtils.ConvertToCameraPose(trackerUpdateArgs.Position, trackerUpdateArgs.Rotation, out updatedCameraPosition, out updatedCameraRotation);
             }
             
             Cameras[0].transform.position = updatedCameraPosition;
