@@ -96,6 +96,12 @@ namespace Lorsavo.MagicLens.Experience.ObjectFader
             progress = Mathf.Clamp01(value);
         }
 
+        /// <summary>A fade in over one second.</summary>
+        public void FadeIn()
+        {
+            FadeIn(1f);
+        }
+
         public void FadeIn(float duration)
         {
             FadeIn(duration, null);
@@ -104,6 +110,12 @@ namespace Lorsavo.MagicLens.Experience.ObjectFader
         public void FadeIn(float duration, Action onDone)
         {
             Run(true, duration, onDone);
+        }
+
+        /// <summary>A fade out over one second.</summary>
+        public void FadeOut()
+        {
+            FadeOut(1f);
         }
 
         public void FadeOut(float duration)
