@@ -1,15 +1,18 @@
+using Lorsavo.MagicLens.Experience.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace Lorsavo.MagicLens.MLC
 {
     /// <summary>
-    /// Builds a slideshow text item: a centred UI text.
+    /// Builds a slideshow text item: a centred UI text showing the item's value as a text id in the current
+    /// language (the value itself where the text tables do not have it).
     /// </summary>
     public class SlideshowPageItemTextBuilder : ISlideshowPageItemBuilder
     {
         private readonly SlideshowPageItemText item;
         private Text text;
+        private TextLocalization textLocalization;
 
         public SlideshowPageItemTextBuilder(SlideshowPageItemText item)
         {
@@ -22,6 +25,7 @@ namespace Lorsavo.MagicLens.MLC
             itemObject.transform.SetParent(parent, false);
             text = itemObject.AddComponent<Text>();
             text.alignment = TextAnchor.MiddleCenter;
+            textLocalization = itemObject.AddComponent<TextLocalization>();
             UpdateItem();
         }
 
@@ -35,6 +39,7 @@ namespace Lorsavo.MagicLens.MLC
             if (text != null)
             {
                 text.text = item.Value;
+                textLocalization.SetTextId(item.Value);
             }
         }
 
@@ -45,6 +50,7 @@ namespace Lorsavo.MagicLens.MLC
                 Object.Destroy(text.gameObject);
             }
             text = null;
+            textLocalization = null;
         }
     }
 }
