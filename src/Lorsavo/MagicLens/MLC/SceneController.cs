@@ -7,9 +7,10 @@ using UnityEngine;
 namespace Lorsavo.MagicLens.MLC
 {
     /// <summary>
-    /// Shows and hides a scene: acquires its layer from the <see cref="LayerStackManager"/>, pushes it onto the layer
-    /// stack and shows the scene's view; when the layer has faded out it hides the view, cleans up the history and
-    /// releases the layer. Subclasses set up the layer's cameras for their kind of scene.
+    /// Shows and hides a scene: acquires its layer from the <see cref="LayerStackManager"/>, loads the scene's
+    /// <see cref="ModelLoadLevel.SceneShow"/> models, pushes the layer onto the layer stack and shows the scene's view;
+    /// when the layer has faded out it hides the view, releases those models, cleans up the history and releases the
+    /// layer. Subclasses set up the layer's cameras for their kind of scene.
     /// </summary>
     public abstract class SceneController
     {
@@ -25,8 +26,10 @@ namespace Lorsavo.MagicLens.MLC
 
         private Scene scene;
         private ActionHideLayer hideAction;
+        private IExecutable historyBase;
         private bool popHistoryOnHide;
         private readonly List<Model> models = new List<Model>();
+        private readonly ModelCollector sceneShowModels = new ModelCollector();
 
         protected SceneController(SceneManager sceneManager, LayerStackManager layerStackManager, HistoryStack historyStack)
         {
@@ -76,9 +79,19 @@ namespace Lorsavo.MagicLens.MLC
             this.popHistoryOnHide = true;
             this.transitionMatrix = Matrix4x4.identity;
 
-            if (pushToHistory)
+            // The history's back entry hides the scene, unless it is on top already or the scene replaces another
+            // one whose way back (an ActionShowView or ActionShowScene of that scene) is on top.
+            historyBase = historyStack.Peek();
+            if (pushToHistory && historyBase != hideAction && !IsWayBackToOtherScene(historyBase))
             {
                 historyStack.Push(hideAction);
+                historyBase = hideAction;
+            }
+
+            sceneShowModels.CollectModels(scene, ModelLoadLevel.SceneShow);
+            foreach (UnityModel unityModel in sceneShowModels.UnityModels)
+            {
+                unityModel.Load();
             }
 
             Layer = AcquireSceneLayer();
@@ -173,14 +186,27 @@ namespace Lorsavo.MagicLens.MLC
             SceneManager.HideScene(scene);
             models.Clear();
 
-            if (popHistoryOnHide)
+            foreach (UnityModel unityModel in sceneShowModels.UnityModels)
             {
-                historyStack.RemoveHistoryAfter(hideAction);
-                if (historyStack.Peek() == hideAction)
+                unityModel.Release();
+            }
+
+            if (popHistoryOnHide && historyBase != null)
+            {
+                historyStack.RemoveHistoryAfter(historyBase);
+                if (historyStack.Peek() == historyBase && (historyBase == hideAction || IsWayBackToOtherScene(historyBase)))
                 {
                     historyStack.Pop();
                 }
             }
+        }
+
+        private bool IsWayBackToOtherScene(IExecutable historyItem)
+        {
+            ActionShowView showView = historyItem as ActionShowView;
+            ActionShowScene showScene = historyItem as ActionShowScene;
+            string sceneId = showView != null ? showView.SceneId : showScene != null ? showScene.Scene.Id : null;
+            return sceneId != null && sceneId != scene.Id;
         }
 
         private void HandleLayerFadeInEnd(object sender, MLLayerStack.LayerStackArgs e)
