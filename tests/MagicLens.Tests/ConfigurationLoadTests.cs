@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using Lorsavo.MagicLens.Core.Async;
 using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.Core.Localization;
 using Lorsavo.MagicLens.Core.Repository;
 using Lorsavo.MagicLens.Core.Tracker;
+using Lorsavo.MagicLens.Core.UI.VideoPlayer;
 using Lorsavo.MagicLens.Core.UnityUtils;
 using Lorsavo.MagicLens.MLC;
 using Lorsavo.MagicLens.MLC.DataFormat;
@@ -125,6 +127,13 @@ namespace MagicLens.Tests
             container.Register<SlideshowManager>().AsSingleton();
             container.Register<ISessionSerialization, JsonSessionSerialization>();
             container.Register<ISessionManager, SessionManager>().AsSingleton();
+            container.Register<IVideoPlayerFactory, VideoPlayerFactory>().AsSingleton();
+            ResourceManager resourceManager = new ResourceManager();
+            resourceManager.RegisterResourceLoader(new ResourceLoader<Sprite>(new DestroyImmediateCache<IPromise<Sprite>>((id, sprite) => { }), id => localizer.GetRepository().LoadSprite(id, true, false)));
+            resourceManager.RegisterResourceLoader(new ResourceLoader<Video>(new DestroyImmediateCache<IPromise<Video>>((id, video) => { }), id => localizer.GetRepository().LoadVideo(id, true, false)));
+            container.Register<IResourceManager>(resourceManager);
+            container.Register<ISlideshowPageItemLoaderFactory, DefaultSlideshowPageItemLoaderFactory>().AsSingleton();
+            container.Register<ISlideshowBuilderFactory, DefaultSlideshowBuilderFactory>().AsSingleton();
             container.Register<IModelFactory, DefaultModelFactory>().AsSingleton();
             container.Register<IControllerFactory, DefaultControllerFactory>().AsSingleton();
 

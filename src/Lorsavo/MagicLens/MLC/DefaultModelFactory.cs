@@ -14,11 +14,16 @@ namespace Lorsavo.MagicLens.MLC
 
         private ISessionManager sessionManager;
         private ITracker tracker;
+        private ISlideshowBuilderFactory slideshowBuilderFactory;
+        private ISlideshowPageItemLoaderFactory slideshowPageItemLoaderFactory;
 
-        public DefaultModelFactory(ISessionManager sessionManager, ITracker tracker)
+        public DefaultModelFactory(ISessionManager sessionManager, ITracker tracker,
+            ISlideshowBuilderFactory slideshowBuilderFactory, ISlideshowPageItemLoaderFactory slideshowPageItemLoaderFactory)
         {
             this.sessionManager = sessionManager;
             this.tracker = tracker;
+            this.slideshowBuilderFactory = slideshowBuilderFactory;
+            this.slideshowPageItemLoaderFactory = slideshowPageItemLoaderFactory;
         }
 
         public ViewMenu CreateMenu(string id)
@@ -84,7 +89,9 @@ namespace Lorsavo.MagicLens.MLC
 
         public SlideshowPage CreateSlideshowPage(string id, Slideshow slideshow)
         {
-            return new SlideshowPage(id);
+            SlideshowPage page = new SlideshowPage(id);
+            page.Builder = slideshowBuilderFactory.CreatePageBuilder(page);
+            return page;
         }
 
         public SlideshowPageRow CreateSlideshowPageRow(SlideshowPage page)
@@ -99,12 +106,16 @@ namespace Lorsavo.MagicLens.MLC
 
         public SlideshowPageItemImage CreateSlideshowPageItemImage(SlideshowPageRow row)
         {
-            return new SlideshowPageItemImage();
+            SlideshowPageItemImage image = new SlideshowPageItemImage();
+            image.Loader = slideshowPageItemLoaderFactory.CreateImageLoader(image);
+            return image;
         }
 
         public SlideshowPageItemVideo CreateSlideshowPageItemVideo(SlideshowPageRow row)
         {
-            return new SlideshowPageItemVideo();
+            SlideshowPageItemVideo video = new SlideshowPageItemVideo();
+            video.Loader = slideshowPageItemLoaderFactory.CreateVideoLoader(video);
+            return video;
         }
 
         public Target CreateTarget(string id, ARScene scene)
