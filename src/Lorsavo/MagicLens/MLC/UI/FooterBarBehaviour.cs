@@ -517,7 +517,7 @@ namespace Lorsavo.MagicLens.MLC.UI
             bookmark.BookmarkIndex = index;
             bookmark.RectTransform = bookmarkObject.GetComponent<RectTransform>();
             bookmark.Image = bookmarkObject.GetComponent<Image>();
-            bookmark.Label = bookmarkObject.GetComponentInChildren<Text>();
+            bookmark.Label = bookmarkObject.GetComponentInChildren<Text>(true);
             bookmark.Label.text = string.Format("{0}", index + 1);
 
             var button = bookmarkObject.GetComponent<Button>();
