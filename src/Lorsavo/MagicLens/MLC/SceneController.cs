@@ -9,8 +9,8 @@ namespace Lorsavo.MagicLens.MLC
     /// <summary>
     /// Shows and hides a scene: acquires its layer from the <see cref="LayerStackManager"/>, loads the scene's
     /// <see cref="ModelLoadLevel.SceneShow"/> models, pushes the layer onto the layer stack and shows the scene's view;
-    /// when the layer has faded out it hides the view, releases those models, cleans up the history and releases the
-    /// layer. Subclasses set up the layer's cameras for their kind of scene.
+    /// when the layer has faded out it hides the view, releases those models (once hidden), cleans up the history and
+    /// releases the layer. Subclasses set up the layer's cameras for their kind of scene.
     /// </summary>
     public abstract class SceneController
     {
@@ -186,9 +186,17 @@ namespace Lorsavo.MagicLens.MLC
             SceneManager.HideScene(scene);
             models.Clear();
 
+            // A model still fading out (its view's hide) is released when hidden, as ModelController does.
             foreach (UnityModel unityModel in sceneShowModels.UnityModels)
             {
-                unityModel.Release();
+                if (unityModel.State == EntityState.FadingOut)
+                {
+                    unityModel.ModelHiddenEvent += HandleSceneShowModelHidden;
+                }
+                else
+                {
+                    unityModel.Release();
+                }
             }
 
             if (popHistoryOnHide && historyBase != null)
@@ -235,6 +243,12 @@ namespace Lorsavo.MagicLens.MLC
 
             State = EntityState.Hidden;
             OnSceneEvent(SceneHiddenEvent);
+        }
+
+        private void HandleSceneShowModelHidden(object sender, UnityModelEventArgs e)
+        {
+            e.UnityModel.ModelHiddenEvent -= HandleSceneShowModelHidden;
+            e.UnityModel.Release();
         }
 
         private void HandleViewChanged(object sender, ViewChangedEventArgs e)
