@@ -179,13 +179,13 @@ namespace MagicLens.Host
                 switch (words[0])
                 {
                     case "tap":
-                        return Gesture(words, 2, path => EngineHost.Tap(path));
+                        return Gesture(words, 2, target => EngineHost.Tap(target));
                     case "doubletap":
-                        return Gesture(words, 2, path => EngineHost.DoubleTap(path));
+                        return Gesture(words, 2, target => EngineHost.DoubleTap(target));
                     case "drag":
-                        return Gesture(words, 4, path => EngineHost.Drag(path, new Vector2(Number(words[2]), Number(words[3])), GestureFrames));
+                        return Gesture(words, 4, target => EngineHost.Drag(target, new Vector2(Number(words[2]), Number(words[3])), GestureFrames));
                     case "pinch":
-                        return Gesture(words, 3, path => EngineHost.Pinch(path, Number(words[2]), GestureFrames));
+                        return Gesture(words, 3, target => EngineHost.Pinch(target, Number(words[2]), GestureFrames));
                     case "key":
                         EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
                         EngineHost.RunFrames(2);
@@ -218,8 +218,8 @@ namespace MagicLens.Host
         }
 
         /// <summary>A gesture on the object the path names; its path segments may pick the n-th of several
-        /// siblings of the same name ("Button#2"), which the gesture then gets under a name of its own.</summary>
-        private static bool Gesture(string[] words, int count, Func<string, bool> gesture)
+        /// siblings of the same name ("Button#2").</summary>
+        private static bool Gesture(string[] words, int count, Func<GameObject, bool> gesture)
         {
             if (words.Length != count)
             {
@@ -231,30 +231,7 @@ namespace MagicLens.Host
                 Reply("no active object at " + words[1]);
                 return true;
             }
-            // Objects of the path that share their name with an active sibling get a name of their own meanwhile.
-            List<KeyValuePair<GameObject, string>> renamed = new List<KeyValuePair<GameObject, string>>();
-            for (Transform t = target.transform; t != null; t = t.parent)
-            {
-                if (Siblings(t).FindAll(s => s.name == t.name && s.gameObject.activeInHierarchy).Count > 1)
-                {
-                    renamed.Add(new KeyValuePair<GameObject, string>(t.gameObject, t.name));
-                    t.name = t.name + "#" + t.GetInstanceID();
-                }
-            }
-            try
-            {
-                gesture(PathOf(target.transform));
-            }
-            finally
-            {
-                foreach (KeyValuePair<GameObject, string> entry in renamed)
-                {
-                    if (entry.Key)
-                    {
-                        entry.Key.name = entry.Value;
-                    }
-                }
-            }
+            gesture(target);
             Reply("ok");
             return true;
         }
@@ -306,31 +283,6 @@ namespace MagicLens.Host
             }
             List<Transform> named = candidates.FindAll(t => t.name == segment && t.gameObject.activeInHierarchy);
             return index >= 1 && index <= named.Count ? named.GetRange(index - 1, 1) : new List<Transform>();
-        }
-
-        private static List<Transform> Siblings(Transform transform)
-        {
-            List<Transform> siblings = new List<Transform>();
-            if (transform.parent == null)
-            {
-                foreach (GameObject root in EngineHost.RootObjects)
-                {
-                    siblings.Add(root.transform);
-                }
-            }
-            else
-            {
-                foreach (Transform child in transform.parent)
-                {
-                    siblings.Add(child);
-                }
-            }
-            return siblings;
-        }
-
-        private static string PathOf(Transform transform)
-        {
-            return transform.parent == null ? transform.name : PathOf(transform.parent) + "/" + transform.name;
         }
 
         private static void Reply(string text)

@@ -25,24 +25,38 @@ namespace UnityEngine
         /// <summary>One finger down in one frame and up in the next, on the object.</summary>
         public static bool Tap(string path)
         {
-            return Tap(path, 1);
+            return Tap(FindTarget(path));
+        }
+
+        public static bool Tap(GameObject target)
+        {
+            return Tap(target, 1);
         }
 
         /// <summary>Two taps with a frame between them; the second has tapCount 2.</summary>
         public static bool DoubleTap(string path)
         {
-            if (!Tap(path, 1))
+            return DoubleTap(FindTarget(path));
+        }
+
+        public static bool DoubleTap(GameObject target)
+        {
+            if (!Tap(target, 1))
             {
                 return false;
             }
             Step();
-            return Tap(path, 2);
+            return Tap(target, 2);
         }
 
         /// <summary>One finger down on the object, moved by screenDelta in equal steps over the frames, then up.</summary>
         public static bool Drag(string path, Vector2 screenDelta, int frames)
         {
-            GameObject target = FindTarget(path);
+            return Drag(FindTarget(path), screenDelta, frames);
+        }
+
+        public static bool Drag(GameObject target, Vector2 screenDelta, int frames)
+        {
             if (target == null)
             {
                 return false;
@@ -56,7 +70,11 @@ namespace UnityEngine
         /// together (below 1) in equal steps over the frames until their distance is factor times the start one.</summary>
         public static bool Pinch(string path, float factor, int frames)
         {
-            GameObject target = FindTarget(path);
+            return Pinch(FindTarget(path), factor, frames);
+        }
+
+        public static bool Pinch(GameObject target, float factor, int frames)
+        {
             if (target == null)
             {
                 return false;
@@ -153,9 +171,8 @@ namespace UnityEngine
             return points;
         }
 
-        private static bool Tap(string path, int tapCount)
+        private static bool Tap(GameObject target, int tapCount)
         {
-            GameObject target = FindTarget(path);
             if (target == null)
             {
                 return false;
