@@ -43,7 +43,7 @@ namespace MagicLens.Host
   screen                  print what the screen shows (layer stack top first)
   quit                    end the host";
 
-        private static TextWriter output;
+        internal static TextWriter output;
 
         public static int Main(string[] args)
         {
@@ -156,7 +156,7 @@ namespace MagicLens.Host
 
         /// <summary>Runs frames until the start-up has shown its first layer (the main menu) and its transition
         /// has ended, or until the start-up waits for something else (login, no content) for some seconds.</summary>
-        private static void RunStartUp()
+        internal static void RunStartUp()
         {
             bool shown = false;
             LayerStackManager manager = UnityEngine.Object.FindObjectOfType<LayerStackManager>();
@@ -167,7 +167,7 @@ namespace MagicLens.Host
         }
 
         /// <summary>Runs one typed line; false ends the host.</summary>
-        private static bool Run(string line)
+        internal static bool Run(string line)
         {
             string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0)
