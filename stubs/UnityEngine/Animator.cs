@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.Animator): headless; no controller runs, the parameters set are kept
-// (a trigger stays set until ResetTrigger).
+// (a trigger stays set until ResetTrigger). What the controller's states show is given by the scene: an object bound
+// to a bool parameter is active while the parameter is true, as a state's clip keying its active flag would make it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,7 +9,31 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 
-        public void SetBool(string name, bool value) { parameters[name] = value; }
+        [SerializeField]
+        private List<string> shownParameters = new List<string>();
+
+        [SerializeField]
+        private List<GameObject> shownObjects = new List<GameObject>();
+
+        /// <summary>For the host scene (no Unity counterpart): the object is active while the bool parameter is true.</summary>
+        public void ShowWhile(string parameter, GameObject shown)
+        {
+            shownParameters.Add(parameter);
+            shownObjects.Add(shown);
+        }
+
+        public void SetBool(string name, bool value)
+        {
+            parameters[name] = value;
+            for (int i = 0; i < shownParameters.Count; i++)
+            {
+                if (shownParameters[i] == name)
+                {
+                    shownObjects[i].SetActive(value);
+                }
+            }
+        }
+
         public bool GetBool(string name) { return Get(name, false); }
 
         public void SetFloat(string name, float value) { parameters[name] = value; }

@@ -50,7 +50,7 @@ namespace Lorsavo.MagicLens.MLC {
 			set {
 				this.fileSystemObject = value;
 				if (fileSystemObject.Name.Length > this.maxLabelCharacters) {
-					this.label.text = fileSystemObject.Name.Substring(0, this.maxLabelCharacters - 3) + "...".ToUpper();
+					this.label.text = (fileSystemObject.Name.Substring(0, this.maxLabelCharacters - 3) + "...").ToUpper();
 				} else {
 					this.label.text = fileSystemObject.Name.ToUpper();
 				}

@@ -381,6 +381,10 @@ namespace Lorsavo.MagicLens.MLC.Authorization {
       private List<UserFolder> GetFolderByParent(int parentId)
       {
          List<UserFolder> folders = new List<UserFolder>();
+         if (foldersCache == null)
+         {
+            return folders;
+         }
          foreach (UserFolder folder in foldersCache)
          {
             if (folder.parentId == parentId)

@@ -111,7 +111,7 @@ namespace Lorsavo.MagicLens.MLC.Browser
 			}
 			else if (IsSessionAnnotation(e.BrowserItem.FileSystemObject))
 			{
-				OpenAnnotation(e.BrowserItem.FileSystemObject.ResourceId);
+				OpenAnnotation(e.BrowserItem.FileSystemObject);
 			}
 			else if (IsDocument(fileType))
 			{
@@ -123,9 +123,9 @@ namespace Lorsavo.MagicLens.MLC.Browser
 			}
 		}
 
-		private void OpenAnnotation(string annotationId)
+		private void OpenAnnotation(FileSystemObject annotation)
 		{
-			IPromise<AnnotationData> task = sessionManager.LoadAnnotation(sessionManager.CurrentSession, annotationId);
+			IPromise<AnnotationData> task = sessionManager.LoadSession(annotation.Parent.ResourceId).ThenP(session => sessionManager.LoadAnnotation(session, annotation.ResourceId));
 			task.OnResolved(annotationData =>
 			{
 				magicLensApp.SwitchToAnnotationMode(annotationData);
@@ -162,12 +162,12 @@ namespace Lorsavo.MagicLens.MLC.Browser
 
 		private bool IsSlideshow(FileUtils.FileType type)
 		{
-			return (type == FileUtils.FileType.Dae) || (type == FileUtils.FileType.Unity);
+			return (type == FileUtils.FileType.Image) || (type == FileUtils.FileType.Video);
 		}
 
 		private bool IsSessionAnnotation(FileSystemObject fileObject)
 		{
-			return (fileObject.Path != null) && (fileObject.Parent.Name == sessionManager.CurrentSession.Id);
+			return (fileObject.Path != null) && sessionManager.GetSessionIds().Contains(fileObject.Parent.ResourceId);
 		}
 
 		private void HandleFileCreated(object sender, BrowserItemEventArgs e)

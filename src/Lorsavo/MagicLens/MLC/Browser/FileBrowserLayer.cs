@@ -694,6 +694,7 @@ namespace Lorsavo.MagicLens.MLC.Browser
 
         void HandleCloseButtonClicked()
         {
+            Hide();
         }
 
         void HandleFileItemClicked(object sender, EventArgs e)
@@ -798,6 +799,11 @@ namespace Lorsavo.MagicLens.MLC.Browser
         void HandleHeaderBarPathItemUpClickedEvent(object sender, HeaderItemArgs e)
         {
             Debug.LogWarning("close dir");
+            if (grandParent == null)
+            {
+                Hide();
+                return;
+            }
             CloseDirectory();
         }
 
