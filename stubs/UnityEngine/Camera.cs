@@ -2,7 +2,9 @@
 // space looks down -z, projection as Unity's from field of view, aspect and clip planes until one is set) and
 // converts points between world, viewport and screen. Every enabled camera renders once a frame after LateUpdate
 // (by depth): rendering draws nothing, it sends OnPreCull, OnPreRender and OnPostRender to the enabled behaviours
-// on the camera's object. Command buffers and replacement shaders are kept, not run.
+// on the camera's object, OnWillRenderObject between the first two to those on each object it renders (an active,
+// enabled renderer on a layer in its culling mask) and OnRenderObject before OnPostRender to every enabled
+// behaviour. Command buffers and replacement shaders are kept, not run.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -90,12 +92,12 @@ namespace UnityEngine
         }
 
         /// <summary>Renders the camera: draws nothing, sends OnPreCull, OnPreRender and OnPostRender (each to every
-        /// enabled behaviour on its object, in that order).</summary>
+        /// enabled behaviour on its object, in that order), OnWillRenderObject and OnRenderObject as Unity does.</summary>
         public void Render()
         {
-            foreach (string message in new[] { "OnPreCull", "OnPreRender", "OnPostRender" })
+            foreach (string message in new[] { "OnPreCull", "OnWillRenderObject", "OnPreRender", "OnRenderObject", "OnPostRender" })
             {
-                foreach (Component component in gameObject.components.ToArray())
+                foreach (Component component in Receivers(message))
                 {
                     MonoBehaviour behaviour = component as MonoBehaviour;
                     if (behaviour != null && behaviour.isActiveAndEnabled)
@@ -104,6 +106,31 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        /// <summary>Who gets a render message: OnWillRenderObject the components on each object the camera renders
+        /// (an active, enabled renderer on a layer in its culling mask), OnRenderObject every behaviour, the others
+        /// the components on the camera's object.</summary>
+        private List<Component> Receivers(string message)
+        {
+            if (message == "OnRenderObject")
+            {
+                return new List<Component>(EngineHost.behaviours.ToArray());
+            }
+            if (message != "OnWillRenderObject")
+            {
+                return new List<Component>(gameObject.components);
+            }
+            List<Component> receivers = new List<Component>();
+            foreach (Behaviour behaviour in EngineHost.behaviours)
+            {
+                Renderer renderer = behaviour.isActiveAndEnabled ? behaviour.GetComponent<Renderer>() : null;
+                if (renderer != null && renderer.enabled && (m_CullingMask & (1 << behaviour.gameObject.layer)) != 0)
+                {
+                    receivers.Add(behaviour);
+                }
+            }
+            return receivers;
         }
 
         #endregion

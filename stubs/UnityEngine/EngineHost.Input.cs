@@ -33,6 +33,13 @@ namespace UnityEngine
             return Tap(target, 1);
         }
 
+        /// <summary>One finger down and up at a screen point (pixels from the bottom left) aimed at no object: the
+        /// EventSystem hits nothing, the immediate-mode GUI (OnGUI) sees it.</summary>
+        public static void Tap(Vector2 screenPosition)
+        {
+            RunTouches(null, 1, new[] { new[] { screenPosition, screenPosition } });
+        }
+
         /// <summary>Two taps with a frame between them; the second has tapCount 2.</summary>
         public static bool DoubleTap(string path)
         {

@@ -106,6 +106,7 @@ namespace UnityEngine
                 }
             }
             Raise(AfterLateUpdate);
+            GUI.CallOnGUI();
             Coroutine.ResumeWaiting(true);
             Raise(FrameEnded);
             ProcessDestroys();
