@@ -3,12 +3,14 @@ using Lorsavo.MagicLens.Core.InputController;
 using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.Core.Localization;
 using Lorsavo.MagicLens.Core.Repository;
+using Lorsavo.MagicLens.Core.Serialization;
 using Lorsavo.MagicLens.Core.SystemUtils;
 using Lorsavo.MagicLens.Core.Tracker;
 using Lorsavo.MagicLens.Core.UI.VideoPlayer;
 using Lorsavo.MagicLens.Core.UI.WebView;
 using Lorsavo.MagicLens.Core.UnityUtils;
 using Lorsavo.MagicLens.Core.Utils;
+using Lorsavo.MagicLens.Experience.Scene;
 using Lorsavo.MagicLens.Experience.Settings;
 using Lorsavo.MagicLens.MLC.Annotation;
 using Lorsavo.MagicLens.MLC.Authorization;
@@ -361,6 +363,9 @@ namespace Lorsavo.MagicLens.MLC
             iocContainer.Register<UserFileService>().AsSingleton();
 
 			iocContainer.Register<HistoryStack>().AsSingleton();
+
+			iocContainer.Register<MatchMaker>().AsSingleton();
+			iocContainer.Register<ConfigProvider>().AsSingleton();
 
 			this.RegisterModelFactory(iocContainer);
 			this.RegisterMenuFactory(iocContainer);
