@@ -44,7 +44,7 @@ namespace Lorsavo.MagicLens.MLC {
         {
             if (deactivateColliderOnNotRotate)
             {
-                GetComponent<Collider>().enabled = true;
+                GetComponent<Collider>().enabled = enableColliders;
             }
         }
 
@@ -78,7 +78,7 @@ namespace Lorsavo.MagicLens.MLC {
             {
                 rotationCurrent = Quaternion.identity;
             }
-            else if (percentage == 1f)
+            else if (percentage == 1f && !isFadingIn)
             {
                 rotationCurrent = objectRotator.RotationCurrentLocal;
             }

@@ -14,7 +14,7 @@ namespace Lorsavo.MagicLens.Project
         }
 
         void OnWillRenderObject () {
-            Log.Debug("OnPreRender");
+            Log.Debug("OnWillRenderObject");
         }
         
         void OnPostRender () {
