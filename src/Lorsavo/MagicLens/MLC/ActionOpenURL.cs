@@ -28,12 +28,12 @@ namespace Lorsavo.MagicLens.MLC
         {
             string locatedURL = localizer.GetText(url);
             locatedURL = string.IsNullOrEmpty(locatedURL) ? url : locatedURL;
-            if (!System.Uri.IsWellFormedUriString(url, System.UriKind.Absolute))
+            if (!System.Uri.IsWellFormedUriString(locatedURL, System.UriKind.Absolute))
             {
-                Log.WarnFormat("Miss formed url {0}", url);
+                Log.WarnFormat("Miss formed url {0}", locatedURL);
             }
 
-            Log.InfoFormat("Open URL {0}", url);
+            Log.InfoFormat("Open URL {0}", locatedURL);
             UnityEngine.Application.OpenURL(locatedURL);
         }
     }

@@ -73,6 +73,7 @@ namespace Lorsavo.MagicLens.MLC
 
         private void HandleSceneHiddenEvent(object sender, SceneEventArgs e)
         {
+            e.Scene.SceneHiddenEvent -= HandleSceneHiddenEvent;
             Scene.Show(pushToHistory);
         }
     }

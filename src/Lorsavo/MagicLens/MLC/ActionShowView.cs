@@ -71,6 +71,15 @@ namespace  Lorsavo.MagicLens.MLC
         }
 
         /// <summary>
+        /// get the view shown
+        /// </summary>
+        public View View {
+            get {
+                return this.app.Views[this.viewId];
+            }
+        }
+
+        /// <summary>
         /// Execute the action
         /// </summary>
         public void Execute() {

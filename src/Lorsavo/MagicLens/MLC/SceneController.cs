@@ -170,6 +170,10 @@ namespace Lorsavo.MagicLens.MLC
         protected virtual void ShowScene()
         {
             SceneManager.ShowScene(scene);
+            // Visible once active, before the layer is pushed: a view point shown with the scene
+            // (ViewPointControllerHelper) sets the layer's focus transition on this event.
+            State = EntityState.Visible;
+            OnSceneEvent(SceneVisibleEvent);
             Layer.Show(scene);
         }
 
@@ -220,7 +224,6 @@ namespace Lorsavo.MagicLens.MLC
         private void HandleLayerFadeInEnd(object sender, MLLayerStack.LayerStackArgs e)
         {
             State = EntityState.Visible;
-            OnSceneEvent(SceneVisibleEvent);
         }
 
         private void HandleLayerFadeOutStart(object sender, MLLayerStack.LayerStackArgs e)

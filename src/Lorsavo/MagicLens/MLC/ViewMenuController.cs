@@ -216,7 +216,7 @@ namespace Lorsavo.MagicLens.MLC
         private void SetViewActionItem(ViewMenuActionEntry actionEntry, HierarchicalMenuItem viewItem,
             HierarchicalMenuItem subViewItem)
         {
-            var actionView = actionEntry.ActionItem as View;
+            var actionView = actionEntry.ActionItem is ActionShowView ? ((ActionShowView)actionEntry.ActionItem).View : null;
             if (actionView != null)
             {
                 if (viewActionItems.ContainsKey(actionView))

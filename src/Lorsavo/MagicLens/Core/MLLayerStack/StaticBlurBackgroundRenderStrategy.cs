@@ -135,6 +135,10 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
 				PushLayer(fromLayer, toLayer);
 
 				yield return null;
+				if (fromLayer != null)
+				{
+					fromLayer.DisableRendering(true);
+				}
 			}
 		}
 

@@ -301,6 +301,7 @@ namespace Lorsavo.MagicLens.MLC.UI
             // clean up and add event handler for the history stack
             this.historyStack.EventChanged -= HandleStack_EventChanged;
             this.historyStack.EventChanged += HandleStack_EventChanged;
+            UpdateBackButton();
         }
 
         private void HandleLanguageChangedEvent(ILocalizationManager arg1, string arg2)

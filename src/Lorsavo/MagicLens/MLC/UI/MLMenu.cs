@@ -131,6 +131,7 @@ namespace Lorsavo.MagicLens.MLC.UI {
         /// </summary>
 		public void BackToHome()
 		{
+			OnHomeButtonEvent();
 			// Pop all layers except the first (default) one from the stack
 			IMLLayer[] layers = layerStackManager.LayerStack.Layers;
 			for (int i = 0; i < layers.Length - 1; i++)
@@ -139,7 +140,6 @@ namespace Lorsavo.MagicLens.MLC.UI {
 			}
 
 			hierarchicalMenu.HideMenu();
-            OnHomeButtonEvent();
 		}
 
 		protected virtual void InitializeMenuItems() {

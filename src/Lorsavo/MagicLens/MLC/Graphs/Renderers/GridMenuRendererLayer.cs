@@ -462,6 +462,12 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 				MagicLensSetup.MagicLensApp.Footer.Pop(footerController);
 				footerController = null;
 			}
+
+			if (viewMenuController != null)
+			{
+				MagicLensSetup.MagicLensApp.ViewMenu.Pop(viewMenuController);
+				viewMenuController = null;
+			}
 		}
 
 		void UpdateViewMenu()
@@ -484,7 +490,7 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 
 		protected override void SetupUnityLayers()
 		{
-			var unityLayers = layerStack.AcquireUnityLayers(1);
+			unityLayers = layerStack.AcquireUnityLayers(1);
 			SetupUnityLayers(Cameras[0], baseBehaviour.gameObject, unityLayers[0], true);
 		}
 
