@@ -6,6 +6,7 @@
 // on/off], [input: "text"]; an object that shows nothing
 // gets no line, its name prefixes its children's ("Panel/Title"), so every line gives the path to tap.
 // Inactive objects, disabled canvases and CanvasGroups with alpha 0 hide their subtree.
+// The 3D objects that cameras show come among the canvases, by camera depth (EngineHost.Display3D.cs).
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine.UI;
@@ -44,17 +45,27 @@ namespace UnityEngine
                     : order.IndexOf(b.gameObject).CompareTo(order.IndexOf(a.gameObject));
             });
             StringBuilder dump = new StringBuilder();
+            List<KeyValuePair<float, GameObject>> roots3D = Shown3DRoots();
+            int next3D = 0;
             foreach (Canvas canvas in canvases)
             {
                 if (Hidden(canvas.gameObject))
                 {
                     continue;
                 }
+                for (Camera camera = UIGeometry.CanvasCamera(canvas.transform); next3D < roots3D.Count && camera != null && roots3D[next3D].Key > camera.depth; next3D++)
+                {
+                    Dump3D(roots3D[next3D].Value, dump);
+                }
                 dump.Append(canvas.name).Append('\n');
                 foreach (Transform child in canvas.transform)
                 {
                     DumpObject(child, 1, "", withRects, dump);
                 }
+            }
+            for (; next3D < roots3D.Count; next3D++)
+            {
+                Dump3D(roots3D[next3D].Value, dump);
             }
             return dump.ToString();
         }
