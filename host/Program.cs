@@ -38,6 +38,7 @@ namespace MagicLens.Host
   doubletap <path>        two taps
   drag <path> <dx> <dy>   drag from the object by dx, dy pixels
   pinch <path> <factor>   pinch on the object (factor < 1 closes the fingers, > 1 opens them)
+  type <path> <text>      type the text into the object's input field (the rest of the line; editing then ends)
   key <KeyCode>           press and release a key (e.g. Escape)
   wait <seconds>          run frames for that long
   screen                  print what the screen shows (layer stack top first)
@@ -186,6 +187,8 @@ namespace MagicLens.Host
                         return Gesture(words, 4, target => EngineHost.Drag(target, new Vector2(Number(words[2]), Number(words[3])), GestureFrames));
                     case "pinch":
                         return Gesture(words, 3, target => EngineHost.Pinch(target, Number(words[2]), GestureFrames));
+                    case "type":
+                        return Gesture(words, words.Length, target => EngineHost.EnterText(target, string.Join(" ", words, 2, words.Length - 2)));
                     case "key":
                         EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
                         EngineHost.RunFrames(2);

@@ -2,8 +2,8 @@
 // Root canvases come topmost first (overlay canvases above camera canvases, higher camera depth first, higher
 // sorting order first, then later in the hierarchy first; a camera canvas shows only while its camera is enabled and
 // sees its layer), each followed by its visible objects in hierarchy order, indented by depth. An object gets a line
-// when it shows something: its Text in quotes, [button] / [button, disabled], [image: <sprite name>], [toggle
-// on/off], [input: "text"]; an object that shows nothing
+// when it shows something: its Text in quotes, [button] / [button, disabled], [image: <sprite name>], another
+// graphic's type and colour ([UILineRenderer #RRGGBB]), [toggle on/off], [input: "text"]; an object that shows nothing
 // gets no line, its name prefixes its children's ("Panel/Title"), so every line gives the path to tap.
 // Inactive objects, disabled canvases and CanvasGroups with alpha 0 hide their subtree.
 using System.Collections.Generic;
@@ -114,6 +114,12 @@ namespace UnityEngine
             if (image != null && image.isActiveAndEnabled && image.sprite != null && image.color.a > 0f)
             {
                 shown.Append(" [image: ").Append(image.sprite.name).Append(']');
+            }
+            Graphic graphic = gameObject.GetComponent<Graphic>();
+            if (graphic != null && !(graphic is Text || graphic is Image || graphic is RawImage) && graphic.isActiveAndEnabled && graphic.color.a > 0f)
+            {
+                Color32 color = graphic.color;
+                shown.AppendFormat(" [{0} #{1:X2}{2:X2}{3:X2}]", graphic.GetType().Name, color.r, color.g, color.b);
             }
             Button button = gameObject.GetComponent<Button>();
             if (button != null && button.isActiveAndEnabled)
