@@ -6,8 +6,9 @@ using UnityEngine.EventSystems;
 namespace Lorsavo.MagicLens.Core.InputController
 {
     /// <summary>
-    /// Turns the screen's touches into gestures, each frame: one finger moved past the drag threshold is a drag
-    /// (<see cref="IDragGestureHandler"/>), two fingers are a pinch or pan (<see cref="IZoomGestureHandler"/>).
+    /// Turns the screen's touches into gestures, each frame: one finger is a drag (<see cref="IDragGestureHandler"/>)
+    /// that starts where it goes down and moves once it has passed the drag threshold, two fingers are a pinch or pan
+    /// (<see cref="IZoomGestureHandler"/>).
     /// A gesture goes to the nearest handler up from the object the EventSystem's raycast hits where the finger
     /// went down, from Start through Move to End. After a pinch, the remaining finger is ignored until all are up.
     /// </summary>
@@ -128,6 +129,7 @@ namespace Lorsavo.MagicLens.Core.InputController
                 dragPointer = pointer;
                 dragTarget = ExecuteEvents.GetEventHandler<IDragGestureHandler>(pointer.pointerPressRaycast.gameObject);
                 isDragging = false;
+                SendDrag(GestureState.Start, pointer);
             }
 
             if (pointer != dragPointer)
@@ -135,19 +137,19 @@ namespace Lorsavo.MagicLens.Core.InputController
                 return;
             }
 
-            if (!isDragging && !isReleased)
+            if (isReleased)
+            {
+                isDragging = false;
+                SendDrag(GestureState.End, pointer);
+            }
+            else if (!isDragging)
             {
                 float threshold = EventSystem.current != null ? EventSystem.current.pixelDragThreshold : 0f;
                 if ((pointer.position - pointer.pressPosition).sqrMagnitude >= threshold * threshold && pointer.IsPointerMoving())
                 {
                     isDragging = true;
-                    SendDrag(GestureState.Start, pointer);
+                    SendDrag(GestureState.Move, pointer);
                 }
-            }
-            else if (isDragging && isReleased)
-            {
-                isDragging = false;
-                SendDrag(GestureState.End, pointer);
             }
             else if (isDragging && pointer.IsPointerMoving())
             {
@@ -162,23 +164,29 @@ namespace Lorsavo.MagicLens.Core.InputController
                 return;
             }
 
-            Vector2 localDelta = LocalDelta(dragTarget, pointer.delta);
+            Vector2 localDelta = LocalDelta(dragTarget, pointer);
             ExecuteEvents.Execute(dragTarget, new DragEventData(EventSystem.current, state, pointer, localDelta), DragFunction);
         }
 
         /// <summary>
-        /// A screen delta in the space a UI object is placed in; other objects get it in screen pixels.
-        /// Canvases put one world unit on one screen pixel.
+        /// The finger's last move in the space a UI object is placed in (its parent rectangle, seen through its
+        /// canvas's camera); other objects get it in screen pixels.
         /// </summary>
-        private static Vector2 LocalDelta(GameObject target, Vector2 screenDelta)
+        private static Vector2 LocalDelta(GameObject target, PointerEventData pointer)
         {
-            Transform parent = target.transform.parent;
-            if (!(target.transform is RectTransform) || parent == null || target.GetComponentInParent<Canvas>() == null)
+            RectTransform parent = target.transform.parent as RectTransform;
+            Canvas canvas = target.GetComponentInParent<Canvas>();
+            if (!(target.transform is RectTransform) || parent == null || canvas == null)
             {
-                return screenDelta;
+                return pointer.delta;
             }
 
-            return parent.InverseTransformPoint(screenDelta) - parent.InverseTransformPoint(Vector3.zero);
+            canvas = canvas.rootCanvas;
+            Camera camera = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
+            Vector2 from, to;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(parent, pointer.position - pointer.delta, camera, out from);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(parent, pointer.position, camera, out to);
+            return to - from;
         }
 
         #endregion
@@ -187,7 +195,7 @@ namespace Lorsavo.MagicLens.Core.InputController
 
         private void StartZoom(PointerEventData first, PointerEventData second)
         {
-            if (isDragging)
+            if (dragPointer != null)
             {
                 isDragging = false;
                 SendDrag(GestureState.End, dragPointer);

@@ -290,7 +290,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
             this.Clear();
             this.list = lines;
 
-            this.annotationLayer.SetBackground(originalScreenshot, 1, Color.white);
+            this.annotationLayer.SetBackground((Texture2D)originalScreenshot);
             foreach (AnnotationLine line in lines)
             {
                 this.SetColor(line.color);

@@ -41,7 +41,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
 
         public void AddTextBox(Vector2 pos)
         {
-            var obj = CreateTextBoxInternal(pos);
+            var obj = CreateTextBoxInternal(ToLocal(pos));
             textBoxes.Add(obj);
         }
 
@@ -65,6 +65,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
         public List<int> GetTextBoxesAtPoint(Vector2 pos)
         {
             var list = new List<int>();
+            pos = ToLocal(pos);
             for (int i = 0; i < textBoxes.Count; i++)
             {
                 var t = textBoxes[i];
@@ -137,6 +138,18 @@ namespace Lorsavo.MagicLens.MLC.Annotation
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// A screen point in the text boxes' space (their anchoredPosition), seen through the canvas camera.
+        /// </summary>
+        Vector2 ToLocal(Vector2 screenPoint)
+        {
+            Canvas canvas = GetComponentInParent<Canvas>().rootCanvas;
+            Vector2 local;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle((RectTransform)transform, screenPoint,
+                canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera, out local);
+            return local;
         }
 
         TextBox CreateTextBoxInternal(Vector2 p)

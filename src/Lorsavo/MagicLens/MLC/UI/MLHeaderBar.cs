@@ -7,7 +7,8 @@ namespace Lorsavo.MagicLens.MLC.UI
     /// <summary>
     /// The app's header bar. Every layer acquires its own <see cref="IHeaderBarController"/> and pushes it while
     /// it is shown; only the controller on top drives the header, and popping it restores the state of the
-    /// controller below.
+    /// controller below. The config's switches hide the whole header or its breadcrumbs, and a disabled ML menu
+    /// keeps its button hidden.
     /// </summary>
     public class MLHeaderBar
     {
@@ -25,6 +26,7 @@ namespace Lorsavo.MagicLens.MLC.UI
         public void SetHeaderMenu(HeaderMenuBehaviour headerBehaviour)
         {
             this.headerBehaviour = headerBehaviour;
+            headerBehaviour.BreadcrumbsMenu.gameObject.SetActive(magicLensSetup.MagicLensApp.EnableBreadcrumbs);
         }
 
         public IHeaderBarController AcquireHeaderController()
@@ -82,7 +84,15 @@ namespace Lorsavo.MagicLens.MLC.UI
             if (controller != null)
             {
                 controller.RestoreState();
+                if (!magicLensSetup.MagicLensApp.EnableMLMenu)
+                {
+                    // MLMenu hid the button for good; restoring a controller's state must not show it again
+                    headerBehaviour.GuiButtonGroup.HideButton(headerBehaviour.MagicLensMenuButton);
+                }
             }
+
+            // hidden once its parts have woken up (the breadcrumbs menu is set up by the first controller)
+            headerBehaviour.gameObject.SetActive(magicLensSetup.MagicLensApp.EnableHeaderMenu);
         }
     }
 }
