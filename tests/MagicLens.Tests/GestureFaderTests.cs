@@ -87,7 +87,7 @@ namespace MagicLens.Tests
         }
 
         /// <summary>A drag and a pinch on a child reach the nearest handler up its parents through the
-        /// NativeInputController: Start, Move..., End, with the finger's delta (in the handler's parent space for
+        /// NativeInputController: Start on touch-down, Move..., End, with the finger's delta (in the handler's parent space for
         /// LocalDelta) and the pinch's zoom factor.</summary>
         [Fact]
         public void DragAndPinchReachTheGestureHandlersWithStatesAndDeltas()
@@ -104,7 +104,7 @@ namespace MagicLens.Tests
             EngineHost.Step();
 
             Assert.True(EngineHost.Drag("Canvas/Scaled/Panel/Child", new Vector2(120f, 0f), 4));
-            Assert.Equal(new[] { "drag 0 30 15", "drag 1 30 15", "drag 1 30 15", "drag 1 30 15", "drag 2 0 0" }, recorder.events);
+            Assert.Equal(new[] { "drag 0 0 0", "drag 1 30 15", "drag 1 30 15", "drag 1 30 15", "drag 1 30 15", "drag 2 0 0" }, recorder.events);
 
             recorder.events.Clear();
             Assert.True(EngineHost.Pinch("Canvas/Scaled/Panel/Child", 2f, 4));
