@@ -4,8 +4,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using Kender.uGUI;
+using Lorsavo.MagicLens.Core.UI.WebView;
 using Lorsavo.MagicLens.MLC;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace MagicLens.Host
 {
@@ -27,6 +30,8 @@ namespace MagicLens.Host
   --login               use the login service (MagicLensSetup.useLoginService)
   --azure-login         with --login: log in through Azure (useAzureLogin)
   --auto-login <user> <password>   with --login: log in automatically with these credentials (autoLogin)
+  --platform <name>     the player's platform (Application.platform, e.g. Android; default WindowsPlayer)
+  --download-splash <url>  start with the content download splash (MagicLensDownload) on the content zip at url
   --screen <w>x<h>      screen size in pixels (default 2048x1536)
   --dpi <dpi>           screen dots per inch (default 264)
   --fps <n>             frames per second of the player loop; 0 runs frames as fast as possible (default 60)
@@ -38,6 +43,12 @@ namespace MagicLens.Host
   doubletap <path>        two taps
   drag <path> <dx> <dy>   drag from the object by dx, dy pixels
   pinch <path> <factor>   pinch on the object (factor < 1 closes the fingers, > 1 opens them)
+  type <path> <text>      type the text into the input field (the rest of the line)
+  pick <path> <text>      choose the item with that text in the combo box or dropdown
+  webmessage <message>    the open web view's page sends the message (uniwebview://<path>?<args>)
+  webresult <text>        a script evaluated in the open web view's page returns the text
+  webclose                the user closes the open web view
+  resize <w>x<h>          change the screen size
   key <KeyCode>           press and release a key (e.g. Escape)
   wait <seconds>          run frames for that long
   screen                  print what the screen shows (layer stack top first)
@@ -52,7 +63,7 @@ namespace MagicLens.Host
             int fps = 60;
             int width = 2048, height = 1536;
             float dpi = 264f;
-            string content = null, data = null, log = null;
+            string content = null, data = null, log = null, splash = null;
             try
             {
                 for (int i = 0; i < args.Length; i++)
@@ -74,6 +85,8 @@ namespace MagicLens.Host
                             width = int.Parse(size[0], CultureInfo.InvariantCulture);
                             height = int.Parse(size[1], CultureInfo.InvariantCulture);
                             break;
+                        case "--platform": EngineHost.SetPlatform((RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[++i], true)); break;
+                        case "--download-splash": splash = args[++i]; break;
                         case "--dpi": dpi = float.Parse(args[++i], CultureInfo.InvariantCulture); break;
                         case "--fps": fps = int.Parse(args[++i], CultureInfo.InvariantCulture); break;
                         case "--log": log = args[++i]; break;
@@ -101,8 +114,16 @@ namespace MagicLens.Host
                     Reply("scene '" + name + "' is not part of this host");
                 }
             };
-            MagicLensScene.Load(options);
-            RunStartUp();
+            if (splash == null)
+            {
+                MagicLensScene.Load(options);
+                RunStartUp();
+            }
+            else
+            {
+                MagicLensScene.LoadDownloadSplash(splash);
+                RunSplash();
+            }
             Reply("ready (type 'help' for commands)");
 
             BlockingCollection<string> lines = new BlockingCollection<string>();
@@ -166,6 +187,22 @@ namespace MagicLens.Host
             manager.LayerStack.LayerFadeInEndEvent -= handler;
         }
 
+        /// <summary>Runs frames until the splash has loaded the MagicLens scene (at most the start-up time, as the
+        /// download takes real time), then the scene's start-up.</summary>
+        internal static void RunSplash()
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(StartUpSeconds);
+            while (UnityEngine.Object.FindObjectOfType<LayerStackManager>() == null && !EngineHost.QuitRequested && DateTime.UtcNow < end)
+            {
+                EngineHost.Step();
+                Thread.Sleep(1);
+            }
+            if (UnityEngine.Object.FindObjectOfType<LayerStackManager>() != null)
+            {
+                RunStartUp();
+            }
+        }
+
         /// <summary>Runs one typed line; false ends the host.</summary>
         internal static bool Run(string line)
         {
@@ -179,9 +216,26 @@ namespace MagicLens.Host
                 switch (words[0])
                 {
                     case "tap":
-                        return Gesture(words, 2, target => EngineHost.Tap(target));
+                        return Gesture(new[] { words[0], Rest(line, 1) }, 2, target => EngineHost.Tap(target));
                     case "doubletap":
-                        return Gesture(words, 2, target => EngineHost.DoubleTap(target));
+                        return Gesture(new[] { words[0], Rest(line, 1) }, 2, target => EngineHost.DoubleTap(target));
+                    case "type":
+                        return Gesture(new[] { words[0], words[1] }, 2, target => EngineHost.EnterText(target, Rest(line, 2)));
+                    case "pick":
+                        Reply(Choose(Resolve(words[1]), Rest(line, 2)));
+                        return true;
+                    case "webmessage":
+                        return WebInput(view => view.ReceiveMessage(Rest(line, 1)));
+                    case "webresult":
+                        return WebInput(view => view.ReceiveScriptResult(Rest(line, 1)));
+                    case "webclose":
+                        return WebInput(view => view.ReceiveClose());
+                    case "resize":
+                        string[] size = words[1].Split('x');
+                        EngineHost.SetScreen(int.Parse(size[0], CultureInfo.InvariantCulture), int.Parse(size[1], CultureInfo.InvariantCulture), Screen.dpi);
+                        EngineHost.RunFrames(2);
+                        Reply("ok");
+                        return true;
                     case "drag":
                         return Gesture(words, 4, target => EngineHost.Drag(target, new Vector2(Number(words[2]), Number(words[3])), GestureFrames));
                     case "pinch":
@@ -197,6 +251,11 @@ namespace MagicLens.Host
                         return true;
                     case "screen":
                         output.Write(EngineHost.DumpScreen());
+                        WebViewBehaviour webView = OpenWebView();
+                        if (webView != null)
+                        {
+                            output.WriteLine("WebView " + webView.Url);
+                        }
                         Reply(".");
                         return true;
                     case "quit":
@@ -209,6 +268,74 @@ namespace MagicLens.Host
                 return true;
             }
             Reply(Help);
+            return true;
+        }
+
+        /// <summary>The line without its first words.</summary>
+        private static string Rest(string line, int words)
+        {
+            string rest = line.Trim();
+            for (int i = 0; i < words; i++)
+            {
+                int space = rest.IndexOfAny(new[] { ' ', '\t' });
+                rest = space < 0 ? "" : rest.Substring(space).TrimStart();
+            }
+            return rest;
+        }
+
+        /// <summary>Chooses the item with the text in the combo box or dropdown of the object.</summary>
+        private static string Choose(GameObject target, string text)
+        {
+            ComboBox comboBox = target == null ? null : target.GetComponent<ComboBox>();
+            Dropdown dropdown = target == null ? null : target.GetComponent<Dropdown>();
+            List<string> items = comboBox != null ? new List<ComboBoxItem>(comboBox.Items).ConvertAll(item => item.Caption)
+                : dropdown != null ? dropdown.options.ConvertAll(option => option.text) : null;
+            if (items == null)
+            {
+                return "no combo box or dropdown there";
+            }
+            int index = items.IndexOf(text);
+            if (index < 0)
+            {
+                return "no item '" + text + "' (items: " + string.Join(", ", items) + ")";
+            }
+            if (comboBox != null)
+            {
+                comboBox.SelectedIndex = index;
+            }
+            else
+            {
+                dropdown.value = index;
+            }
+            EngineHost.RunFrames(1);
+            return "ok";
+        }
+
+        /// <summary>The web view that shows or loads a page, or null.</summary>
+        private static WebViewBehaviour OpenWebView()
+        {
+            return Array.Find(UnityEngine.Object.FindObjectsOfType<WebViewBehaviour>(), view => view.Url != null);
+        }
+
+        /// <summary>What the open web view's page or user does; the app's handlers run as in a frame.</summary>
+        private static bool WebInput(Action<WebViewBehaviour> input)
+        {
+            WebViewBehaviour view = OpenWebView();
+            if (view == null)
+            {
+                Reply("no web view is open");
+                return true;
+            }
+            try
+            {
+                input(view);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
+            }
+            EngineHost.RunFrames(2);
+            Reply("ok");
             return true;
         }
 

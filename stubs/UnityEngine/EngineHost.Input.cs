@@ -105,7 +105,11 @@ namespace UnityEngine
         /// (onValueChanged, then onEndEdit); then one frame runs. False if there is no active, interactable field.</summary>
         public static bool EnterText(string path, string text)
         {
-            GameObject target = FindTarget(path);
+            return EnterText(FindTarget(path), text);
+        }
+
+        public static bool EnterText(GameObject target, string text)
+        {
             InputField field = target == null ? null : target.GetComponent<InputField>();
             if (field == null || !field.IsActive() || !field.IsInteractable())
             {

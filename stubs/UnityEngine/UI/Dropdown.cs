@@ -134,7 +134,8 @@ namespace UnityEngine.UI
             }
         }
 
-        private sealed class Item : MonoBehaviour, IPointerClickHandler
+        /// <summary>An item of the open list; it takes the press itself, as Unity's item toggles do.</summary>
+        private sealed class Item : MonoBehaviour, IPointerDownHandler, IPointerClickHandler
         {
             private Dropdown dropdown;
             private int index;
@@ -143,6 +144,10 @@ namespace UnityEngine.UI
             {
                 dropdown = owner;
                 index = optionIndex;
+            }
+
+            public void OnPointerDown(PointerEventData eventData)
+            {
             }
 
             public void OnPointerClick(PointerEventData eventData)

@@ -295,6 +295,12 @@ namespace Lorsavo.MagicLens.MLC
         {
             lock (this.lockObject)
             {
+                if (!this.IsFinished)
+                {
+                    this.ErrorMessage = this.ErrorMessage ?? new OperationCanceledException("Download cancelled");
+                    this.OnDownloadCompleted();
+                }
+
                 foreach (var webClient in this.activeWebClients)
                 {
                     webClient.CancelAsync();
@@ -388,7 +394,6 @@ namespace Lorsavo.MagicLens.MLC
                     {
                         LogDownloadError(downloadState);
                         this.CancelDownload();
-                        this.OnDownloadCompleted();
                         return;
                     }
                     else

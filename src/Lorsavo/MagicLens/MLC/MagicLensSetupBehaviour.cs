@@ -128,6 +128,8 @@ namespace Lorsavo.MagicLens.MLC
         {
             if(!magicLensSetup.DeploymentServiceBehaviour.IsContentUpdateNecessary)
             {
+                magicLensSetup.LoginScreen.LoginSuccessfulEvent -= HandleLoginSuccessful;
+                magicLensSetup.LoginScreen.LoginSuccessfulEvent += HandleLoginSuccessful;
                 magicLensSetup.LoginScreen.ShowConnectionOverlayForm();
             }
         }
@@ -187,6 +189,7 @@ namespace Lorsavo.MagicLens.MLC
 
             // Unsubscribe authentication event.
             authService.AuthRequestFinishedEvent -= HandleAuthRequestFinished;
+            magicLensSetup.LoginScreen.LoginSuccessfulEvent -= HandleLoginSuccessful;
 
             // Hide connection form
             magicLensSetup.LoginScreen.HideConnectionOverlayForm();
@@ -211,6 +214,7 @@ namespace Lorsavo.MagicLens.MLC
         private void HandleLoginSuccessful(object sender, EventArgs e)
         {
             magicLensSetup.LoginScreen.LoginSuccessfulEvent -= HandleLoginSuccessful;
+            authService.AuthRequestFinishedEvent -= HandleAuthRequestFinished;
 
             // Synchronize content.
             SynchronizeContent();

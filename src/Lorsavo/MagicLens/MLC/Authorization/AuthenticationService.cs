@@ -103,6 +103,10 @@ namespace Lorsavo.MagicLens.MLC.Authorization
             SecurePlayerPrefs.DeleteKey(UsernameKey);
             SecurePlayerPrefs.DeleteKey(PasswordKey);
             SecurePlayerPrefs.DeleteKey(ReleaseChannelKey);
+            SecurePlayerPrefs.DeleteKey(IsRootRight);
+            SecurePlayerPrefs.DeleteKey(TestReleaseRight);
+            SecurePlayerPrefs.DeleteKey(ReadOwnSessionRight);
+            SecurePlayerPrefs.DeleteKey(ReadAllSessionRight);
 
             SecurePlayerPrefs.Save();
         }
@@ -270,6 +274,10 @@ namespace Lorsavo.MagicLens.MLC.Authorization
             if (!HasRight("readExperience", tokenPayload))
             {
                 log.ErrorFormat("User {0} is not allowed to access experience: {1}", user, magicLensSetup.ProjectSettings.ExperienceId);
+                if (user == null)
+                {
+                    CloseWebView(true);
+                }
                 OnAuthRequestFinished(AuthRequestStatus.MissingRight, null);
                 return false;
             }
@@ -279,6 +287,7 @@ namespace Lorsavo.MagicLens.MLC.Authorization
             bool hasTestRight = HasRight("readTestRelease", tokenPayload);
             bool hasReadOwnSessionsRight = HasRight("readOwnSessions", tokenPayload);
             bool hasReadAllSessionsRight = HasRight("readAllSessions", tokenPayload);
+            user = user ?? tokenPayload.UserId;
 
             if (user != null)
             {
