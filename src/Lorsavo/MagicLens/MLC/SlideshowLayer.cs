@@ -599,8 +599,8 @@ namespace Lorsavo.MagicLens.MLC
 
 		public override void OnFadeOutEnd()
 		{
-			base.OnFadeOutEnd();
 			HideInternalLate();
+			base.OnFadeOutEnd();
 		}
 
 		private void HandleLayerFadeInStart(object sender, MLLayerStack.LayerStackArgs e)

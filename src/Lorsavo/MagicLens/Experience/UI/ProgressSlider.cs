@@ -30,22 +30,23 @@ namespace Lorsavo.MagicLens.Experience.UI
 
         public void OnPointerDown(PointerEventData eventData)
         {
-            Seek(eventData.position);
+            Seek(eventData);
         }
 
         public void OnDrag(PointerEventData eventData)
         {
-            Seek(eventData.position);
+            Seek(eventData);
         }
 
         /// <summary>
-        /// The progress under a screen point: overlay canvases place world points on screen pixels.
+        /// The progress under the pointer: its screen point mapped into the bar's rectangle through the event's camera.
         /// </summary>
-        private void Seek(Vector2 screenPosition)
+        private void Seek(PointerEventData eventData)
         {
-            Vector3[] corners = new Vector3[4];
-            ((RectTransform)transform).GetWorldCorners(corners);
-            float progress = Mathf.InverseLerp(corners[0].x, corners[2].x, screenPosition.x);
+            RectTransform bar = (RectTransform)transform;
+            Vector2 point;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(bar, eventData.position, eventData.pressEventCamera, out point);
+            float progress = Mathf.InverseLerp(bar.rect.xMin, bar.rect.xMax, point.x);
 
             SetProgress(progress);
 

@@ -418,7 +418,7 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 			foreach (var node in nodes)
 			{
 				var itemStyle = folderItemConfig;
-				if (node.Node.ActionItem != null)
+				if (node.Node.ActionItem != null && !(node.Node.ActionItem is ActionOpenGridMenuItem))
 				{
 					var key = node.Node.ActionItem.GetType();
 
