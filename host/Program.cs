@@ -35,6 +35,7 @@ namespace MagicLens.Host
         private const string Help =
 @"commands:
   tap <path>              tap the object (path as 'screen' prints it, or from a scene root; name#2 = 2nd of that name)
+  tap <path> <x> <y>      tap at a point of the object's rectangle (0 0 bottom left, 1 1 top right)
   doubletap <path>        two taps
   drag <path> <dx> <dy>   drag from the object by dx, dy pixels
   pinch <path> <factor>   pinch on the object (factor < 1 closes the fingers, > 1 opens them)
@@ -179,7 +180,8 @@ namespace MagicLens.Host
                 switch (words[0])
                 {
                     case "tap":
-                        return Gesture(words, 2, target => EngineHost.Tap(target));
+                        return words.Length == 4 ? Gesture(words, 4, target => EngineHost.Tap(target, new Vector2(Number(words[2]), Number(words[3]))))
+                            : Gesture(words, 2, target => EngineHost.Tap(target));
                     case "doubletap":
                         return Gesture(words, 2, target => EngineHost.DoubleTap(target));
                     case "drag":

@@ -33,6 +33,23 @@ namespace UnityEngine
             return Tap(target, 1);
         }
 
+        /// <summary>One finger down and up on a UI object at a point of its screen rectangle (0/0 its bottom left
+        /// corner, 1/1 its top right one); elsewhere on other objects.</summary>
+        public static bool Tap(GameObject target, Vector2 pointInRect)
+        {
+            RectTransform rect = target == null ? null : target.transform as RectTransform;
+            if (rect == null || target.GetComponentInParent<Canvas>() == null)
+            {
+                return Tap(target);
+            }
+            Vector3[] corners = new Vector3[4];
+            rect.GetWorldCorners(corners);
+            Vector2 min = UIGeometry.WorldToScreen(rect, corners[0]);
+            Vector2 point = min + Vector2.Scale(UIGeometry.WorldToScreen(rect, corners[2]) - min, pointInRect);
+            RunTouches(target, 1, new[] { new[] { point, point } });
+            return true;
+        }
+
         /// <summary>One finger down and up at a screen point (pixels from the bottom left) aimed at no object: the
         /// EventSystem hits nothing, the immediate-mode GUI (OnGUI) sees it.</summary>
         public static void Tap(Vector2 screenPosition)
