@@ -11,7 +11,7 @@ namespace MagicLens.Tests
 {
     // Scenes, action points, drags, view menu, playbook and history on the shipped content, through the host as a
     // user runs it; the app's log (the console) is kept for the errors it must not hold.
-    public class SceneJobsTests : IDisposable
+    public partial class SceneJobsTests : IDisposable
     {
         private const string Markers = "tap VRSceneLayer(Clone)/actionPointsContent/";
 
