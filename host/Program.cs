@@ -40,6 +40,7 @@ namespace MagicLens.Host
         private const string Help =
 @"commands:
   tap <path>              tap the object (path as 'screen' prints it, or from a scene root; name#2 = 2nd of that name)
+  tap <path> <x> <y>      tap at a point of the object's rectangle (0 0 bottom left, 1 1 top right)
   doubletap <path>        two taps
   drag <path> <dx> <dy>   drag from the object by dx, dy pixels
   pinch <path> <factor>   pinch on the object (factor < 1 closes the fingers, > 1 opens them)
@@ -216,7 +217,11 @@ namespace MagicLens.Host
                 switch (words[0])
                 {
                     case "tap":
-                        return Gesture(new[] { words[0], Rest(line, 1) }, 2, target => EngineHost.Tap(target));
+                        float x, y;
+                        return words.Length == 4 && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                            && float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+                            ? Gesture(words, 4, target => EngineHost.Tap(target, new Vector2(x, y)))
+                            : Gesture(new[] { words[0], Rest(line, 1) }, 2, target => EngineHost.Tap(target));
                     case "doubletap":
                         return Gesture(new[] { words[0], Rest(line, 1) }, 2, target => EngineHost.DoubleTap(target));
                     case "type":
