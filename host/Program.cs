@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using Lorsavo.MagicLens.Core.IoC;
+using Lorsavo.MagicLens.Core.Tracker;
 using Lorsavo.MagicLens.MLC;
 using UnityEngine;
 
@@ -39,6 +41,8 @@ namespace MagicLens.Host
   drag <path> <dx> <dy>   drag from the object by dx, dy pixels
   pinch <path> <factor>   pinch on the object (factor < 1 closes the fingers, > 1 opens them)
   key <KeyCode>           press and release a key (e.g. Escape)
+  target find <name> [x y z]   the AR tracker finds the target, the camera at x y z (default 0 0 -2) looking at it
+  target lose <name>      the AR tracker loses the target
   wait <seconds>          run frames for that long
   screen                  print what the screen shows (layer stack top first)
   quit                    end the host";
@@ -191,6 +195,8 @@ namespace MagicLens.Host
                         EngineHost.RunFrames(2);
                         Reply("ok");
                         return true;
+                    case "target":
+                        return Target(words);
                     case "wait":
                         EngineHost.RunFor(Number(words[1]));
                         Reply("ok");
@@ -209,6 +215,28 @@ namespace MagicLens.Host
                 return true;
             }
             Reply(Help);
+            return true;
+        }
+
+        /// <summary>Tracker input: the stand-in tracking device finds (camera pose in target space) or loses a target.</summary>
+        private static bool Target(string[] words)
+        {
+            TrackingDevice device = ((MetaTracker)IoCContainer.Instance.Resolve<ITracker>()).Device;
+            if (words[1] == "find" && (words.Length == 3 || words.Length == 6))
+            {
+                Vector3 position = words.Length == 6 ? new Vector3(Number(words[3]), Number(words[4]), Number(words[5])) : new Vector3(0f, 0f, -2f);
+                device.FindTarget(words[2], position, Quaternion.LookRotation(-position));
+            }
+            else if (words[1] == "lose" && words.Length == 3)
+            {
+                device.LoseTarget(words[2]);
+            }
+            else
+            {
+                throw new ArgumentException();
+            }
+            EngineHost.RunFrames(2);
+            Reply("ok");
             return true;
         }
 

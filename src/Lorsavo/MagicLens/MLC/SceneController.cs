@@ -186,8 +186,25 @@ namespace Lorsavo.MagicLens.MLC
             SceneManager.HideScene(scene);
             models.Clear();
 
-            // A model still fading out (its view's hide) is released when hidden, as ModelController does.
-            foreach (UnityModel unityModel in sceneShowModels.UnityModels)
+            ReleaseModels(sceneShowModels.UnityModels);
+
+            if (popHistoryOnHide && historyBase != null)
+            {
+                historyStack.RemoveHistoryAfter(historyBase);
+                if (historyStack.Peek() == historyBase && (historyBase == hideAction || IsWayBackToOtherScene(historyBase)))
+                {
+                    historyStack.Pop();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Releases loaded models; a model still fading out (its view's hide) is released when hidden, as
+        /// ModelController does.
+        /// </summary>
+        protected void ReleaseModels(IEnumerable<UnityModel> unityModels)
+        {
+            foreach (UnityModel unityModel in unityModels)
             {
                 if (unityModel.State == EntityState.FadingOut)
                 {
@@ -196,15 +213,6 @@ namespace Lorsavo.MagicLens.MLC
                 else
                 {
                     unityModel.Release();
-                }
-            }
-
-            if (popHistoryOnHide && historyBase != null)
-            {
-                historyStack.RemoveHistoryAfter(historyBase);
-                if (historyStack.Peek() == historyBase && (historyBase == hideAction || IsWayBackToOtherScene(historyBase)))
-                {
-                    historyStack.Pop();
                 }
             }
         }

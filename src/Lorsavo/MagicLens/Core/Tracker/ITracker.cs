@@ -18,6 +18,11 @@ namespace Lorsavo.MagicLens.Core.Tracker
         /// </summary>
         event EventHandler<TrackerTargetUpdateArgs> TargetUpdateEvent;
 
+        /// <summary>
+        /// Raised when a tracked target is out of view (with its last pose).
+        /// </summary>
+        event EventHandler<TrackerTargetUpdateArgs> TargetLostEvent;
+
         TrackerStatus TrackerStatus { get; }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace Lorsavo.MagicLens.Core.Tracker
 {
     /// <summary>
     /// The app's tracker: runs the tracking device with the configured tracking data and reports its camera
-    /// projection and target poses while tracking is not paused.
+    /// projection and target poses (found, moved, lost) while tracking is not paused.
     /// </summary>
     public class MetaTracker : ITracker
     {
@@ -17,10 +17,13 @@ namespace Lorsavo.MagicLens.Core.Tracker
 
         public event EventHandler<TrackerTargetUpdateArgs> TargetUpdateEvent;
 
+        public event EventHandler<TrackerTargetUpdateArgs> TargetLostEvent;
+
         public MetaTracker()
         {
             Device = new TrackingDevice();
             Device.TargetUpdateEvent += HandleDeviceTargetUpdate;
+            Device.TargetLostEvent += HandleDeviceTargetLost;
             TrackerStatus = TrackerStatus.Paused;
         }
 
@@ -72,11 +75,13 @@ namespace Lorsavo.MagicLens.Core.Tracker
             }
 
             TrackerStatus = TrackerStatus.Tracking;
+            Log.Info("Tracking started");
         }
 
         public void PauseTracking()
         {
             TrackerStatus = TrackerStatus.Paused;
+            Log.Info("Tracking paused");
         }
 
         public bool IsTargetFound(string targetId)
@@ -93,13 +98,17 @@ namespace Lorsavo.MagicLens.Core.Tracker
 
         private void HandleDeviceTargetUpdate(object sender, TrackerTargetUpdateArgs e)
         {
-            if (TrackerStatus != TrackerStatus.Tracking)
-            {
-                return;
-            }
+            Report(TargetUpdateEvent, e);
+        }
 
-            EventHandler<TrackerTargetUpdateArgs> handler = TargetUpdateEvent;
-            if (handler != null)
+        private void HandleDeviceTargetLost(object sender, TrackerTargetUpdateArgs e)
+        {
+            Report(TargetLostEvent, e);
+        }
+
+        private void Report(EventHandler<TrackerTargetUpdateArgs> handler, TrackerTargetUpdateArgs e)
+        {
+            if (TrackerStatus == TrackerStatus.Tracking && handler != null)
             {
                 handler(this, e);
             }

@@ -1,5 +1,5 @@
 // Stand-in for the AR camera and tracking SDK behind MetaTracker: headless, its camera frame is a blank texture;
-// a target is found, moved or lost only when the host says so (FindTarget, LoseTarget).
+// a target is found, moved or lost only when the host says so (FindTarget, LoseTarget), and reported as such.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,12 +12,17 @@ namespace Lorsavo.MagicLens.Core.Tracker
         private const int FrameHeight = 480;
         private const float FieldOfView = 60f;
 
-        private readonly HashSet<string> foundTargets = new HashSet<string>();
+        private readonly Dictionary<string, TrackerTargetUpdateArgs> foundTargets = new Dictionary<string, TrackerTargetUpdateArgs>();
 
         /// <summary>
         /// Raised with the camera pose in target space whenever the host finds or moves a target.
         /// </summary>
         public event EventHandler<TrackerTargetUpdateArgs> TargetUpdateEvent;
+
+        /// <summary>
+        /// Raised with the target's last pose when the host loses a found target.
+        /// </summary>
+        public event EventHandler<TrackerTargetUpdateArgs> TargetLostEvent;
 
         public string TrackingConfigId { get; private set; }
 
@@ -39,7 +44,7 @@ namespace Lorsavo.MagicLens.Core.Tracker
 
         public bool IsTargetFound(string targetName)
         {
-            return foundTargets.Contains(targetName);
+            return foundTargets.ContainsKey(targetName);
         }
 
         /// <summary>
@@ -47,12 +52,13 @@ namespace Lorsavo.MagicLens.Core.Tracker
         /// </summary>
         public void FindTarget(string targetName, Vector3 cameraPosition, Quaternion cameraRotation)
         {
-            foundTargets.Add(targetName);
+            TrackerTargetUpdateArgs pose = new TrackerTargetUpdateArgs(targetName, true, cameraPosition, cameraRotation);
+            foundTargets[targetName] = pose;
 
             EventHandler<TrackerTargetUpdateArgs> handler = TargetUpdateEvent;
             if (handler != null)
             {
-                handler(this, new TrackerTargetUpdateArgs(targetName, true, cameraPosition, cameraRotation));
+                handler(this, pose);
             }
         }
 
@@ -61,7 +67,18 @@ namespace Lorsavo.MagicLens.Core.Tracker
         /// </summary>
         public void LoseTarget(string targetName)
         {
+            TrackerTargetUpdateArgs pose;
+            if (!foundTargets.TryGetValue(targetName, out pose))
+            {
+                return;
+            }
             foundTargets.Remove(targetName);
+
+            EventHandler<TrackerTargetUpdateArgs> handler = TargetLostEvent;
+            if (handler != null)
+            {
+                handler(this, pose);
+            }
         }
     }
 }

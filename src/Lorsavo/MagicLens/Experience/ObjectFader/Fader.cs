@@ -8,8 +8,10 @@ namespace Lorsavo.MagicLens.Experience.ObjectFader
     /// <summary>
     /// A timer on the frame loop: FadeIn moves the value from where it is to 1, FadeOut to 0, at the speed of
     /// a full run in the given duration, shaped by the curve when one is given. Every frame of a run raises
-    /// FadeInEvent or FadeOutEvent with state FadingIn/FadingOut; the last frame carries FadedIn/FadedOut
-    /// (also when the value was already there), then the run's callback is called.
+    /// FadeInEvent or FadeOutEvent with state FadingIn/FadingOut; the last frame carries the rest state at the
+    /// value it reached (also when the value was already there), then the run's callback is called. The rest
+    /// states are FadedOut at 0 and FadedIn at 1, unless SetFaderValue named them the other way round (FadedIn
+    /// at 0 or FadedOut at 1): then a fade-in ends FadedOut and a fade-out ends FadedIn.
     /// </summary>
     public class Fader
     {
@@ -22,6 +24,7 @@ namespace Lorsavo.MagicLens.Experience.ObjectFader
         private float progress;
         private Coroutine running;
         private int runCount;
+        private bool restStatesSwapped;
 
         #endregion
 
@@ -87,13 +90,18 @@ namespace Lorsavo.MagicLens.Experience.ObjectFader
         }
 
         /// <summary>
-        /// Stops a running fade and sets state and value (0..1) without raising events.
+        /// Stops a running fade and sets state and value (0..1) without raising events; a rest state names
+        /// the end it is set at.
         /// </summary>
         public void SetFaderValue(FadeState state, float value)
         {
             Stop();
             FadeState = state;
             progress = Mathf.Clamp01(value);
+            if (state == FadeState.FadedIn || state == FadeState.FadedOut)
+            {
+                restStatesSwapped = state == FadeState.FadedIn ? progress == 0f : progress == 1f;
+            }
         }
 
         /// <summary>A fade in over one second.</summary>
@@ -168,7 +176,7 @@ namespace Lorsavo.MagicLens.Experience.ObjectFader
                 done = progress == target;
                 if (done)
                 {
-                    FadeState = fadeIn ? FadeState.FadedIn : FadeState.FadedOut;
+                    FadeState = fadeIn != restStatesSwapped ? FadeState.FadedIn : FadeState.FadedOut;
                     running = null;
                 }
 

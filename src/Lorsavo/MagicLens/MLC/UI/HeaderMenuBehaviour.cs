@@ -256,6 +256,11 @@ namespace Lorsavo.MagicLens.MLC.UI
             this.magicLensSetup.MagicLensApp.Menu.BackToHome();
         }
 
+        private void HandleTrackerButtonClick()
+        {
+            this.magicLensSetup.MagicLensApp.Menu.ToggleTrackerStartPause();
+        }
+
         private void HandleButtonShareClick()
         {
             this.shareImage.ShareScreenshot();
@@ -296,6 +301,7 @@ namespace Lorsavo.MagicLens.MLC.UI
             this.shareImage = new ShareImage(this.unityProvider, this.localizationManager);
             this.backButton.onClick.AddListener(this.HandleButtonBackClick);
             this.homeButton.onClick.AddListener(this.HandleHomeButtonClick);
+            this.trackerButton.onClick.AddListener(this.HandleTrackerButtonClick);
             this.shareButton.onClick.AddListener(this.HandleButtonShareClick);
 
             // clean up and add event handler for the history stack

@@ -346,7 +346,7 @@ namespace Lorsavo.MagicLens.MLC.UI {
         /// <summary>
         /// Starts tracking or pauses tracking based off tracker Status
         /// </summary>
-		private void ToggleTrackerStartPause() {
+		public void ToggleTrackerStartPause() {
 			if (tracker.TrackerStatus == TrackerStatus.Tracking) {
 				tracker.PauseTracking();
 			}
