@@ -101,6 +101,45 @@ namespace MagicLens.Tests
             }
         }
 
+        /// <summary>The trackable data set window opens the alignment layer with the picked target; a drag on each
+        /// gizmo moves, turns or scales the target in the layer camera's view; closing the window hides the layer,
+        /// and show/hide rounds past the number of Unity layers work (each hide releases its Unity layer).</summary>
+        [Fact]
+        public void TrackableDatasetWindowOpensTheAlignmentLayerWhoseGizmosMoveTurnAndScaleTheTarget()
+        {
+            using (HostSession host = new HostSession())
+            {
+                host.Type(ARShowroom);
+                host.Type("wait 2");
+                host.Type("tap AlignmentCanvas/TrackableDatasetWindow/Targets/poster");
+                host.Type("wait 1.5");
+                Assert.Contains("TrackerAlignmentWindow/Dataset \"poster (poster: markers, tracking/showroom)\"", host.Type("screen"));
+
+                Transform target = GameObject.Find("/TrackerAlignmentLayer(Clone)/Target").transform;
+                host.Type("drag TrackerAlignmentLayer(Clone)/Target/Gizmos/Translate 100 0");
+                Assert.InRange(target.position.x, 0.1f, 0.3f);
+                Assert.Equal(0f, target.position.y, 3);
+                Vector3 moved = target.position;
+                host.Type("drag TrackerAlignmentLayer(Clone)/Target/Gizmos/Rotate 100 0");
+                Assert.Equal(310f, target.rotation.eulerAngles.y, 1);
+                Assert.Equal(moved, target.position);
+                host.Type("drag TrackerAlignmentLayer(Clone)/Target/Gizmos/Scale 0 100");
+                Assert.InRange(target.localScale.x, 1.05f, 1.1f);
+
+                for (int round = 0; round < 22; round++)
+                {
+                    host.Type("tap TrackerAlignmentCanvas/TrackerAlignmentWindow/Close");
+                    host.Type("wait 1.2");
+                    string screen = host.Type("screen");
+                    Assert.DoesNotContain("TrackerAlignmentCanvas", screen);
+                    Assert.Contains("TrackableDatasetWindow/Targets/poster", screen);
+                    Assert.Equal("ok\n", host.Type("tap AlignmentCanvas/TrackableDatasetWindow/Targets/poster"));
+                    host.Type("wait 1.2");
+                }
+                Assert.Contains("TrackerAlignmentCanvas", host.Type("screen"));
+            }
+        }
+
         private static MagicLensApp App()
         {
             return IoCContainer.Instance.Resolve<IMagicLensSetup>().MagicLensApp;

@@ -30,7 +30,7 @@ namespace Lorsavo.MagicLens.MLC
 
         protected override void SetupUnityLayers()
         {
-            int[] layers = layerStack.AcquireUnityLayers(1);
+            int[] layers = unityLayers = layerStack.AcquireUnityLayers(1);
             SetupUnityLayers(settingsBehaviour.Cameras[0], settingsBehaviour.gameObject, layers[0], true);
 
             settingsBehaviour.PhysicsRaycaster.eventMask = 1 << layers[0];

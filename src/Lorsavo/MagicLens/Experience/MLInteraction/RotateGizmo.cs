@@ -3,15 +3,17 @@ using UnityEngine;
 namespace Lorsavo.MagicLens.Experience.MLInteraction
 {
     /// <summary>
-    /// A gizmo that rotates the aligned object, handled in the given camera's view.
+    /// A gizmo that turns the aligned object: a sideways drag around the camera's up axis, an upward drag
+    /// around its right axis.
     /// </summary>
-    public class RotateGizmo : MonoBehaviour
+    public class RotateGizmo : Gizmo
     {
-        public Camera Camera { get; private set; }
+        private const float DegreesPerPixel = 0.5f;
 
-        public void SetCamera(Camera camera)
+        protected override void Drag(Transform target, Vector2 screenDelta)
         {
-            Camera = camera;
+            target.Rotate(Camera.transform.up, -screenDelta.x * DegreesPerPixel, Space.World);
+            target.Rotate(Camera.transform.right, screenDelta.y * DegreesPerPixel, Space.World);
         }
     }
 }

@@ -3,15 +3,14 @@ using UnityEngine;
 namespace Lorsavo.MagicLens.Experience.MLInteraction
 {
     /// <summary>
-    /// A gizmo that scales the aligned object, handled in the given camera's view.
+    /// A gizmo that scales the aligned object: a drag up or right enlarges it, down or left shrinks it, by the
+    /// dragged share of the screen height.
     /// </summary>
-    public class ScaleGizmo : MonoBehaviour
+    public class ScaleGizmo : Gizmo
     {
-        public Camera Camera { get; private set; }
-
-        public void SetCamera(Camera camera)
+        protected override void Drag(Transform target, Vector2 screenDelta)
         {
-            Camera = camera;
+            target.localScale *= Mathf.Max(0.1f, 1f + (screenDelta.x + screenDelta.y) / Screen.height);
         }
     }
 }

@@ -3,15 +3,14 @@ using UnityEngine;
 namespace Lorsavo.MagicLens.Experience.MLInteraction
 {
     /// <summary>
-    /// A gizmo that moves the aligned object, handled in the given camera's view.
+    /// A gizmo that moves the aligned object in the camera's view plane, following the finger.
     /// </summary>
-    public class TranslateGizmo : MonoBehaviour
+    public class TranslateGizmo : Gizmo
     {
-        public Camera Camera { get; private set; }
-
-        public void SetCamera(Camera camera)
+        protected override void Drag(Transform target, Vector2 screenDelta)
         {
-            Camera = camera;
+            Vector3 screenPoint = Camera.WorldToScreenPoint(target.position);
+            target.position = Camera.ScreenToWorldPoint(screenPoint + (Vector3)screenDelta);
         }
     }
 }
