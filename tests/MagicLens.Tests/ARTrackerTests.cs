@@ -16,7 +16,8 @@ namespace MagicLens.Tests
 
         /// <summary>Found: the target's TargetFound model loads, its default view shows in cameras at the tracked
         /// pose with the tracker's projection, and the overlay fades out with its camera; lost: the view hides,
-        /// the model is released and the overlay shows again; found again hides it again.</summary>
+        /// the model is released and the overlay shows again; found again hides it again; the scene shown again
+        /// while the overlay still fades out shows it.</summary>
         [Fact]
         public void FoundTargetShowsItsViewInTheTrackedCamerasAndLostShowsTheOverlayAgain()
         {
@@ -52,6 +53,13 @@ namespace MagicLens.Tests
                 host.Type("wait 2");
                 Assert.DoesNotContain("TargetLostCanvas", host.Type("screen"));
                 Assert.Equal(EntityState.Visible, view.Controller.State);
+
+                host.Type("target lose poster");
+                host.Type("key Escape");
+                host.Type("wait 1.5");
+                host.Type(ARShowroom);
+                host.Type("wait 3");
+                Assert.Contains(Overlay, host.Type("screen"));
             }
         }
 

@@ -8,7 +8,7 @@ namespace Lorsavo.MagicLens.MLC
     /// <summary>
     /// Shows an <see cref="ARScene"/> in an <see cref="ARSceneLayer"/>. The cameras follow the tracker's camera pose
     /// and projection on the scene's targets; the transition and the zoom are applied on top. While no target is
-    /// found the target-lost overlay shows. A found target loads its views' <see cref="ModelLoadLevel.TargetFound"/>
+    /// found the target-lost overlay shows, with the scene's image. A found target loads its views' <see cref="ModelLoadLevel.TargetFound"/>
     /// models and shows its default view when configured; a lost target hides its view and releases those models.
     /// </summary>
     public class ARSceneController : SceneController
@@ -36,6 +36,9 @@ namespace Lorsavo.MagicLens.MLC
         {
             base.Initialize(scene);
             arScene = (ARScene)scene;
+
+            // once: a fade still running when the scene is shown again goes on with the same fader
+            magicLensSetup.TargetLostBehaviour.Initalize();
         }
 
         protected override SceneLayer AcquireSceneLayer()
@@ -71,7 +74,6 @@ namespace Lorsavo.MagicLens.MLC
             base.ShowScene();
 
             ITargetLostBehaviour targetLost = magicLensSetup.TargetLostBehaviour;
-            targetLost.Initalize();
             targetLost.InitTargetLostImage(arScene.TargetLostImage);
 
             tracker.TargetUpdateEvent += HandleTargetUpdate;
