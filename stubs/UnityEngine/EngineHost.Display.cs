@@ -5,7 +5,8 @@
 // when it shows something: its Text in quotes, [button] / [button, disabled], [image: <sprite name>], another
 // graphic's type and colour ([UILineRenderer #RRGGBB]), [toggle on/off], [input: "text"]; an object that shows nothing
 // gets no line, its name prefixes its children's ("Panel/Title"), so every line gives the path to tap.
-// Inactive objects, disabled canvases and CanvasGroups with alpha 0 hide their subtree.
+// Inactive objects, disabled canvases and CanvasGroups with alpha 0 hide their subtree; an object wholly above or
+// below the screen (slid away) gets no line.
 // The 3D objects that cameras show come among the canvases, by camera depth (EngineHost.Display3D.cs).
 using System.Collections.Generic;
 using System.Text;
@@ -84,7 +85,7 @@ namespace UnityEngine
             {
                 return;
             }
-            string shown = Describe(gameObject);
+            string shown = OffScreen(transform as RectTransform) ? "" : Describe(gameObject);
             if (shown.Length == 0)
             {
                 foreach (Transform child in transform)
@@ -109,6 +110,21 @@ namespace UnityEngine
             {
                 DumpObject(child, depth + 1, "", withRects, dump);
             }
+        }
+
+        /// <summary>True for a UI object whose rectangle lies wholly above or below the screen (slid away, as the
+        /// header in full screen); pages side by side in a scroll rect still get their lines.</summary>
+        private static bool OffScreen(RectTransform rect)
+        {
+            if (rect == null)
+            {
+                return false;
+            }
+            Vector3[] corners = new Vector3[4];
+            rect.GetWorldCorners(corners);
+            Vector2 min = UIGeometry.WorldToScreen(rect, corners[0]);
+            Vector2 max = UIGeometry.WorldToScreen(rect, corners[2]);
+            return max.y < 0.5f || min.y > Screen.height - 0.5f;
         }
 
         private static string Describe(GameObject gameObject)

@@ -65,6 +65,27 @@ namespace MagicLens.Tests
         }
 
         [Fact]
+        public void TheSlideshowsFullScreenHidesHeaderAndFooterUntilTappedAgain()
+        {
+            using (HostSession host = Workshop())
+            {
+                host.Type(Markers + "ap-slideshow");
+                host.Type("wait 2");
+                host.Type("tap SlideshowCanvas/Pages");
+                host.Type("wait 2");
+                string fullScreen = host.Type("screen");
+                host.Type("tap SlideshowCanvas/Pages");
+                host.Type("wait 2");
+                string again = host.Type("screen");
+
+                Assert.DoesNotContain("Header/", fullScreen);
+                Assert.DoesNotContain("Footer/", fullScreen);
+                Assert.Contains("Header/Buttons/Back [button]", again);
+                Assert.Contains("Footer/Last [button]", again);
+            }
+        }
+
+        [Fact]
         public void ATapAtAQuarterOfTheVideoSliderSeeksToAQuarterOfTheVideo()
         {
             using (HostSession host = Workshop())
