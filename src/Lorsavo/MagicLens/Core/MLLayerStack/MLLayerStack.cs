@@ -199,7 +199,7 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
             {
                 layer.ResetCameras();
             }
-            renderStrategy.ScreenChanged();
+            renderStrategy?.ScreenChanged();
         }
 
         private void FadeInEvent(object sender, FadeEventArgs e)
