@@ -50,5 +50,6 @@ public class CustomUI : MonoBehaviour
     if (uiGameObject != null) Destroy(uiGameObject);
     uiGameObject = Instantiate(uiPrefab);
     uiGameObject.transform.SetParent(canvas.transform, false);
+    foreach (ToggleLivestream toggle in uiGameObject.GetComponentsInChildren<ToggleLivestream>(true)) toggle.Link = app.ToggleVideoLink;
   }
 }

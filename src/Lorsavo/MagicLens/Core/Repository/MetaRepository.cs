@@ -169,6 +169,11 @@ namespace Lorsavo.MagicLens.Core.Repository
             {
                 return null;
             }
+            // a resource may be named by its path under RootPath ("<RootPath>/meetingDataForm/index.html")
+            if (resourceId.StartsWith(RootPath + "/", StringComparison.Ordinal))
+            {
+                resourceId = resourceId.Substring(RootPath.Length + 1);
+            }
             string filePath = folders.Select(folder => Path.Combine(folder, resourceId)).FirstOrDefault(File.Exists);
             return filePath ?? (mustExist ? null : Path.Combine(RootPath, resourceId));
         }

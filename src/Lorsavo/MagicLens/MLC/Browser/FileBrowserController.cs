@@ -224,13 +224,11 @@ namespace Lorsavo.MagicLens.MLC.Browser
 				filesRoot = repository.GetFileSystemObject(FilesPath, true, "^[^\\.]");
 			}
 			
-			if (filesRoot == null)
+			if (filesRoot != null)
 			{
-				return Promise.Resolved(rootFile);
+				filesRoot.Parent = rootFile;
+				rootFile.AddChild(filesRoot);
 			}
-
-			filesRoot.Parent = rootFile;
-			rootFile.AddChild(filesRoot);
 
 			IPromise<FileSystemObject> sessionsTask = sessionManager.LoadFileSystemObject();
 

@@ -46,16 +46,16 @@ namespace Lorsavo.MagicLens.MLC.Settings {
 
             string regex = @"([a-z A-Z 0-9])+";
             Regex rg = new Regex (regex);
-            MatchCollection matches = rg.Matches (name);
+            MatchCollection matches = rg.Matches (name.Substring (name.LastIndexOf ('/') + 1));
 
-            this.name = matches [2].Value.ToUpper ();
+            this.name = matches [0].Value.ToUpper ();
             ExtractDateTime (
+                ParseIntOrDefault (matches [1].Value), 
+                ParseIntOrDefault (matches [2].Value), 
                 ParseIntOrDefault (matches [3].Value), 
                 ParseIntOrDefault (matches [4].Value), 
-                ParseIntOrDefault (matches [5].Value), 
-                ParseIntOrDefault (matches [6].Value), 
-                ParseIntOrDefault (matches[7].Value), 
-                ParseIntOrDefault(matches[8].Value), 
+                ParseIntOrDefault (matches[5].Value), 
+                ParseIntOrDefault(matches[6].Value), 
                 out this.date,
                 out this.time
             );

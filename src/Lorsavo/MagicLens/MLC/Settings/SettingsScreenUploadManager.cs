@@ -19,6 +19,7 @@ namespace Lorsavo.MagicLens.MLC.Settings
             public readonly string url;
             public readonly string file;
             public readonly string token;
+            public readonly HttpWebRequest request;
 
             public Action<int> reportProgress;
             
@@ -27,6 +28,7 @@ namespace Lorsavo.MagicLens.MLC.Settings
                 this.url = url;
                 this.file = file;
                 this.token = token;
+                request = (HttpWebRequest)WebRequest.Create(url);
 
                 reportProgress = progress;
             }
@@ -42,7 +44,6 @@ namespace Lorsavo.MagicLens.MLC.Settings
 
                         Log.Warn("START Thread " + url);
                         //create Http request
-                        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                         request.Headers["token"] = token;
                         request.ContentType = "multipart/form-data; boundary=" + boundary;
                         request.Method = "POST";
@@ -101,7 +102,7 @@ namespace Lorsavo.MagicLens.MLC.Settings
                             }
                         }
 
-                        using (var response = request.GetResponse()) {
+                        using (var response = request.EndGetResponse(request.BeginGetResponse(null, null))) {
                             Stream stream2 = response.GetResponseStream();
                             StreamReader reader2 = new StreamReader(stream2);
                             string responseString = reader2.ReadToEnd();
@@ -131,7 +132,7 @@ namespace Lorsavo.MagicLens.MLC.Settings
 
         private static Lorsavo.MagicLens.Core.Logger.ILogger Log = LoggerFactory.GetLoggerForClass();
         private Queue<UploadTask> uploadQueue = new Queue<UploadTask>();
-        private HashSet<Thread> currentThreads = new HashSet<Thread>();
+        private Dictionary<Thread, UploadTask> currentThreads = new Dictionary<Thread, UploadTask>();
         private IRepository repository;
         private int maxThreads;
 
@@ -164,14 +165,14 @@ namespace Lorsavo.MagicLens.MLC.Settings
                     if (currentThreads.Count > 0) {
                         var hashSetEnumerator = currentThreads.GetEnumerator();
                         hashSetEnumerator.MoveNext();
-                        thread = hashSetEnumerator.Current;
+                        thread = hashSetEnumerator.Current.Key;
+                        hashSetEnumerator.Current.Value.request.Abort();
                     }
                 }
 
                 if (thread == null)
                     break;
 
-                thread.Abort();
                 thread.Join();
             }
 
@@ -226,7 +227,7 @@ namespace Lorsavo.MagicLens.MLC.Settings
                     Thread thread = null;
                     thread = task.createThread(() => UploadFinished(thread, task));
 
-                    currentThreads.Add(thread);
+                    currentThreads.Add(thread, task);
                     thread.Start();
                 }
             }			
