@@ -10,6 +10,7 @@ using System.Threading;
 using MagicLens.Host;
 using MagicLens.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace MagicLens.Tests
 {
@@ -88,6 +89,18 @@ namespace MagicLens.Tests
                 Thread.Sleep(10);
             }
             return screen;
+        }
+
+        /// <summary>Lets the app run until its main menu shows and has faded in (the layer stack takes no input while a
+        /// layer fades: EventSystem.current is none then).</summary>
+        public static void WaitForMainMenu(HostSession host)
+        {
+            WaitFor(host, "MainMenuCanvas");
+            host.Type("wait 0.1");
+            for (int i = 0; i < 100 && EventSystem.current == null; i++)
+            {
+                host.Type("wait 0.05");
+            }
         }
 
         /// <summary>Once the shown layer has faded in, opens the ML menu and taps its last item (switch user).</summary>

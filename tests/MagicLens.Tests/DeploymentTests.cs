@@ -54,6 +54,7 @@ namespace MagicLens.Tests
                 Backend.WaitFor(host, "Content update");
                 host.Type("tap DeploymentService/UpdateScreen/Update");
                 Assert.Contains("Changelog \"Release 2: the factory comes first.\"", Backend.WaitFor(host, "ChangelogScreen"));
+                Backend.WaitForMainMenu(host);
                 host.Type("tap DeploymentService/ChangelogScreen/Languages");
                 host.Type("tap DeploymentService/ChangelogScreen/Languages/Dropdown List/Item 1: de");
                 Assert.Contains("Changelog \"Release 2: Die Fabrik kommt zuerst.\"", host.Type("screen"));
