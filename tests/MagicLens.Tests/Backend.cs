@@ -91,11 +91,17 @@ namespace MagicLens.Tests
             return screen;
         }
 
-        /// <summary>Lets the app run until its main menu shows and has faded in (the layer stack takes no input while a
-        /// layer fades: EventSystem.current is none then).</summary>
+        /// <summary>Lets the app run until its main menu shows and has faded in.</summary>
         public static void WaitForMainMenu(HostSession host)
         {
             WaitFor(host, "MainMenuCanvas");
+            WaitForInput(host);
+        }
+
+        /// <summary>Lets the app run until the shown layer has faded in: the layer stack takes no input while a layer
+        /// fades (EventSystem.current is none then).</summary>
+        public static void WaitForInput(HostSession host)
+        {
             host.Type("wait 0.1");
             for (int i = 0; i < 100 && EventSystem.current == null; i++)
             {
@@ -107,7 +113,7 @@ namespace MagicLens.Tests
         public static void TapSwitchUser(HostSession host)
         {
             const string item = "HierarchicalMenu(Clone)/Panel/Scroll/Items/Mask/Content/Item(Clone)";
-            host.Type("wait 1");
+            WaitForInput(host);
             host.Type("tap UICanvas/Header/Buttons/MagicLensMenu");
             host.Type("wait 1");
             int items = host.Type("screen").Split('\n').Count(line => line.Contains(item));
