@@ -10,6 +10,7 @@ using System.Threading;
 using MagicLens.Host;
 using MagicLens.Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace MagicLens.Tests
 {
@@ -90,11 +91,29 @@ namespace MagicLens.Tests
             return screen;
         }
 
+        /// <summary>Lets the app run until its main menu shows and has faded in.</summary>
+        public static void WaitForMainMenu(HostSession host)
+        {
+            WaitFor(host, "MainMenuCanvas");
+            WaitForInput(host);
+        }
+
+        /// <summary>Lets the app run until the shown layer has faded in: the layer stack takes no input while a layer
+        /// fades (EventSystem.current is none then).</summary>
+        public static void WaitForInput(HostSession host)
+        {
+            host.Type("wait 0.1");
+            for (int i = 0; i < 100 && EventSystem.current == null; i++)
+            {
+                host.Type("wait 0.05");
+            }
+        }
+
         /// <summary>Once the shown layer has faded in, opens the ML menu and taps its last item (switch user).</summary>
         public static void TapSwitchUser(HostSession host)
         {
             const string item = "HierarchicalMenu(Clone)/Panel/Scroll/Items/Mask/Content/Item(Clone)";
-            host.Type("wait 1");
+            WaitForInput(host);
             host.Type("tap UICanvas/Header/Buttons/MagicLensMenu");
             host.Type("wait 1");
             int items = host.Type("screen").Split('\n').Count(line => line.Contains(item));
