@@ -61,7 +61,7 @@ namespace MagicLens.Tests
                 host.Type("tap DeploymentService/ChangelogScreen/HideNextTime");
                 host.Type("tap DeploymentService/ChangelogScreen/Ok");
 
-                string screen = Backend.WaitFor(host, "MainMenuCanvas");
+                string screen = Backend.WaitFor(host, "Label \"Workshop\"");
                 Assert.True(screen.IndexOf("Label \"Factory\"") < screen.IndexOf("Label \"Workshop\""));
                 Assert.DoesNotContain("Showroom", screen);
                 Assert.Equal(File.ReadAllText(Path.Combine(backend.DataFolder, "channels", "Release", "content", "mlc_config.xml")), File.ReadAllText(Path.Combine(host.Data, "mlc_config.xml")));
@@ -87,7 +87,7 @@ namespace MagicLens.Tests
                 Backend.WaitFor(host, "ErrorScreen/Cancel");
                 host.Type("tap DeploymentService/ErrorScreen/Cancel");
 
-                Assert.Contains("Label \"Workshop\"", Backend.WaitFor(host, "MainMenuCanvas"));
+                Assert.Contains("Label \"Workshop\"", Backend.WaitFor(host, "Label \"Workshop\""));
                 Assert.False(File.Exists(Path.Combine(host.Data, "mlc_config.xml")));
             }
         }

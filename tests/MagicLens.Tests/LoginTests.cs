@@ -62,7 +62,7 @@ namespace MagicLens.Tests
                 backend.Server.Dispose();
                 using (HostSession host = backend.Start(Backend.AutoLogin("alice")))
                 {
-                    Assert.Contains("Label \"Workshop\"", Backend.WaitFor(host, "MainMenuCanvas"));
+                    Assert.Contains("Label \"Workshop\"", Backend.WaitFor(host, "Label \"Workshop\""));
                 }
             }
         }
@@ -81,7 +81,7 @@ namespace MagicLens.Tests
                 Assert.Contains("ConnectionOverlay/Offline [button]", host.Type("screen"));
                 host.Type("tap Login/ConnectionOverlay/Offline");
 
-                string screen = Backend.WaitFor(host, "MainMenuCanvas");
+                string screen = Backend.WaitFor(host, "Label \"Workshop\"");
                 Assert.Contains("Label \"Workshop\"", screen);
                 Assert.DoesNotContain("Content update", screen);
                 Assert.Contains("POST /deployment/getActiveRelease 401", backend.Log);

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Lorsavo.MagicLens.Core.UI.WebView;
 using Lorsavo.MagicLens.MLC.OnlineSync;
@@ -160,7 +161,7 @@ namespace MagicLens.Tests
         }
 
         /// <summary>Cancel stops a running upload (its progress -1, the file stays); an upload sends each local
-        /// session as the multipart field the replacement stores byte for byte, then moves it to synced/, which the
+        /// session as the multipart field the replacement stores byte for byte (its progress up to 100), then moves it to synced/, which the
         /// page lists with the session's date; deleting the synced sessions empties that list.</summary>
         [Fact]
         public void UploadSendsTheSessionsToTheServerAndMovesThemToSyncedCancelStopsIt()
@@ -186,6 +187,7 @@ namespace MagicLens.Tests
                 string stored = Path.Combine(backend.DataFolder, "sessions", "alice", "1", Path.GetFileName(package));
                 Assert.Equal(bytes, File.ReadAllBytes(stored));
                 Assert.False(File.Exists(package));
+                Assert.All(Regex.Matches(string.Join("\n", page.EvaluatedScripts), "\"progress\":(-?\\d+)"), match => Assert.InRange(int.Parse(match.Groups[1].Value), -1, 100));
 
                 host.Type("webmessage uniwebview://getSyncedSessions");
                 SessionUpload session = new SessionUpload("browser/sessions/synced/" + Path.GetFileName(package), synced, 0);

@@ -72,7 +72,7 @@ namespace Lorsavo.MagicLens.MLC.Settings
                             fileInfo.Length +
                             trailer.Length;
 
-                        int totalReadCount = Convert.ToInt32(fileInfo.Length / 4096);
+                        int totalReadCount = Convert.ToInt32((fileInfo.Length + 4095) / 4096);
                         totalReadCount = Mathf.Max(totalReadCount, 1);
 
                         using (var filestream = fileInfo.OpenRead())
