@@ -396,7 +396,8 @@ namespace MagicLens.Host
             return true;
         }
 
-        /// <summary>The active object at a path from a scene root, or from a root canvas as 'screen' prints it.</summary>
+        /// <summary>The active object at a path from a scene root, or from a root canvas as 'screen' prints it (a canvas
+        /// whose camera does not show it is not counted).</summary>
         private static GameObject Resolve(string path)
         {
             string[] parts = path.Trim('/').Split('/');
@@ -408,7 +409,7 @@ namespace MagicLens.Host
                     starts.Add(root.transform);
                     foreach (Canvas canvas in root.GetComponentsInChildren<Canvas>())
                     {
-                        if (canvas.isRootCanvas && canvas.gameObject != root)
+                        if (canvas.isRootCanvas && canvas.gameObject != root && EngineHost.CameraShows(canvas))
                         {
                             starts.Add(canvas.transform);
                         }

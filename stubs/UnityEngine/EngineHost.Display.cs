@@ -24,8 +24,7 @@ namespace UnityEngine
             List<Canvas> canvases = new List<Canvas>();
             foreach (Canvas canvas in Canvas.enabledCanvases)
             {
-                Camera camera = UIGeometry.CanvasCamera(canvas.transform);
-                if (canvas.isRootCanvas && (camera == null || (camera.isActiveAndEnabled && (camera.cullingMask & (1 << canvas.gameObject.layer)) != 0)))
+                if (canvas.isRootCanvas && CameraShows(canvas))
                 {
                     canvases.Add(canvas);
                 }
@@ -69,6 +68,13 @@ namespace UnityEngine
                 Dump3D(roots3D[next3D].Value, dump);
             }
             return dump.ToString();
+        }
+
+        /// <summary>True unless the canvas is drawn by a camera that is off or does not see its layer.</summary>
+        public static bool CameraShows(Canvas canvas)
+        {
+            Camera camera = UIGeometry.CanvasCamera(canvas.transform);
+            return camera == null || (camera.isActiveAndEnabled && (camera.cullingMask & (1 << canvas.gameObject.layer)) != 0);
         }
 
         private static bool Hidden(GameObject gameObject)

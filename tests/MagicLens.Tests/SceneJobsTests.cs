@@ -173,7 +173,7 @@ namespace MagicLens.Tests
                 FocusPoint focusPoint = (FocusPoint)Scene("workshop").MagicLensApp.ViewPoints["engine-front"];
                 Quaternion flown = workshop.CameraController.Rotation;
                 float offTarget = Vector3.Distance(focusPoint.CameraPosition, workshop.CameraController.Position);
-                host.Type("drag BackgroundCanvas#2/BackgroundImage 300 0");
+                host.Type("drag BackgroundCanvas/BackgroundImage 300 0");
                 host.Type("wait 1");
 
                 Assert.False(workshop.IsCameraLerpActive);
