@@ -262,6 +262,7 @@ namespace MagicLens.Host
                         return true;
                     case "screen":
                         output.Write(EngineHost.DumpScreen());
+                        WriteChoices();
                         WebViewBehaviour webView = OpenWebView();
                         if (webView != null)
                         {
@@ -294,13 +295,49 @@ namespace MagicLens.Host
             return rest;
         }
 
-        /// <summary>Chooses the item with the text in the combo box or dropdown of the object.</summary>
-        private static string Choose(GameObject target, string text)
+        /// <summary>The items of the object's combo box or dropdown (null without one), and the chosen one's index.</summary>
+        private static List<string> Items(GameObject target, out int chosen)
         {
             ComboBox comboBox = target == null ? null : target.GetComponent<ComboBox>();
             Dropdown dropdown = target == null ? null : target.GetComponent<Dropdown>();
-            List<string> items = comboBox != null ? new List<ComboBoxItem>(comboBox.Items).ConvertAll(item => item.Caption)
+            chosen = comboBox != null ? comboBox.SelectedIndex : dropdown != null ? dropdown.value : -1;
+            return comboBox != null ? new List<ComboBoxItem>(comboBox.Items).ConvertAll(item => item.Caption)
                 : dropdown != null ? dropdown.options.ConvertAll(option => option.text) : null;
+        }
+
+        /// <summary>Lists the combo boxes and dropdowns on the shown canvases (the display dump draws neither): path as
+        /// 'screen' prints it, the chosen item and the items.</summary>
+        private static void WriteChoices()
+        {
+            foreach (Canvas canvas in UnityEngine.Object.FindObjectsOfType<Canvas>())
+            {
+                if (!canvas.isRootCanvas || !canvas.enabled || !EngineHost.CameraShows(canvas))
+                {
+                    continue;
+                }
+                foreach (Transform box in canvas.GetComponentsInChildren<Transform>())
+                {
+                    int chosen;
+                    List<string> items = Items(box.gameObject, out chosen);
+                    if (items != null)
+                    {
+                        string path = box.name;
+                        for (Transform parent = box.parent; parent != canvas.transform; parent = parent.parent)
+                        {
+                            path = parent.name + "/" + path;
+                        }
+                        output.WriteLine("Choice " + canvas.name + "/" + path + " \"" + (chosen >= 0 && chosen < items.Count ? items[chosen] : "")
+                            + "\" (items: " + string.Join(", ", items) + ")");
+                    }
+                }
+            }
+        }
+
+        /// <summary>Chooses the item with the text in the combo box or dropdown of the object.</summary>
+        private static string Choose(GameObject target, string text)
+        {
+            int chosen;
+            List<string> items = Items(target, out chosen);
             if (items == null)
             {
                 return "no combo box or dropdown there";
@@ -310,13 +347,13 @@ namespace MagicLens.Host
             {
                 return "no item '" + text + "' (items: " + string.Join(", ", items) + ")";
             }
-            if (comboBox != null)
+            if (target.GetComponent<ComboBox>() != null)
             {
-                comboBox.SelectedIndex = index;
+                target.GetComponent<ComboBox>().SelectedIndex = index;
             }
             else
             {
-                dropdown.value = index;
+                target.GetComponent<Dropdown>().value = index;
             }
             EngineHost.RunFrames(1);
             return "ok";

@@ -94,8 +94,7 @@ namespace MagicLens.Tests
             using (Backend backend = new Backend())
             using (HostSession host = backend.Start(Backend.AutoLogin("bob")))
             {
-                Backend.WaitFor(host, "ChannelScreen/Select");
-                Assert.Contains("(items: Release, Test)", host.Type("pick DeploymentService/ChannelScreen/Channels Internal"));
+                Assert.Contains("Choice DeploymentService/ChannelScreen/Channels \"Release\" (items: Release, Test)", Backend.WaitFor(host, "ChannelScreen/Select"));
                 host.Type("pick DeploymentService/ChannelScreen/Channels Test");
                 host.Type("tap DeploymentService/ChannelScreen/Select");
 
