@@ -161,8 +161,9 @@ namespace MagicLens.Tests
         }
 
         /// <summary>Cancel stops a running upload (its progress -1, the file stays); an upload sends each local
-        /// session as the multipart field the replacement stores byte for byte (its progress up to 100), then moves it to synced/, which the
-        /// page lists with the session's date; deleting the synced sessions empties that list.</summary>
+        /// session as the multipart field the replacement stores byte for byte (its progress up to 100), then moves
+        /// it to synced/, which the page lists with the session's date; deleting the synced sessions empties that
+        /// list.</summary>
         [Fact]
         public void UploadSendsTheSessionsToTheServerAndMovesThemToSyncedCancelStopsIt()
         {
