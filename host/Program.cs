@@ -347,9 +347,10 @@ namespace MagicLens.Host
             {
                 return "no item '" + text + "' (items: " + string.Join(", ", items) + ")";
             }
-            if (target.GetComponent<ComboBox>() != null)
+            ComboBox comboBox = target.GetComponent<ComboBox>();
+            if (comboBox != null)
             {
-                target.GetComponent<ComboBox>().SelectedIndex = index;
+                comboBox.SelectedIndex = index;
             }
             else
             {
