@@ -81,14 +81,20 @@ namespace MagicLens.Tests
         /// gives the last screen.</summary>
         public static string WaitFor(HostSession host, string text)
         {
+            string screen = null;
+            RunUntil(host, () => (screen = host.Type("screen")).Contains(text));
+            return screen;
+        }
+
+        /// <summary>Runs frames until the condition holds (real time passes for the requests), at most 20 s.</summary>
+        public static void RunUntil(HostSession host, Func<bool> condition)
+        {
             Stopwatch watch = Stopwatch.StartNew();
-            string screen;
-            while (!(screen = host.Type("screen")).Contains(text) && watch.Elapsed.TotalSeconds < 20)
+            while (!condition() && watch.Elapsed.TotalSeconds < 20)
             {
                 host.Type("wait 0.05");
                 Thread.Sleep(10);
             }
-            return screen;
         }
 
         /// <summary>Lets the app run until its main menu shows and has faded in.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -7,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Lorsavo.MagicLens.Core.UI.WebView;
 using Lorsavo.MagicLens.MLC.OnlineSync;
 using Lorsavo.MagicLens.MLC.Settings;
@@ -62,17 +60,6 @@ namespace MagicLens.Tests
             host.Type("webmessage uniwebview://angularready");
             host.Type("webmessage uniwebview://getSessions");
             return page;
-        }
-
-        /// <summary>Runs frames until the condition holds (real time passes for the requests), at most 20 s.</summary>
-        private static void RunUntil(HostSession host, Func<bool> condition)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed.TotalSeconds < 20)
-            {
-                host.Type("wait 0.05");
-                Thread.Sleep(10);
-            }
         }
 
         /// <summary>The session items are in the ML menu with the meeting data form in the content, not without it.</summary>
@@ -184,7 +171,7 @@ namespace MagicLens.Tests
 
                 string synced = Path.Combine(Path.GetDirectoryName(package), "synced", Path.GetFileName(package));
                 host.Type("webmessage uniwebview://startUpload");
-                RunUntil(host, () => File.Exists(synced));
+                Backend.RunUntil(host, () => File.Exists(synced));
                 string stored = Path.Combine(backend.DataFolder, "sessions", "alice", "1", Path.GetFileName(package));
                 Assert.Equal(bytes, File.ReadAllBytes(stored));
                 Assert.False(File.Exists(package));
@@ -231,7 +218,7 @@ namespace MagicLens.Tests
                 Assert.True(engine.hasChanges());
 
                 engine.doUpdate();
-                RunUntil(host, () => !engine.hasChanges());
+                Backend.RunUntil(host, () => !engine.hasChanges());
                 JsonNode transform = JsonNode.Parse(File.ReadAllText(Path.Combine(backend.DataFolder, "scenes", "1.json")))[0]["views"][0]["modelInstances"][0]["transform"];
                 Assert.Equal(new[] { 1.0, 2.0, 3.0, 0.0, 90.0, 0.0, 1.0 }, new[] { "positionX", "positionY", "positionZ", "rotationX", "rotationY", "rotationZ", "scaleX" }
                     .Select(field => Math.Round((double)transform[field], 3)));
