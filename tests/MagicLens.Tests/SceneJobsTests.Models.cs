@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using MagicLens.Host;
 using Lorsavo.MagicLens.Core.IoC;
@@ -15,6 +16,7 @@ namespace MagicLens.Tests
     public partial class SceneJobsTests
     {
         private const string Level = "TreeContent/TreeLevel";
+        private const string GridItem = "GridMenuRendererCanvas/Pages/Content/Page0/Grid/Item";
 
         [Fact]
         public void TheTreeMenuShowsItsStartNodesOpensALevelOnATapAndClosesItOnBack()
@@ -117,22 +119,56 @@ namespace MagicLens.Tests
         }
 
         [Fact]
-        public void AReopenedPlaybookStillOpensItsFolders()
+        public void APlaybookClosedAtASubLevelReopensAtItsStartLevelAndStillOpensItsFolders()
         {
             using (HostSession host = Workshop())
             {
                 host.Type(Markers + "ap-playbook");
                 host.Type("wait 2");
+                host.Type("tap " + GridItem + "0");
+                host.Type("wait 2");
                 host.Type("key Escape");
                 host.Type("wait 2");
                 host.Type(Markers + "ap-playbook");
                 host.Type("wait 2");
-                host.Type("tap GridMenuRendererCanvas/Pages/Content/Page0/Grid/Item0");
+                host.Type("tap " + GridItem + "0");
                 host.Type("wait 2");
 
                 string screen = host.Type("screen");
                 Assert.Contains("Item0/Label \"Machines\"\n", screen);
                 Assert.Contains("Item1/Label \"Introduction\"\n", screen);
+                host.Type("tap UICanvas/Header/Buttons/Back");
+                host.Type("wait 2");
+                Assert.Contains("Item0/Label \"Start\"\n", host.Type("screen"));
+                Assert.DoesNotContain("Menu item count", log.ToString());
+            }
+        }
+
+        [Fact]
+        public void AMainMenuGridOnThePlaybooksGraphStillOpensItsFoldersAfterThePlaybookWasShown()
+        {
+            string config = "mlc_config.xml";
+            using (HostSession host = new HostSession(null, content => File.WriteAllText(Path.Combine(content, config), File.ReadAllText(Path.Combine(content, config))
+                .Replace("<mainmenu>", "<mainmenu graph=\"playbook\" graphrenderer=\"mainGrid\">").Replace("<gridmenurenderer", "<gridmenurenderer id=\"mainGrid\"/><gridmenurenderer"))))
+            {
+                host.Type("tap " + GridItem + "0");
+                host.Type("wait 2");
+                host.Type("tap " + GridItem + "0");
+                host.Type("wait 2");
+                host.Type("tap " + GridItem + "0");
+                host.Type("wait 3");
+                host.Type(Markers + "ap-playbook");
+                host.Type("wait 2");
+                host.Type("key Escape");
+                host.Type("wait 2");
+                host.Type("key Escape");
+                host.Type("wait 2");
+                host.Type("tap UICanvas/Header/Buttons/Back");
+                host.Type("wait 2");
+                host.Type("tap " + GridItem + "0");
+                host.Type("wait 2");
+
+                Assert.Contains("Item0/Label \"Workshop\"\n", host.Type("screen"));
             }
         }
 

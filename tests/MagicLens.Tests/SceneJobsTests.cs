@@ -206,6 +206,22 @@ namespace MagicLens.Tests
         }
 
         [Fact]
+        public void AReplacingSceneClosedByEscapeLeavesNoHistoryOfTheSceneItReplaced()
+        {
+            using (HostSession host = Workshop())
+            {
+                host.Type(Markers + "ap-scene");
+                host.Type("wait 3");
+                host.Type("key Escape");
+                host.Type("wait 3");
+                host.Type("tap MainMenuCanvas/Buttons/SceneButton(Clone)#2");
+                host.Type("wait 2");
+
+                Assert.DoesNotContain("Buttons/Back", host.Type("screen"));
+            }
+        }
+
+        [Fact]
         public void APlaybookGivesBackItsUnityLayerAndTheViewMenu()
         {
             using (HostSession host = Workshop())

@@ -73,7 +73,7 @@ namespace MagicLens.Tests
         }
 
         [Fact]
-        public void TheCustomUIsHomeButtonReturnsFromASceneToTheMainMenu()
+        public void TheCustomUIsHomeButtonReturnsFromASceneAndThenFromASlideshowOverItToTheMainMenu()
         {
             using (HostSession host = new HostSession())
             {
@@ -81,6 +81,12 @@ namespace MagicLens.Tests
                 string home = Then(host, "tap CustomUICanvas/ProjectUI(Clone)/Home");
                 Assert.Contains("MainMenuCanvas", home);
                 Assert.Contains("Label \"Workshop\"", home);
+
+                Then(host, "tap MainMenuCanvas/Buttons/SceneButton(Clone)");
+                Then(host, "tap VRSceneLayer(Clone)/actionPointsContent/ap-slideshow");
+                string twoLayers = Then(host, "tap CustomUICanvas/ProjectUI(Clone)/Home");
+                Assert.Contains("MainMenuCanvas", twoLayers);
+                Assert.DoesNotContain("VRSceneLayer", twoLayers);
             }
         }
     }

@@ -171,8 +171,9 @@ namespace Lorsavo.MagicLens.Experience.ObjectFader
                     yield break;
                 }
 
+                // the run ends on the frame nearest to its end: float steps do not add up to the distance exactly
                 float step = duration > 0f ? Time.deltaTime / duration : 1f;
-                progress = Math.Abs(target - progress) <= step ? target : progress + Math.Sign(target - progress) * step;
+                progress = Math.Abs(target - progress) <= 1.5f * step ? target : progress + Math.Sign(target - progress) * step;
                 done = progress == target;
                 if (done)
                 {

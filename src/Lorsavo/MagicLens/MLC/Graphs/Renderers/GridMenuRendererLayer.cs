@@ -118,7 +118,8 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 
 		public void SetGraph(Graph graph)
 		{
-			this.graph = graph.Convert<GridMenuItem>(n => new GridMenuItem { Node = n });
+			// each grid on its own copy of the nodes: it gives its folders its own open action
+			this.graph = graph.Convert<GridMenuItem>(n => new GridMenuItem { Node = new Node(n.Id, n.Label, n.IsStartLevel, n.Thumbnail) { ActionItem = n.ActionItem } });
 
 			UpdateGraphNodes();
 		}
@@ -142,6 +143,7 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 
 			layerStack.Push(this);
 
+			history.Clear();
 			OpenMenu(null);
 
 			gridMenuLayerBehaviour.Transition.ProjectionTransitionUpdateEvent -= HandleProjectionTransitionUpdate;
