@@ -37,7 +37,8 @@ namespace MagicLens.Tests
 
         /// <summary>The annotation menu replaces the header's ML and view menu buttons; the screenshot is taken on the
         /// layer's camera; drags draw in the chosen colour (red first); a drag in Delete mode removes the line under
-        /// it; a colour picked in Delete mode goes back to Paint; Back closes the annotation into the session.</summary>
+        /// it; a colour picked in Delete mode goes back to Paint; Back closes the annotation into the session; the next
+        /// annotation, without a stroke, is its own screenshot.</summary>
         [Fact]
         public void AnAnnotationDrawsInTheChosenColourDeletesAndIsKeptInTheSession()
         {
@@ -65,6 +66,13 @@ namespace MagicLens.Tests
                 host.Type("wait 2");
                 Assert.DoesNotContain("AnnotationCanvas", host.Type("screen"));
                 Assert.Single(IoCContainer.Instance.Resolve<ISessionManager>().CurrentSession.Annotations);
+
+                host.Type("tap " + Menu);
+                host.Type("wait 1");
+                host.Type("tap " + Menu + "/HierarchicalMenu(Clone)/Panel/Scroll/Items/Mask/Content/Item(Clone)#4");
+                host.Type("wait 2");
+                AnnotationData unchanged = IoCContainer.Instance.Resolve<AnnotationManager>().CurrentAnnotation;
+                Assert.Same(unchanged.OriginalScreenshot, unchanged.AnnotatedScreenshot);
             }
         }
 

@@ -114,6 +114,32 @@ namespace MagicLens.Tests
         }
 
         [Fact]
+        public void AFolderOfTwelvePicturesOpensAsATwelvePageSlideshowWithItsFooterAfterAOnePageOne()
+        {
+            using (HostSession host = new HostSession(prepareContent: content =>
+            {
+                Files(content, "One/a.png");
+                for (int i = 1; i <= 12; i++)
+                {
+                    Files(content, "Twelve/" + i.ToString("00") + ".png");
+                }
+            }))
+            {
+                OpenBrowser(host);
+                Then(host, "tap " + Page + "/Directory(Clone)");
+                Then(host, "tap " + Page + "/Directory(Clone)");
+                Then(host, "tap " + Page + "/File(Clone)");
+                Then(host, "key Escape");
+                Then(host, "pinch FileBrowserCanvas/Panel/Pages 0.5");
+                Then(host, "tap " + Page + "/Directory(Clone)#2");
+                string slideshow = Then(host, "tap " + Page + "/File(Clone)");
+
+                Assert.Contains("Filebrowser 1/Row/Image [image: browser/files/Twelve/01.png]", slideshow);
+                Assert.Contains("Footer/Icons/Group/Icon_11 [image: spriteIconInActive] [button]", slideshow);
+            }
+        }
+
+        [Fact]
         public void LabelsAreUpperCasedAndCutAndAFolderPagesItsFilesEightAPage()
         {
             string[] files = { "a-very-long-file-name.pdf", "1.pdf", "2.pdf", "3.pdf", "4.pdf", "5.pdf", "6.pdf", "7.pdf", "8.pdf" };

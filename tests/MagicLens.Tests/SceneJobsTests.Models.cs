@@ -30,7 +30,7 @@ namespace MagicLens.Tests
                 host.Type("tap UICanvas/Header/Buttons/Back");
                 host.Type("wait 2");
 
-                Assert.Contains("  " + Level + "0/TreeNode(Clone)/Icon [button]\n", start);
+                Assert.Contains("  " + Level + "0/TreeNode(Clone)/Icon [button]\n    Image [image: images/graph/node.png]\n", start);
                 Assert.Contains("    Label \"Start\"\n", start);
                 Assert.Contains("    Label \"Machines\"\n", opened);
                 Assert.Contains("    Label \"Introduction\"\n", opened);

@@ -183,6 +183,38 @@ namespace MagicLens.Tests
         }
 
         [Fact]
+        public void APanoPointReachedFromAnotherSceneTakesItsModelsPanorama()
+        {
+            using (HostSession host = new HostSession(null, content => AddToConfig(content, "<modelref id=\"stand\" loadlevel=\"ViewShow\"/>",
+                "<actionpoint id=\"ap-f-pano\" pos=\"0/1/0\" action=\"viewpoint\" actionparameter=\"workshop-pano\"/>")))
+            {
+                host.Type("tap MainMenuCanvas/Buttons/SceneButton(Clone)#2");
+                host.Type("wait 2");
+                host.Type("tap VRSceneLayer(Clone)/actionPointsContent/ap-f-pano");
+                host.Type("wait 3");
+                FreeLookCameraController pano = (FreeLookCameraController)Scene("workshop").VRController.CameraController;
+
+                // the chassis' PanoramaBehaviour: rotation 0, its range narrowed by half the field of view (the
+                // config's startrotation 90 and range -180/180 stand only for a model without one)
+                Assert.Equal(0f, pano.Rotation.eulerAngles.y, 1);
+                Assert.InRange(pano.HorizontalRange.y, 1f, 179f);
+            }
+        }
+
+        [Fact]
+        public void AMarkerMadeFromAModelIsTappedLikeTheOthers()
+        {
+            using (HostSession host = Workshop(content => AddToConfig(content, " pos=\"1/2/0\" action=\"animation\"", " modelref=\"engine\"")))
+            {
+                Assert.Contains("  actionPointsContent/ap-animation [button]\n", host.Type("screen"));
+                host.Type(Markers + "ap-animation");
+
+                Assert.True(Scene("workshop").DefaultView.Models["engine"].UnityModel.GameObject.GetComponent<Animation>().IsPlaying("Open"));
+                Assert.DoesNotContain("Could not autocreate collider", log.ToString());
+            }
+        }
+
+        [Fact]
         public void SwitchingScenesBackAndForthLeadsBackToTheMainMenuOnce()
         {
             using (HostSession host = new HostSession())

@@ -96,7 +96,7 @@ namespace Lorsavo.MagicLens.MLC
 			var unityModel = panoPoint.Model.UnityModel;
 
 			var bounds = unityModel.ObjectBounds.Bounds;
-			var behaviours = unityModel.GameObject.GetComponentsInChildren<MonoBehaviour>();
+			var behaviours = unityModel.GameObject.GetComponentsInChildren<MonoBehaviour>(true);
 			IPanorama panorama = null;
 			foreach (var mb in behaviours)
 			{

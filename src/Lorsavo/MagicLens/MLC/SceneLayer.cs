@@ -174,6 +174,7 @@ namespace Lorsavo.MagicLens.MLC
                 if (p.IsActionPointLoaded())
                 {
                     GameObject clone = GameObject.Instantiate(p.Model.GameObject);
+                    clone.SetActive(true);
                     AddActionPointInternal(p, clone);
                 }
                 else

@@ -179,6 +179,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
 
             this.SetStartValues();
             this.Clear();
+            this.textureScreenshotFull = null;
             this.annotationLayer.Show(createNewAnnotation);
         }
 
@@ -355,6 +356,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
         public void SetAnnotationData(AnnotationData data)
         {
             this.SetRawData(data.Lines, data.OriginalScreenshot, data.TextBoxes);
+            this.textureScreenshotFull = data.AnnotatedScreenshot;
         }
 
         private void UpdateScreenshot()

@@ -482,7 +482,7 @@ namespace Lorsavo.MagicLens.MLC.UI
             icon.FooterMenuBehaviour = this;
             icon.RectTransform = iconObject.GetComponent<RectTransform>();
             icon.Image = iconObject.GetComponent<Image>();
-            icon.Label = iconObject.GetComponentInChildren<Text>();
+            icon.Label = iconObject.GetComponentInChildren<Text>(true);
             icon.Label.text = string.Format("{0}", index + 1);
 
             var button = iconObject.GetComponent<Button>();

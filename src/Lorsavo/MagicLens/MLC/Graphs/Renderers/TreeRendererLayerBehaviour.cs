@@ -109,6 +109,11 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
         public void SetNodeImage(Texture image)
         {
             nodeImage = image;
+            // the nodes shown before the image had loaded get it too
+            foreach (TreeNodeBehaviour node in treeContent.GetComponentsInChildren<TreeNodeBehaviour>())
+            {
+                node.ImageMaterial.mainTexture = image;
+            }
         }
 
         /// <summary>
