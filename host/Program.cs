@@ -56,6 +56,7 @@ namespace MagicLens.Host
   target find <name> [x y z]   the AR tracker finds the target, the camera at x y z (default 0 0 -2) looking at it
   target lose <name>      the AR tracker loses the target
   wait <seconds>          run frames for that long
+  resume                  the user comes back to the app (after the document viewer was in front of it)
   screen                  print what the screen shows (layer stack top first)
   quit                    end the host";
 
@@ -158,6 +159,8 @@ namespace MagicLens.Host
                 }
                 if (lines.IsCompleted)
                 {
+                    // the end of input ends the app as the user would
+                    EngineHost.Quit();
                     return 0;
                 }
                 EngineHost.Step();
@@ -270,7 +273,12 @@ namespace MagicLens.Host
                         }
                         Reply(".");
                         return true;
+                    case "resume":
+                        EngineHost.Pause(false);
+                        Reply("ok");
+                        return true;
                     case "quit":
+                        EngineHost.Quit();
                         return false;
                 }
             }

@@ -59,6 +59,7 @@ namespace UnityEngine
         {
             Console.WriteLine("[Application] Quit");
             QuitRequested = true;
+            EngineHost.Quit();
         }
 
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)

@@ -8,6 +8,18 @@ namespace UnityEngine
     {
     }
 
+    // The order of a script's messages (Start, Update, LateUpdate) among the others, lowest first; 0 without one.
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DefaultExecutionOrder : Attribute
+    {
+        public DefaultExecutionOrder(int order)
+        {
+            this.order = order;
+        }
+
+        public int order { get; private set; }
+    }
+
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class RangeAttribute : Attribute
     {

@@ -3,6 +3,7 @@
 // events below and add members to this partial class in their own files.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,6 +11,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<Behaviour> behaviours = new List<Behaviour>();
+        private static readonly Dictionary<Type, int> executionOrders = new Dictionary<Type, int>();
         private static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
         private static double scaledClock;
         private static double unscaledClock;
@@ -80,7 +82,7 @@ namespace UnityEngine
             SetClock(FrameDuration);
             BeginFrameInput();
             Raise(FrameStarted);
-            foreach (Behaviour behaviour in behaviours.ToArray())
+            foreach (Behaviour behaviour in InExecutionOrder())
             {
                 if (!behaviour.started && behaviour.isActiveAndEnabled)
                 {
@@ -89,7 +91,7 @@ namespace UnityEngine
                 }
             }
             Raise(BeforeUpdate);
-            foreach (Behaviour behaviour in behaviours.ToArray())
+            foreach (Behaviour behaviour in InExecutionOrder())
             {
                 if (behaviour.started && behaviour.isActiveAndEnabled)
                 {
@@ -98,7 +100,7 @@ namespace UnityEngine
             }
             Coroutine.ResumeWaiting(false);
             Raise(AfterUpdate);
-            foreach (Behaviour behaviour in behaviours.ToArray())
+            foreach (Behaviour behaviour in InExecutionOrder())
             {
                 if (behaviour.started && behaviour.isActiveAndEnabled)
                 {
@@ -110,6 +112,23 @@ namespace UnityEngine
             Coroutine.ResumeWaiting(true);
             Raise(FrameEnded);
             ProcessDestroys();
+        }
+
+        /// <summary>The behaviours, those of a script with a lower DefaultExecutionOrder first, else as added.</summary>
+        private static Behaviour[] InExecutionOrder()
+        {
+            return behaviours.OrderBy(behaviour => ExecutionOrder(behaviour.GetType())).ToArray();
+        }
+
+        private static int ExecutionOrder(Type type)
+        {
+            int order;
+            if (!executionOrders.TryGetValue(type, out order))
+            {
+                DefaultExecutionOrder attribute = (DefaultExecutionOrder)Attribute.GetCustomAttribute(type, typeof(DefaultExecutionOrder));
+                order = executionOrders[type] = attribute != null ? attribute.order : 0;
+            }
+            return order;
         }
 
         public static void RunFrames(int n)

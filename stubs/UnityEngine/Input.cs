@@ -21,6 +21,16 @@ namespace UnityEngine
             return upKeys.Contains(key);
         }
 
+        /// <summary>No key is down or up for the rest of this frame.</summary>
+        public static void ResetInputAxes()
+        {
+            lock (keyLock)
+            {
+                downKeys = new HashSet<KeyCode>();
+                upKeys = new HashSet<KeyCode>();
+            }
+        }
+
         internal static void PressKey(KeyCode key)
         {
             lock (keyLock)

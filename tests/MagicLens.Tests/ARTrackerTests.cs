@@ -63,6 +63,23 @@ namespace MagicLens.Tests
             }
         }
 
+        /// <summary>Escape with the target lost: the overlay leaves with the scene.</summary>
+        [Fact]
+        public void TheTargetLostOverlayLeavesWithTheScene()
+        {
+            using (HostSession host = new HostSession())
+            {
+                host.Type(ARShowroom);
+                host.Type("wait 2");
+                host.Type("key Escape");
+                host.Type("wait 1");
+
+                string screen = host.Type("screen");
+                Assert.Contains("MainMenuCanvas", screen);
+                Assert.DoesNotContain("TargetLostCanvas", screen);
+            }
+        }
+
         /// <summary>Without usedefaultviewontargetfound a found target hides the overlay and loads its models
         /// but shows no view.</summary>
         [Fact]
@@ -84,8 +101,8 @@ namespace MagicLens.Tests
             }
         }
 
-        /// <summary>The AR header's tracker button pauses tracking (a target found meanwhile is not reported) and
-        /// resumes it.</summary>
+        /// <summary>The AR header's tracker button pauses tracking (a target found or lost meanwhile is not reported)
+        /// and resumes it with what the device tracks then.</summary>
         [Fact]
         public void TrackerButtonPausesAndResumesTracking()
         {
@@ -103,9 +120,16 @@ namespace MagicLens.Tests
 
                 host.Type("tap UICanvas/Header/Buttons/Tracker");
                 Assert.Equal(TrackerStatus.Tracking, tracker.TrackerStatus);
-                host.Type("target find poster");
                 host.Type("wait 2");
                 Assert.Contains("Header/Breadcrumbs/Label \"Poster\"", host.Type("screen"));
+
+                host.Type("tap UICanvas/Header/Buttons/Tracker");
+                host.Type("target lose poster");
+                host.Type("wait 2");
+                Assert.DoesNotContain("TargetLostCanvas", host.Type("screen"));
+                host.Type("tap UICanvas/Header/Buttons/Tracker");
+                host.Type("wait 2");
+                Assert.Contains(Overlay, host.Type("screen"));
             }
         }
 

@@ -102,7 +102,9 @@ namespace MagicLens.Tests
                 File.AppendAllText(Path.Combine(backend.DataFolder, "channels", "Release", "content", "mlc_config.xml"), "<!-- changed after the file list -->");
                 host.Type("tap DeploymentService/UpdateScreen/Update");
 
-                Assert.Contains("ErrorScreen/Cancel [button]", Backend.WaitFor(host, "ErrorScreen"));
+                string error = Backend.WaitFor(host, "ErrorScreen");
+                Assert.Contains("ErrorScreen/Message \"The content could not be synchronized. Please try again later.\"", error);
+                Assert.Contains("ErrorScreen/Cancel [button]", error);
                 Assert.Equal(4, backend.Log.Split("GET /deployment/files/Release/mlc_config.xml 200").Length - 1);
                 Assert.False(File.Exists(Path.Combine(host.Data, "mlc_config.xml")));
             }

@@ -68,6 +68,26 @@ namespace MagicLens.Tests
         }
 
         [Fact]
+        public void OfflineAtAFirstStartWithNoServerGoesOnWithTheShippedContent()
+        {
+            using (Backend backend = new Backend())
+            {
+                backend.Server.Dispose();
+                using (HostSession host = backend.Start(new MagicLensScene.Options()))
+                {
+                    host.Type("type " + Form + "/LoginGroup/Input/Username alice");
+                    host.Type("type " + Form + "/LoginGroup/Input/Password secret");
+                    host.Type("tap " + Form + "/Login");
+                    host.Type("tap Login/ConnectionOverlay/Offline");
+                    Backend.WaitFor(host, "ChannelScreen/Select");
+                    host.Type("tap DeploymentService/ChannelScreen/Select");
+
+                    Assert.Contains("Label \"Workshop\"", Backend.WaitFor(host, "Label \"Workshop\""));
+                }
+            }
+        }
+
+        [Fact]
         public void OfflineInTheStartUpOverlayContinuesWithoutTheLateLogin()
         {
             using (Backend backend = new Backend())

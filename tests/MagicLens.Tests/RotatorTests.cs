@@ -1,3 +1,6 @@
+using System.Reflection;
+using Lorsavo.MagicLens.Experience.ObjectRotation;
+using Lorsavo.MagicLens.MLC;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +28,28 @@ namespace MagicLens.Tests
             Vector3 forward = spinner.transform.forward;
             Assert.Equal(Mathf.Sin(45f * Mathf.Deg2Rad), forward.x, 3);
             Assert.Equal(Mathf.Cos(45f * Mathf.Deg2Rad), forward.z, 3);
+        }
+
+        [Fact]
+        public void AZoomRotatorsFadeOutStartsWhereItsFadeInEnded()
+        {
+            using (new HostSession())
+            {
+                var model = new GameObject("Model");
+                model.AddComponent<ScreenRelativeObjectRotator>();
+                var zoom = model.AddComponent<ScreenRelativeObjectRotatorZoom>();
+                typeof(ScreenRelativeObjectRotatorZoom).GetField("startEuler", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(zoom, new Vector2(90f, 0f));
+
+                for (float p = 0f; p <= 1f; p += 0.25f)
+                {
+                    zoom.HandleLayerTransition(p, true);
+                }
+                Quaternion fadedIn = model.transform.localRotation;
+                zoom.HandleLayerTransition(1f, false);
+
+                Assert.Equal(0f, Vector3.Dot(Vector3.forward, fadedIn * Vector3.forward), 3);
+                Assert.Equal(0f, Vector3.Distance(fadedIn * Vector3.forward, model.transform.localRotation * Vector3.forward), 3);
+            }
         }
     }
 }

@@ -107,14 +107,36 @@ namespace MagicLens.Tests
                 SecondSlide(host);
                 host.Type("key Escape");
                 host.Type("wait 2");
-                ISessionManager sessions = IoCContainer.Instance.Resolve<ISessionManager>();
-                sessions.SaveSession();
-                string entries = null;
-                sessions.LoadSessionEntries(sessions.CurrentSession).OnResolved(read => entries = JsonUtility.ToJson(read));
-                host.Type("wait 0.5");
+                string entries = SessionEntries(host);
 
                 Assert.Contains("\"entryType\":\"SlideshowPage\",\"id\":\"intro 1\",\"actionType\":1", entries);
                 Assert.Contains("\"entryType\":\"SlideshowPage\",\"id\":\"intro 2\",\"actionType\":1", entries);
+            }
+        }
+
+        /// <summary>Saves the running session and gives its entries as JSON.</summary>
+        private static string SessionEntries(HostSession host)
+        {
+            ISessionManager sessions = IoCContainer.Instance.Resolve<ISessionManager>();
+            sessions.SaveSession();
+            string entries = null;
+            sessions.LoadSessionEntries(sessions.CurrentSession).OnResolved(read => entries = JsonUtility.ToJson(read));
+            host.Type("wait 0.5");
+            return entries;
+        }
+
+        [Fact]
+        public void TheSessionHoldsADocumentsShowAndItsHideWhenTheUserComesBackFromTheViewer()
+        {
+            using (HostSession host = Workshop())
+            {
+                host.Type(Markers + "ap-document");
+                host.Type("wait 1");
+                host.Type("resume");
+                string entries = SessionEntries(host);
+
+                Assert.Contains("\"entryType\":\"OpenDocument\",\"id\":\"documents/manual.pdf\",\"actionType\":0", entries);
+                Assert.Contains("\"entryType\":\"OpenDocument\",\"id\":\"documents/manual.pdf\",\"actionType\":1", entries);
             }
         }
 

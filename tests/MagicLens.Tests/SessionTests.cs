@@ -186,6 +186,41 @@ namespace MagicLens.Tests
             }
         }
 
+        /// <summary>The back key over the session's save dialog cancels the dialog; the scene under it stays.</summary>
+        [Fact]
+        public void EscapeOverTheSaveDialogClosesOnlyTheDialog()
+        {
+            using (Backend backend = new Backend())
+            using (HostSession host = LoggedIn(backend))
+            {
+                FileBrowserTests.Then(host, "tap MainMenuCanvas/Buttons/SceneButton(Clone)");
+                Assert.Contains("SaveDialog/Cancel", Item(host, SessionItem));
+                string screen = FileBrowserTests.Then(host, "key Escape");
+
+                Assert.DoesNotContain("SaveDialog", screen);
+                Assert.Contains("VRSceneLayer(Clone)", screen);
+            }
+        }
+
+        /// <summary>Quitting the app cancels a running upload at once.</summary>
+        [Fact]
+        public void QuittingDuringAnUploadCancelsIt()
+        {
+            using (Backend backend = new Backend())
+            using (HostSession host = LoggedIn(backend))
+            {
+                string package = SaveSession(host);
+                WebViewBehaviour page = OpenSettings(host);
+                backend.Server.Delay = 3000;
+                host.Type("webmessage uniwebview://startUpload");
+                host.Type("wait 0.5");
+                host.Type("quit");
+
+                Assert.Contains("\"progress\":-1", page.EvaluatedScripts.Last());
+                Assert.True(File.Exists(package));
+            }
+        }
+
         /// <summary>A session's id gives its name and UTC start, shown in local time, whether the id is a local, a
         /// synced or a bare file name.</summary>
         [Fact]

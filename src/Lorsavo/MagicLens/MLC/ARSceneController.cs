@@ -78,6 +78,7 @@ namespace Lorsavo.MagicLens.MLC
 
             tracker.TargetUpdateEvent += HandleTargetUpdate;
             tracker.TargetLostEvent += HandleTargetLost;
+            Layer.FadeOutNoReturnEvent += HandleLayerFadeOutNoReturn;
             foreach (Target target in arScene.Targets)
             {
                 if (target.IsTracking)
@@ -94,10 +95,6 @@ namespace Lorsavo.MagicLens.MLC
 
         protected override void HideScene()
         {
-            tracker.TargetUpdateEvent -= HandleTargetUpdate;
-            tracker.TargetLostEvent -= HandleTargetLost;
-            magicLensSetup.TargetLostBehaviour.HideTargetLost();
-
             base.HideScene();
 
             foreach (List<UnityModel> unityModels in foundTargets.Values)
@@ -105,6 +102,15 @@ namespace Lorsavo.MagicLens.MLC
                 ReleaseModels(unityModels);
             }
             foundTargets.Clear();
+        }
+
+        /// <summary>The scene leaves: it stops following the tracker, and the overlay leaves with it.</summary>
+        private void HandleLayerFadeOutNoReturn(object sender, MLLayerStack.LayerStackArgs e)
+        {
+            Layer.FadeOutNoReturnEvent -= HandleLayerFadeOutNoReturn;
+            tracker.TargetUpdateEvent -= HandleTargetUpdate;
+            tracker.TargetLostEvent -= HandleTargetLost;
+            magicLensSetup.TargetLostBehaviour.HideTargetLost();
         }
 
         private void FoundTarget(Target target)

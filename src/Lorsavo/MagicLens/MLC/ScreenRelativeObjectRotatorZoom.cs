@@ -78,10 +78,7 @@ namespace Lorsavo.MagicLens.MLC {
             {
                 rotationCurrent = Quaternion.identity;
             }
-            else if (percentage == 1f && !isFadingIn)
-            {
-                rotationCurrent = objectRotator.RotationCurrentLocal;
-            }
+            Quaternion rotationBefore = objectRotator.RotationCurrentLocal;
 
             if (percentage >= rotationAnimationZoomIn)
             {
@@ -97,6 +94,12 @@ namespace Lorsavo.MagicLens.MLC {
 
                 //needed when modelrotation is active
                 objectRotator.DoCorrect(animFactor);
+
+                if (percentage == 1f && !isFadingIn)
+                {
+                    // the rotation beyond the fade's own pose: a fade-out starts where the object is
+                    rotationCurrent = Quaternion.Inverse(objectRotator.RotationCurrentLocal) * rotationBefore;
+                }
 
                 objectRotator.RotationCurrentLocal *= Quaternion.Lerp(Quaternion.identity, rotationCurrent, animFactor); ;
             }

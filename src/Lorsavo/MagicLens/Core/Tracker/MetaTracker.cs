@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Lorsavo.MagicLens.Core.Logger;
 using UnityEngine;
 using ILogger = Lorsavo.MagicLens.Core.Logger.ILogger;
@@ -7,11 +8,14 @@ namespace Lorsavo.MagicLens.Core.Tracker
 {
     /// <summary>
     /// The app's tracker: runs the tracking device with the configured tracking data and reports its camera
-    /// projection and target poses (found, moved, lost) while tracking is not paused.
+    /// projection and target poses (found, moved, lost) while tracking is not paused; resumed, it reports what
+    /// changed meanwhile.
     /// </summary>
     public class MetaTracker : ITracker
     {
         private static readonly ILogger Log = LoggerFactory.GetLoggerForClass();
+
+        private readonly Dictionary<string, TrackerTargetUpdateArgs> reportedTargets = new Dictionary<string, TrackerTargetUpdateArgs>();
 
         public event EventHandler<TrackerProjectionMatrixArgs> ProjectionMatrixEvent;
 
@@ -76,6 +80,19 @@ namespace Lorsavo.MagicLens.Core.Tracker
 
             TrackerStatus = TrackerStatus.Tracking;
             Log.Info("Tracking started");
+
+            // the device's state now: the targets lost while paused, then those in view
+            foreach (TrackerTargetUpdateArgs reported in new List<TrackerTargetUpdateArgs>(reportedTargets.Values))
+            {
+                if (!Device.IsTargetFound(reported.TargetName))
+                {
+                    HandleDeviceTargetLost(Device, reported);
+                }
+            }
+            foreach (TrackerTargetUpdateArgs found in new List<TrackerTargetUpdateArgs>(Device.FoundTargets))
+            {
+                HandleDeviceTargetUpdate(Device, found);
+            }
         }
 
         public void PauseTracking()
@@ -98,17 +115,25 @@ namespace Lorsavo.MagicLens.Core.Tracker
 
         private void HandleDeviceTargetUpdate(object sender, TrackerTargetUpdateArgs e)
         {
-            Report(TargetUpdateEvent, e);
+            if (TrackerStatus == TrackerStatus.Tracking)
+            {
+                reportedTargets[e.TargetName] = e;
+                Report(TargetUpdateEvent, e);
+            }
         }
 
         private void HandleDeviceTargetLost(object sender, TrackerTargetUpdateArgs e)
         {
-            Report(TargetLostEvent, e);
+            if (TrackerStatus == TrackerStatus.Tracking)
+            {
+                reportedTargets.Remove(e.TargetName);
+                Report(TargetLostEvent, e);
+            }
         }
 
         private void Report(EventHandler<TrackerTargetUpdateArgs> handler, TrackerTargetUpdateArgs e)
         {
-            if (TrackerStatus == TrackerStatus.Tracking && handler != null)
+            if (handler != null)
             {
                 handler(this, e);
             }

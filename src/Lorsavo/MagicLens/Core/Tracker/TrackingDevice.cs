@@ -42,6 +42,14 @@ namespace Lorsavo.MagicLens.Core.Tracker
             }
         }
 
+        /// <summary>
+        /// The targets in view, each with its last camera pose.
+        /// </summary>
+        public IEnumerable<TrackerTargetUpdateArgs> FoundTargets
+        {
+            get { return foundTargets.Values; }
+        }
+
         public bool IsTargetFound(string targetName)
         {
             return foundTargets.ContainsKey(targetName);

@@ -1,5 +1,6 @@
 // Stand-in for the OS document viewer behind ApplicationUtil.OpenDocument: opens nothing; keeps and prints the
-// path of the document it was asked to show.
+// path of the document it was asked to show; as the viewer in front of the app, it pauses the app
+// (OnApplicationPause(true)) until the user comes back (the host's 'resume').
 using System;
 using Lorsavo.MagicLens.Core.Repository;
 
@@ -20,6 +21,7 @@ namespace Lorsavo.MagicLens.Core.UnityUtils
         {
             Console.WriteLine("[DocumentViewer] Open " + path);
             LastOpenedDocument = path;
+            UnityEngine.EngineHost.Pause(true);
         }
     }
 }

@@ -133,7 +133,7 @@ namespace Lorsavo.MagicLens.MLC.Authorization {
       {
          UserFilesResponse userResponse;
          try {
-            userResponse = JsonUtility.FromJson<UserFilesResponse>(response);
+            userResponse = JsonUtility.FromJson<UserFilesResponse>(response) ?? new UserFilesResponse { code = -1 };
          }
          catch (Exception ex) {
             userResponse = new UserFilesResponse();

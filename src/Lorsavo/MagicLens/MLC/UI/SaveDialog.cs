@@ -8,8 +8,10 @@ namespace Lorsavo.MagicLens.MLC.UI
 {
     /// <summary>
     /// Modal dialog of the UI layer asking whether the running session is to be saved. It answers its caller
-    /// with true (save) or false (cancel); the back button cancels it while it is open.
+    /// with true (save) or false (cancel); the back button and the back key cancel it while it is open, the key
+    /// before the layer stack (MagicLensSetup) sees it.
     /// </summary>
+    [DefaultExecutionOrder(-1)]
     public class SaveDialog : MonoBehaviourWithLogger
     {
         #region ActionCancel
@@ -59,6 +61,15 @@ namespace Lorsavo.MagicLens.MLC.UI
         {
             saveButton.onClick.AddListener(() => Close(true));
             cancelButton.onClick.AddListener(() => Close(false));
+        }
+
+        private void Update()
+        {
+            if (Input.GetKeyUp(KeyCode.Escape))
+            {
+                Close(false);
+                Input.ResetInputAxes();
+            }
         }
 
         private void Close(bool isSave)
