@@ -3,7 +3,6 @@
 // events below and add members to this partial class in their own files.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -82,7 +81,7 @@ namespace UnityEngine
             SetClock(FrameDuration);
             BeginFrameInput();
             Raise(FrameStarted);
-            foreach (Behaviour behaviour in InExecutionOrder())
+            foreach (Behaviour behaviour in behaviours.ToArray())
             {
                 if (!behaviour.started && behaviour.isActiveAndEnabled)
                 {
@@ -91,7 +90,7 @@ namespace UnityEngine
                 }
             }
             Raise(BeforeUpdate);
-            foreach (Behaviour behaviour in InExecutionOrder())
+            foreach (Behaviour behaviour in behaviours.ToArray())
             {
                 if (behaviour.started && behaviour.isActiveAndEnabled)
                 {
@@ -100,7 +99,7 @@ namespace UnityEngine
             }
             Coroutine.ResumeWaiting(false);
             Raise(AfterUpdate);
-            foreach (Behaviour behaviour in InExecutionOrder())
+            foreach (Behaviour behaviour in behaviours.ToArray())
             {
                 if (behaviour.started && behaviour.isActiveAndEnabled)
                 {
@@ -114,10 +113,12 @@ namespace UnityEngine
             ProcessDestroys();
         }
 
-        /// <summary>The behaviours, those of a script with a lower DefaultExecutionOrder first, else as added.</summary>
-        private static Behaviour[] InExecutionOrder()
+        /// <summary>Adds a behaviour to the player loop's list, which stays in the scripts' DefaultExecutionOrder
+        /// (lowest first), else in the order they were added.</summary>
+        internal static void AddBehaviour(Behaviour behaviour)
         {
-            return behaviours.OrderBy(behaviour => ExecutionOrder(behaviour.GetType())).ToArray();
+            int order = ExecutionOrder(behaviour.GetType());
+            behaviours.Insert(behaviours.FindLastIndex(added => ExecutionOrder(added.GetType()) <= order) + 1, behaviour);
         }
 
         private static int ExecutionOrder(Type type)

@@ -178,7 +178,7 @@ namespace UnityEngine
             components.Add(component);
             if (component is Behaviour)
             {
-                EngineHost.behaviours.Add((Behaviour)component);
+                EngineHost.AddBehaviour((Behaviour)component);
             }
             return component;
         }

@@ -198,9 +198,12 @@ namespace Lorsavo.MagicLens.MLC
                 if (historyStack.Peek() == historyBase && (historyBase == hideAction || IsWayBackToOtherScene(historyBase)))
                 {
                     historyStack.Pop();
-                    // a scene that replaced another one closes that one's history too, down to its hide entry
-                    while (historyBase != hideAction && historyStack.Count > 0 && !(historyStack.Pop() is ActionHideLayer))
+                    if (historyBase != hideAction)
                     {
+                        // a scene that replaced another one closes that one's history too, down to its hide entry
+                        while (historyStack.Count > 0 && !(historyStack.Pop() is ActionHideLayer))
+                        {
+                        }
                     }
                 }
             }

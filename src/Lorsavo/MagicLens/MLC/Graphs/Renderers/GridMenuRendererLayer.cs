@@ -420,7 +420,7 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 			foreach (var node in nodes)
 			{
 				var itemStyle = folderItemConfig;
-				if (node.Node.ActionItem != null && !(node.Node.ActionItem is ActionOpenGridMenuItem))
+				if (node.Node.ActionItem != null)
 				{
 					var key = node.Node.ActionItem.GetType();
 
