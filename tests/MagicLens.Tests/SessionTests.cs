@@ -51,6 +51,17 @@ namespace MagicLens.Tests
             return Directory.GetFiles(Path.Combine(host.Data, "browser", "sessions"), "*.mls").Single();
         }
 
+        /// <summary>Opens the settings page and starts the upload of the local sessions, the server answering only after
+        /// 3 s; gives the page.</summary>
+        private static WebViewBehaviour StartSlowUpload(Backend backend, HostSession host)
+        {
+            WebViewBehaviour page = OpenSettings(host);
+            backend.Server.Delay = 3000;
+            host.Type("webmessage uniwebview://startUpload");
+            host.Type("wait 0.5");
+            return page;
+        }
+
         /// <summary>Opens the settings page and lets it ask for its configuration and the local sessions.</summary>
         private static WebViewBehaviour OpenSettings(HostSession host)
         {
@@ -159,11 +170,7 @@ namespace MagicLens.Tests
             {
                 string package = SaveSession(host);
                 byte[] bytes = File.ReadAllBytes(package);
-                WebViewBehaviour page = OpenSettings(host);
-
-                backend.Server.Delay = 3000;
-                host.Type("webmessage uniwebview://startUpload");
-                host.Type("wait 0.5");
+                WebViewBehaviour page = StartSlowUpload(backend, host);
                 host.Type("webmessage uniwebview://cancelUpload");
                 Assert.Contains("\"progress\":-1", page.EvaluatedScripts.Last());
                 Assert.True(File.Exists(package));
@@ -210,10 +217,7 @@ namespace MagicLens.Tests
             using (HostSession host = LoggedIn(backend))
             {
                 string package = SaveSession(host);
-                WebViewBehaviour page = OpenSettings(host);
-                backend.Server.Delay = 3000;
-                host.Type("webmessage uniwebview://startUpload");
-                host.Type("wait 0.5");
+                WebViewBehaviour page = StartSlowUpload(backend, host);
                 host.Type("quit");
 
                 Assert.Contains("\"progress\":-1", page.EvaluatedScripts.Last());
