@@ -31,24 +31,33 @@ namespace MagicLens.Tests
         }
 
         [Fact]
-        public void AZoomRotatorsFadeOutStartsWhereItsFadeInEnded()
+        public void AZoomRotatorsFadeOutStartsWhereTheObjectIsAfterItsRotationWasOnAndOff()
         {
             using (new HostSession())
             {
                 var model = new GameObject("Model");
-                model.AddComponent<ScreenRelativeObjectRotator>();
+                var rotator = model.AddComponent<ScreenRelativeObjectRotator>();
                 var zoom = model.AddComponent<ScreenRelativeObjectRotatorZoom>();
                 typeof(ScreenRelativeObjectRotatorZoom).GetField("startEuler", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(zoom, new Vector2(90f, 0f));
 
-                for (float p = 0f; p <= 1f; p += 0.25f)
+                // as a layer's fade steps: the fade-in ends at 1, the fade-out starts one frame below it
+                for (int frame = 1; frame <= 60; frame++)
                 {
-                    zoom.HandleLayerTransition(p, true);
+                    zoom.HandleLayerTransition(frame / 60f, true);
                 }
-                Quaternion fadedIn = model.transform.localRotation;
-                zoom.HandleLayerTransition(1f, false);
+                Assert.Equal(90f, Vector3.Angle(Vector3.forward, model.transform.localRotation * Vector3.forward), 1);
+                zoom.EnableColliders(true);
+                rotator.Rotate(new Vector2(30f, 0f));
+                zoom.EnableColliders(false);
+                Vector3 shown = model.transform.localRotation * Vector3.forward;
 
-                Assert.Equal(0f, Vector3.Dot(Vector3.forward, fadedIn * Vector3.forward), 3);
-                Assert.Equal(0f, Vector3.Distance(fadedIn * Vector3.forward, model.transform.localRotation * Vector3.forward), 3);
+                zoom.HandleLayerTransition(59 / 60f, false);
+                Assert.True(Vector3.Angle(shown, model.transform.localRotation * Vector3.forward) < 3f);
+                for (int frame = 58; frame >= 0; frame--)
+                {
+                    zoom.HandleLayerTransition(frame / 60f, false);
+                }
+                Assert.Equal(0f, Vector3.Angle(Vector3.forward, model.transform.localRotation * Vector3.forward), 1);
             }
         }
     }

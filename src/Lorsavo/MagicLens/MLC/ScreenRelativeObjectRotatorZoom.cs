@@ -25,6 +25,8 @@ namespace Lorsavo.MagicLens.MLC {
 
         private Quaternion rotationCurrent = Quaternion.identity;
 
+        private bool wasFadingIn;
+
         [SerializeField]
         private bool deactivateColliderOnNotRotate;
         private void Awake()
@@ -95,11 +97,13 @@ namespace Lorsavo.MagicLens.MLC {
                 //needed when modelrotation is active
                 objectRotator.DoCorrect(animFactor);
 
-                if (percentage == 1f && !isFadingIn)
+                if (wasFadingIn && !isFadingIn)
                 {
-                    // the rotation beyond the fade's own pose: a fade-out starts where the object is
+                    // the fade-out's first frame, whatever its percentage: the rotation beyond the fade's own pose,
+                    // so a fade-out starts where the object is
                     rotationCurrent = Quaternion.Inverse(objectRotator.RotationCurrentLocal) * rotationBefore;
                 }
+                wasFadingIn = isFadingIn;
 
                 objectRotator.RotationCurrentLocal *= Quaternion.Lerp(Quaternion.identity, rotationCurrent, animFactor); ;
             }
