@@ -27,8 +27,7 @@ namespace MagicLens.Host
 
         private void Awake()
         {
-            MethodInfo call = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public);
-            GetComponent<Button>().onClick.AddListener(() => call.Invoke(target, null));
+            GetComponent<Button>().onClick.AddListener(() => target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public).Invoke(target, null));
         }
     }
 }

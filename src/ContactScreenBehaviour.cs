@@ -127,7 +127,7 @@ public class ContactScreenBehaviour : MonoBehaviour
         // Check if layer is found in visible layers list
         foreach (var l in visibleInLayers)
         {
-            if (layer.GetType() == l)
+            if (layer?.GetType() == l)
                 return true;
         }
 

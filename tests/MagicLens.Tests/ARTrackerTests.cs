@@ -134,8 +134,9 @@ namespace MagicLens.Tests
         }
 
         /// <summary>The trackable data set window opens the alignment layer with the picked target; a drag on each
-        /// gizmo moves, turns or scales the target in the layer camera's view; closing the window hides the layer,
-        /// and show/hide rounds past the number of Unity layers work (each hide releases its Unity layer).</summary>
+        /// gizmo moves, turns or scales the target in the layer camera's view (the gizmos keep their size on screen);
+        /// closing the window hides the layer, and show/hide rounds past the number of Unity layers work (each hide
+        /// releases its Unity layer).</summary>
         [Fact]
         public void TrackableDatasetWindowOpensTheAlignmentLayerWhoseGizmosMoveTurnAndScaleTheTarget()
         {
@@ -155,8 +156,10 @@ namespace MagicLens.Tests
                 host.Type("drag TrackerAlignmentLayer(Clone)/Target/Gizmos/Rotate 100 0");
                 Assert.Equal(310f, target.rotation.eulerAngles.y, 1);
                 Assert.Equal(moved, target.position);
+                Vector3 gizmoScale = target.Find("Gizmos").lossyScale;
                 host.Type("drag TrackerAlignmentLayer(Clone)/Target/Gizmos/Scale 0 100");
                 Assert.InRange(target.localScale.x, 1.05f, 1.1f);
+                Assert.Equal(gizmoScale.x, target.Find("Gizmos").lossyScale.x, 3);
 
                 for (int round = 0; round < 22; round++)
                 {

@@ -120,6 +120,27 @@ namespace MagicLens.Tests
             Assert.Equal(new object[] { "before", "after" }, found);
         }
 
+        /// <summary>The render test draws its object on the fade layer and then gives each part its own layer back.</summary>
+        [Fact]
+        public void TheRenderTestGivesEachPartOfItsObjectItsOwnLayerBack()
+        {
+            using (new HostSession())
+            {
+                GameObject model = new GameObject("Model");
+                model.layer = 8;
+                GameObject part = new GameObject("Part");
+                part.layer = 9;
+                part.transform.SetParent(model.transform, false);
+                GameObject eye = Placed("Eye", typeof(Camera), typeof(RenderTest));
+                SetField(eye.GetComponent<RenderTest>(), "renderObject", model);
+                eye.SetActive(true);
+                EngineHost.Step();
+
+                Assert.Equal(8, model.layer);
+                Assert.Equal(9, part.layer);
+            }
+        }
+
         [Fact]
         public void CamerasSendTheRenderCallbacksInUnityOrder()
         {

@@ -294,19 +294,45 @@ namespace MagicLens.Tests
             }
         }
 
+        /// <summary>The only layer popped fades out and leaves an empty stack that takes the next push.</summary>
         [Fact]
-        public void TheBlurredBackgroundKeepsTheLayersBelowOffAfterAResize()
+        public void PoppingTheOnlyLayerLeavesAStackThatShowsTheNextOne()
         {
-            // renderstrategy="StaticBackground" becomes "StaticBlurBackground"
-            using (HostSession host = Workshop(content => AddToConfig(content, "Background\"/>", "Blur")))
+            using (HostSession host = new HostSession())
+            {
+                IMLLayer mainMenu = Layers().Peek();
+                Layers().Pop(mainMenu);
+                host.Type("wait 2");
+                Assert.Equal(0, Layers().Count);
+                Layers().Push(mainMenu);
+                host.Type("wait 2");
+
+                Assert.Contains("MainMenuCanvas", host.Type("screen"));
+                Assert.DoesNotContain("Exception", log.ToString());
+            }
+        }
+
+        /// <summary>After a resize the background below a layer is drawn anew at the new size, the old one is
+        /// released, and the layers below stay off.</summary>
+        [Theory]
+        [InlineData("")]
+        [InlineData("Blur")]
+        public void TheBackgroundKeepsTheLayersBelowOffAfterAResizeAndReleasesTheOldOne(string blur)
+        {
+            // renderstrategy="StaticBackground" becomes "StaticBlurBackground" with "Blur"
+            using (HostSession host = Workshop(content => AddToConfig(content, "Background\"/>", blur)))
             {
                 host.Type(Markers + "ap-slideshow");
                 host.Type("wait 2");
+                Material background = UnityEngine.Object.FindObjectOfType<SlideshowBehaviour>().BackgroundImage.material;
+                Texture before = background.GetTexture("_BackgroundTex");
                 EngineHost.SetScreen(1536, 2048, 264f);
                 host.Type("wait 1");
 
                 Assert.False(((VRSceneLayer)Scene("workshop").Controller.Layer).VirtualObjectsCamera.enabled);
                 Assert.DoesNotContain("actionPointsContent", host.Type("screen"));
+                Assert.True(before == null);
+                Assert.False(background.GetTexture("_BackgroundTex") == null);
             }
         }
 

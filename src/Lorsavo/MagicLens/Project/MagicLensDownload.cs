@@ -123,6 +123,7 @@ namespace Lorsavo.MagicLens.Project
       {
         statusText.text = "Download error: " + wwwLoader.error;
         Log.Error("Error downloading file: " + wwwLoader.error);
+        wwwLoader.Dispose();
         yield break;
       }
 
@@ -226,7 +227,11 @@ namespace Lorsavo.MagicLens.Project
 
             foreach (ZipEntry zipEntry in zipFile)
             {
-              var targetPath = PathUtils.CombinePathForward(outputPath, zipEntry.Name);
+              var targetPath = Path.GetFullPath(PathUtils.CombinePathForward(outputPath, zipEntry.Name));
+              if (!targetPath.StartsWith(Path.GetFullPath(outputPath).TrimEnd('/', '\\') + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+              {
+                throw new IOException("Entry outside the content folder: " + zipEntry.Name);
+              }
               Directory.CreateDirectory(Path.GetDirectoryName(targetPath));
 
               if (zipEntry.IsFile)

@@ -17,7 +17,8 @@ namespace Lorsavo.MagicLens.Project
         [SerializeField] float glowPower;
         public Vector3 planeOrigin;
         Camera renderCamera;
-        int lastLayer;
+        Transform[] renderTransforms;
+        int[] lastLayers;
 
 
         void Awake () {
@@ -33,7 +34,8 @@ namespace Lorsavo.MagicLens.Project
             renderCamera.fieldOfView = Camera.main.fieldOfView;
             renderCamera.nearClipPlane = Camera.main.nearClipPlane;
             renderCamera.farClipPlane = Camera.main.farClipPlane;
-            lastLayer = renderObject.layer;
+            renderTransforms = renderObject.GetComponentsInChildren<Transform>(true);
+            lastLayers = System.Array.ConvertAll(renderTransforms, t => t.gameObject.layer);
             renderObject.SetLayerRecursively(LayerMask.NameToLayer("FadeLayer"));
         }
         
@@ -53,7 +55,9 @@ namespace Lorsavo.MagicLens.Project
         }
         
         void OnPostRender () {
-            renderObject.SetLayerRecursively(lastLayer);
+            for (int i = 0; i < renderTransforms.Length; i++) {
+                renderTransforms[i].gameObject.layer = lastLayers[i];
+            }
         }
     }
 }

@@ -72,6 +72,12 @@ namespace Lorsavo.MagicLens.Core.InputController
             {
                 UpdateDrag(Input.GetTouch(0), down.Count == 0);
             }
+            else if (!waitForRelease && dragPointer != null && released.Contains(dragPointer.pointerId))
+            {
+                isDragging = false;
+                SendDrag(GestureState.End, dragPointer);
+                dragPointer = null;
+            }
 
             foreach (int fingerId in released)
             {

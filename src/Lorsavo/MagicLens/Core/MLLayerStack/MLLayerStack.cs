@@ -448,7 +448,7 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
         {
             layerStack.Pop();
 
-            renderStrategy.PopLayer(layer, layerStack.Peek());
+            renderStrategy.PopLayer(layer, layerStack.Count > 0 ? layerStack.Peek() : null);
 
             layer.EnableLayer(false);
 

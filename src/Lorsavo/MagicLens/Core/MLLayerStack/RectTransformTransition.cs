@@ -78,7 +78,7 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
 			}
 
 			float lerpedScale = Mathf.Lerp(StartScale, EndScale, normalizedTime);
-			transform.localScale = new Vector3(lerpedScale, lerpedScale, normalizedTime);
+			transform.localScale = new Vector3(lerpedScale, lerpedScale, lerpedScale);
 		}
 
 		#endregion

@@ -98,7 +98,10 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
 
             staticBackgroundPool.Insert(curRenderStrategyDataStatic);
 
-            toLayer.EnableRendering();
+            if (toLayer != null)
+            {
+                toLayer.EnableRendering();
+            }
         }
 
         public void ScreenChanged()
@@ -132,6 +135,7 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
                 IMLLayer toLayer = oldStaticBackground.layerCurrent;
 
                 toLayer.FirstCamera.RemoveCommandBuffer(CameraEvent.BeforeForwardOpaque, oldStaticBackground.drawBackgroundBuffer);
+                oldStaticBackground.Destroy();
 
                 if (fromLayer != null)
                 {

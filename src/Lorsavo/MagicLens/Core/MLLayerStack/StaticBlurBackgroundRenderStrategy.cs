@@ -73,9 +73,12 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
 
             staticBackgroundPool.Insert(layerPopData);
 
-            layerPopData = staticBackgroundStack.Peek();
+            if (toLayer != null)
+            {
+                layerPopData = staticBackgroundStack.Peek();
 
-            toLayer.EnableRendering();
+                toLayer.EnableRendering();
+            }
         }
 
 		public void ScreenChanged()
@@ -126,6 +129,7 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
 
 				//Clear StaticBackgrounds from layers (no clear method in CommandBuffer)
 				toLayer.FirstCamera.RemoveCommandBuffer(CameraEvent.BeforeForwardOpaque, oldStaticBackground.drawBackgroundBuffer);
+				oldStaticBackground.Destroy();
 				if (fromLayer != null)
 				{
 					fromLayer.EnableRendering();
@@ -232,6 +236,8 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
 			{
 				renderTexture.Release();
 				UnityEngine.Object.Destroy(renderTexture);
+				blurredTexture.Release();
+				UnityEngine.Object.Destroy(blurredTexture);
 
 				drawBackgroundBuffer.Clear();
 				grabBuffer.Clear();

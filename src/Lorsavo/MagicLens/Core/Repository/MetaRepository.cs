@@ -131,7 +131,8 @@ namespace Lorsavo.MagicLens.Core.Repository
                 {
                     continue;
                 }
-                using (var archive = new ZipArchive(File.OpenRead(archivePath), ZipArchiveMode.Read))
+                using (var file = File.OpenRead(archivePath))
+                using (var archive = new ZipArchive(file, ZipArchiveMode.Read))
                 {
                     ZipArchiveEntry entry = archive.GetEntry(string.Join("/", segments, i, segments.Length - i));
                     if (entry == null)

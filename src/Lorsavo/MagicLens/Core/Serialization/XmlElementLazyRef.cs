@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -10,11 +11,19 @@ namespace Lorsavo.MagicLens.Core.Serialization
     /// </summary>
     public class XmlElementLazyRef : IXmlSerializable
     {
+        private static readonly Dictionary<string, XmlSerializer> Serializers = new Dictionary<string, XmlSerializer>();
+
         private XmlElement element;
 
         public T Deserialize<T>()
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(element.LocalName) { Namespace = element.NamespaceURI });
+            string key = typeof(T).AssemblyQualifiedName + " " + element.NamespaceURI + " " + element.LocalName;
+            XmlSerializer serializer;
+            if (!Serializers.TryGetValue(key, out serializer))
+            {
+                serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(element.LocalName) { Namespace = element.NamespaceURI });
+                Serializers[key] = serializer;
+            }
             using (XmlNodeReader reader = new XmlNodeReader(element))
             {
                 return (T)serializer.Deserialize(reader);

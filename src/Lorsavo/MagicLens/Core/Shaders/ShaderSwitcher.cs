@@ -43,6 +43,10 @@ namespace Lorsavo.MagicLens.Core.Shaders
                 for (int j = 0; j < ownMaterials[i].Length; j++)
                 {
                     Material own = ownMaterials[i][j];
+                    if (own == null)
+                    {
+                        continue;
+                    }
                     Material switchable;
                     if (!switchableFor.TryGetValue(own, out switchable))
                     {

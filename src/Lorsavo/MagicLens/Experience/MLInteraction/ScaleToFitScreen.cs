@@ -22,7 +22,9 @@ namespace Lorsavo.MagicLens.Experience.MLInteraction
             if (viewCamera != null)
             {
                 float distance = Vector3.Distance(viewCamera.transform.position, transform.position);
-                transform.localScale = Vector3.one * (distance * scalePerDistance);
+                float scale = distance * scalePerDistance;
+                Vector3 parentScale = transform.parent != null ? transform.parent.lossyScale : Vector3.one;
+                transform.localScale = new Vector3(scale / parentScale.x, scale / parentScale.y, scale / parentScale.z);
             }
         }
     }

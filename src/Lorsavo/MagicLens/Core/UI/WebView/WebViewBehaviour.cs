@@ -66,6 +66,7 @@ namespace Lorsavo.MagicLens.Core.UI.WebView
         {
             Url = null;
             loadingPath = null;
+            loadingRequest?.Dispose();
             loadingRequest = null;
         }
 
@@ -74,6 +75,7 @@ namespace Lorsavo.MagicLens.Core.UI.WebView
             Log.Info("Load " + url);
             Url = url;
             loadingFrame = Time.frameCount;
+            loadingRequest?.Dispose();
             loadingRequest = null;
             loadingPath = null;
             if (url.StartsWith("http://") || url.StartsWith("https://"))
@@ -159,6 +161,7 @@ namespace Lorsavo.MagicLens.Core.UI.WebView
             if (loadingRequest != null && loadingRequest.isDone)
             {
                 string error = loadingRequest.error;
+                loadingRequest.Dispose();
                 loadingRequest = null;
                 FinishLoading(error);
             }
