@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Lorsavo.MagicLens.Core.Async;
@@ -234,6 +235,24 @@ namespace MagicLens.Tests
             Assert.IsType<MainMenuSceneController>(app.MainMenuScene.Controller);
             var start = Assert.Single(app.Graphs["g"].GetStartlevelNodes());
             Assert.IsType<ActionShowScene>(Assert.Single(app.Graphs["g"].GetChildNodes(start)).ActionItem);
+        }
+
+        [Fact]
+        public void DecimalsReadTheSameWhereTheCultureWritesADecimalComma()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                MagicLensApp app = Load(Config);
+
+                Assert.Equal(2.5f, (float)app.Parameters["speed"].Value);
+                Assert.Equal(0.5f, app.Scenes["factory"].NearPlane);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

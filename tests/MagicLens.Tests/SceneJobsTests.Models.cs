@@ -39,6 +39,41 @@ namespace MagicLens.Tests
             }
         }
 
+        /// <summary>A leaf whose action is a view shows that view's scene from the main menu; Back returns to the tree.</summary>
+        [Fact]
+        public void ATreeLeafForAViewShowsItsSceneAtThatViewAndBackReturnsToTheTree()
+        {
+            using (HostSession host = new HostSession(new MagicLensScene.Options { ConfigResourceId = "mlc_config_tree.xml" }, content =>
+                Replace(Path.Combine(content, "mlc_config_tree.xml"), "action=\"scene\" actionparameter=\"workshop\"", "action=\"view\" actionparameter=\"workshop.overview\"")))
+            {
+                for (int level = 0; level < 3; level++)
+                {
+                    host.Type("tap TreeRendererLayer(Clone)/" + Level + level + "/TreeNode(Clone)/Icon");
+                    host.Type("wait 2");
+                }
+                string shown = host.Type("screen");
+                host.Type("tap UICanvas/Header/Buttons/Back");
+                host.Type("wait 3");
+
+                Assert.Contains("Header/Breadcrumbs/Label \"Overview\"", shown);
+                Assert.Contains(Level + "2/TreeNode(Clone)/Icon", host.Type("screen"));
+                Assert.DoesNotContain("Exception", log.ToString());
+            }
+        }
+
+        [Fact]
+        public void HidingTheShownViewTwiceLeavesTheSceneWithoutAView()
+        {
+            using (HostSession host = Workshop())
+            {
+                View overview = Scene("workshop").DefaultView;
+                overview.Hide();
+                overview.Hide();
+
+                Assert.Null(Scene("workshop").ActiveView);
+            }
+        }
+
         [Fact]
         public void EachModelIsDrawnWithTheMaterialOfItsType()
         {
@@ -261,6 +296,7 @@ namespace MagicLens.Tests
                 int floor = parameters.GetValue<int>("floor");
                 parameters.SetOverrideParameter("machines", 7);
                 int overridden = bound.machines;
+                string title = bound.title;
                 host.Type(Markers + "ap-view");
                 host.Type("wait 2");
                 parameters.RemoveOverrideParameter("machines");
@@ -272,6 +308,8 @@ namespace MagicLens.Tests
                 Assert.Equal(4, parameters.GetValue<int>("machines"));
                 Assert.Equal(new[] { "highlight Added", "machines ValueChanged", "highlight Removed", "machines ValueChanged" }, events);
                 Assert.Equal(0, bound.machines);
+                Assert.Equal("MagicLens Demo", title);
+                Assert.Null(bound.title);
             }
         }
 
@@ -329,6 +367,9 @@ namespace MagicLens.Tests
         {
             [ParameterBinding("machines")]
             public int machines;
+
+            [ParameterBinding("title")]
+            public string title;
         }
 
         /// <summary>Opens the intro slideshow at its second page, the video.</summary>

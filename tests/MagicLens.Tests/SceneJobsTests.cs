@@ -125,7 +125,13 @@ namespace MagicLens.Tests
         [Fact]
         public void AnimationMarkersPlayTheModelsClipAndItsWayBack()
         {
-            using (HostSession host = Workshop())
+            // the chassis gets an animation without the clip; ap-animation stops on Back; ap-pingpong names no clip
+            using (HostSession host = Workshop(content =>
+            {
+                Replace(Path.Combine(content, "models", "machines.bundle"), "4/1.7/4", "4/1.7/4 clips=Idle");
+                Replace(Path.Combine(content, "mlc_config.xml"), "\"animation\" actionparameter=\"Open\"", "\"animation\" actionparameter=\"Open\" history=\"stop\"");
+                Replace(Path.Combine(content, "mlc_config.xml"), "\"animationPingPong\" actionparameter=\"Open\"", "\"animation\"");
+            }))
             {
                 Animation engine = Scene("workshop").DefaultView.Models["engine"].UnityModel.GameObject.GetComponent<Animation>();
                 host.Type(Markers + "ap-forward");
@@ -134,10 +140,17 @@ namespace MagicLens.Tests
                 float opened = engine.GetComponent<Renderer>().material.GetFloat("Open");
                 host.Type("tap UICanvas/Header/Buttons/Back");
                 host.Type("wait 0.5");
+                float reverse = engine["Open"].speed;
+                host.Type(Markers + "ap-animation");
+                host.Type("tap UICanvas/Header/Buttons/Back");
+                bool stopped = !engine.IsPlaying("Open");
+                host.Type(Markers + "ap-pingpong");
 
                 Assert.True(playing);
                 Assert.Equal(1f, opened);
-                Assert.Equal(-1f, engine["Open"].speed);
+                Assert.Equal(-1f, reverse);
+                Assert.True(stopped);
+                Assert.DoesNotContain("Exception", log.ToString());
             }
         }
 
@@ -151,10 +164,12 @@ namespace MagicLens.Tests
                 host.Type(Markers + "ap-focuspoint");
                 host.Type("wait 2");
                 float distance = Vector3.Distance(controller.CameraController.Position, controller.CameraController.LookAt);
+                float fov = controller.CameraController.FieldOfView;
                 host.Type(Markers + "ap-pano");
                 host.Type("wait 2");
 
-                Assert.True(distance > 1f);
+                // the engine (2 x 1.5 on a 4:3 screen) fills 0.6 of the screen's height and width
+                Assert.Equal(1.5f / (2f * 0.6f * Mathf.Tan(fov * Mathf.Deg2Rad / 2f)), distance, 2);
                 Assert.InRange(controller.CameraController.FieldOfView, 1f, 179f);
             }
         }
@@ -348,6 +363,11 @@ namespace MagicLens.Tests
         {
             string config = Path.Combine(content, "mlc_config.xml");
             File.WriteAllText(config, File.ReadAllText(config).Replace(before, element + before));
+        }
+
+        private static void Replace(string file, string text, string replacement)
+        {
+            File.WriteAllText(file, File.ReadAllText(file).Replace(text, replacement));
         }
 
         private static VRScene Scene(string id)

@@ -92,6 +92,15 @@ namespace  Lorsavo.MagicLens.MLC
                     if(this.sceneManager.ActiveScene == scene) {
                         this.ShowView(this.viewId);
                     }
+                    else if (null == this.sceneManager.ActiveScene) {
+                        VRScene vrScene = scene as VRScene;
+                        if (null != vrScene) {
+                            vrScene.Show(this.View);
+                        }
+                        else {
+                            scene.Show();
+                        }
+                    }
                     else {
                         // Don't store same scenes in history
                         string lastSceneIdOfHistoryStack = GetLastSceneIdOfHistoryStack();

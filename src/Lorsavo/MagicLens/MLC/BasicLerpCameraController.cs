@@ -20,6 +20,12 @@ namespace Lorsavo.MagicLens.MLC
 
         public void StartLerp(CameraController startController, CameraController endController, float duration)
         {
+            if (this.startController != null)
+            {
+                this.startController.CameraProjectionEvent -= HandleProjectEvent;
+                this.endController.CameraProjectionEvent -= HandleProjectEvent;
+            }
+
             this.startController = startController;
             this.endController = endController;
 

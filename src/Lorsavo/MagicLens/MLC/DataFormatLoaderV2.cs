@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using Lorsavo.MagicLens.Core.Logger;
 using Lorsavo.MagicLens.Core.UnityUtils;
 using Lorsavo.MagicLens.Core.Utils;
@@ -313,8 +314,8 @@ namespace Lorsavo.MagicLens.MLC
 
 		private IVisibilityController LoadVisibilityController(MLCConfigV2VisibilityController visibilityConfig, UnityModel unityModel)
 		{
-			float delayIn = visibilityConfig.DelayIn == null ? 0f : float.Parse(visibilityConfig.DelayIn);
-			float delayOut = visibilityConfig.DelayOut == null ? 0f : float.Parse(visibilityConfig.DelayOut);
+			float delayIn = visibilityConfig.DelayIn == null ? 0f : float.Parse(visibilityConfig.DelayIn, CultureInfo.InvariantCulture);
+			float delayOut = visibilityConfig.DelayOut == null ? 0f : float.Parse(visibilityConfig.DelayOut, CultureInfo.InvariantCulture);
 
 			switch (visibilityConfig.Type)
 			{
@@ -330,10 +331,10 @@ namespace Lorsavo.MagicLens.MLC
 					CullPlaneVisibilityController controller = new CullPlaneVisibilityController(visibilityConfig.Id, unityModel, unityProvider);
 					controller.DelayIn = delayIn;
 					controller.DelayOut = delayOut;
-					controller.Duration = float.Parse(cullPlaneConfig.Duration);
+					controller.Duration = float.Parse(cullPlaneConfig.Duration, CultureInfo.InvariantCulture);
 					controller.UseSharedMaterial = cullPlaneConfig.UseSharedMaterial;
-					controller.GlowSize = float.Parse(cullPlaneConfig.GlowSize);
-					controller.GlowPower = float.Parse(cullPlaneConfig.GlowPower);
+					controller.GlowSize = float.Parse(cullPlaneConfig.GlowSize, CultureInfo.InvariantCulture);
+					controller.GlowPower = float.Parse(cullPlaneConfig.GlowPower, CultureInfo.InvariantCulture);
 					controller.GlowColor = cullPlaneConfig.GlowColor;
 					controller.StartPosition = cullPlaneConfig.StartPlane.Pos;
 					controller.StartNormal = cullPlaneConfig.StartPlane.Normal;
@@ -353,7 +354,7 @@ namespace Lorsavo.MagicLens.MLC
 					global::MovementVisibilityController movementController = new global::MovementVisibilityController(visibilityConfig.Id, unityModel, unityProvider);
 					movementController.DelayIn = delayIn;
 					movementController.DelayOut = delayOut;
-					movementController.Duration = float.Parse(movementConfig.Duration);
+					movementController.Duration = float.Parse(movementConfig.Duration, CultureInfo.InvariantCulture);
 					movementController.StartPosition = movementConfig.StartPosition;
 					movementController.StartEulerAngles = movementConfig.StartRotation;
 					movementController.EndPosition = movementConfig.EndPosition;
@@ -439,12 +440,12 @@ namespace Lorsavo.MagicLens.MLC
 
 		private IVisibilityController CreateVisibilityController(string visibilityControllerId, UnityModel unityModel)
 		{
-			MLCConfigV2VisibilityController visibilityConfig;
+			MLCConfigV2VisibilityController visibilityConfig = null;
 			if (visibilityControllerId != null)
 			{
 				visibilityConfig = GetVisibilityConfig(visibilityControllerId);
 			}
-			else
+			if (visibilityConfig == null)
 			{
 				visibilityConfig = new MLCConfigV2VisibilityController();
 				visibilityConfig.Id = DefaultVisibilityControllerId;
@@ -548,8 +549,8 @@ namespace Lorsavo.MagicLens.MLC
 			 */
 			if (sceneConfig.CameraSettings != null)
 			{
-				scene.NearPlane = float.Parse(sceneConfig.CameraSettings.NearPlane);
-				scene.FarPlane = float.Parse(sceneConfig.CameraSettings.FarPlane);
+				scene.NearPlane = float.Parse(sceneConfig.CameraSettings.NearPlane, CultureInfo.InvariantCulture);
+				scene.FarPlane = float.Parse(sceneConfig.CameraSettings.FarPlane, CultureInfo.InvariantCulture);
 			}
 			else
 			{
@@ -732,16 +733,22 @@ namespace Lorsavo.MagicLens.MLC
 			foreach (MLCConfigV2Focuspoint viewPointConfig in viewConfig.FocusPoints)
 			{
 				IViewPoint viewPoint = LoadViewPoint(app, lateBindings, view, viewPointConfig);
-				view.ViewPoints.Add(viewPoint);
-				app.ViewPoints.Add(viewPoint);
+				if (viewPoint != null)
+				{
+					view.ViewPoints.Add(viewPoint);
+					app.ViewPoints.Add(viewPoint);
+				}
 			}
 
 			// load all view points using the pano point type
 			foreach (MLCConfigV2PanoPoint viewPointConfig in viewConfig.PanoPoints)
 			{
 				IViewPoint viewPoint = LoadViewPoint(app, lateBindings, view, viewPointConfig);
-				view.ViewPoints.Add(viewPoint);
-				app.ViewPoints.Add(viewPoint);
+				if (viewPoint != null)
+				{
+					view.ViewPoints.Add(viewPoint);
+					app.ViewPoints.Add(viewPoint);
+				}
 			}
 
 			lateBindings.Add(new LateBinding (viewConfig, view, LinkRefsInView));
@@ -796,6 +803,7 @@ namespace Lorsavo.MagicLens.MLC
 			if (builder == null)
 			{
 				Log.ErrorFormat("Failed to construct ViewPoint builder. config id:{0}", viewPointConfig.Id);
+				return null;
 			}
 
 			IViewPoint vp = builder.Create();

@@ -5,7 +5,10 @@ namespace Lorsavo.MagicLens.MLC
 {
     public class EntityCollection<T> : ICollection<T> where T : class, IEntity
     {
-        public static readonly EntityCollection<T> Empty = new EntityCollection<T>();
+        public static EntityCollection<T> Empty
+        {
+            get { return new EntityCollection<T>(); }
+        }
 
         private List<T> items;
 

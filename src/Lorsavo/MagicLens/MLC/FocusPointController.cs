@@ -128,7 +128,7 @@ namespace Lorsavo.MagicLens.MLC
         {
             float sinFactor = Mathf.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
             float viewPlaneH = sinFactor * nearPlane * focusPoint.ScreenCoverage * 2;
-            float viewPlaneW = viewPlaneH * aspectRatio * focusPoint.ScreenCoverage;
+            float viewPlaneW = viewPlaneH * aspectRatio;
             float direction1 = projectedSize.x * nearPlane / viewPlaneW;
             float direction2 = projectedSize.y * nearPlane / viewPlaneH;
 

@@ -131,7 +131,11 @@ namespace Lorsavo.MagicLens.MLC
 			var animations = gameObject.GetComponentsInChildren<Animation>(true);
 			foreach (var animation in animations)
 			{
-				var animState = animation[animationName];
+				var animState = animation[string.IsNullOrEmpty(animationName) && animation.clip != null ? animation.clip.name : animationName];
+				if (animState == null)
+				{
+					continue;
+				}
 
 				switch (animationDirection)
 				{
@@ -201,7 +205,7 @@ namespace Lorsavo.MagicLens.MLC
 						animState.clip.SampleAnimation(gameObject, 0.0f);
 					}
 				}
-				else
+				else if (animation[animationName] != null)
 				{
 					animation[animationName].clip.SampleAnimation(gameObject, 0.0f);
 					animation.Stop(animationName);

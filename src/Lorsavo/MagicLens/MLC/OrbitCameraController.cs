@@ -86,7 +86,7 @@ namespace Lorsavo.MagicLens.MLC {
 
         public void SetLookAt(Vector3 lookAt) {
             Vector3 position = ComputePosition(cameraDistance, horizontalRotation.currentAngle, verticalRotation.currentAngle);
-            SetOrbitPosition(position, lookAt);
+            SetOrbitPosition(lookAt + position, lookAt);
         }
 
         public void SetOrbitPosition(Vector3 position, Vector3 lookAt) {

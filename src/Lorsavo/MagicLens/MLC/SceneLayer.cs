@@ -566,6 +566,11 @@ namespace Lorsavo.MagicLens.MLC
             foreach (APInstance i in actionPoints.Values)
             {
                 GameObject.Destroy(i.behaviour.gameObject);
+
+                if (!string.IsNullOrEmpty(i.ap.IconId))
+                {
+                    textureLoader.ReleaseResource(i.ap.IconId);
+                }
             }
             actionPoints.Clear();
         }

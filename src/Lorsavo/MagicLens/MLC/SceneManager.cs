@@ -196,7 +196,7 @@ namespace Lorsavo.MagicLens.MLC
         {
             if (!IsShowAllowed(view))
             {
-                Log.WarnFormat("The scene '{0}' of the view '{1}' is not active. The active scene is: '{2}'", view.Scene.Id, view.Id, ActiveScene.Id);
+                Log.WarnFormat("The scene '{0}' of the view '{1}' is not active. The active scene is: '{2}'", view.Scene.Id, view.Id, ActiveScene?.Id);
                 return;
             }
 
@@ -229,16 +229,16 @@ namespace Lorsavo.MagicLens.MLC
         {
             if (!IsShowAllowed(view))
             {
-                Log.WarnFormat("The scene '{0}' of the view '{1}' is not active. The active scene is: '{2}'", view.Scene.Id, view.Id, ActiveScene.Id);
+                Log.WarnFormat("The scene '{0}' of the view '{1}' is not active. The active scene is: '{2}'", view.Scene.Id, view.Id, ActiveScene?.Id);
                 return;
             }
 
-            View previousView = activeViews[view.Scene];
+            View previousView = GetActiveView(view.Scene);
             activeViews[view.Scene] = null;
 
             // If there is no next view, the view was the last view.
             // In this case, we notify a view change.
-            if (nextView == null)
+            if (nextView == null && previousView != null)
             {
                 viewChangedArgs.Scene = previousView.Scene;
                 viewChangedArgs.ActiveView = null;

@@ -90,11 +90,21 @@ namespace Lorsavo.MagicLens.MLC
 				var slideshowPage = slideshowPages[pageNo];
 				if (pageItems.ContainsKey(pageNo))
 				{
-					for (int i = 0; i < pageItems[pageNo].Count; ++i)
+					foreach (var row in slideshowPage.SlideshowRows)
 					{
-						pageItems[pageNo][i].Loader.Unload();
+						foreach (var item in row.SlideshowItems)
+						{
+							var loadableItem = item as SlideshowPageItemLoadable;
+							if (loadableItem != null && pageItems[pageNo].Remove(loadableItem))
+							{
+								loadableItem.Loader.Unload();
+							}
+						}
 					}
-					pageItems.Remove(pageNo);
+					if (pageItems[pageNo].Count == 0)
+					{
+						pageItems.Remove(pageNo);
+					}
 				}
 			}
 		}

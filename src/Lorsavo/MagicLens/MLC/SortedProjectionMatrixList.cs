@@ -103,7 +103,7 @@ namespace Lorsavo.MagicLens.MLC
 
                 if (multiplyDefaultCamMatrix)
                 {
-                    curPorj = totalMatrix * Cam.projectionMatrix;
+                    curPorj = totalMatrix * Matrix4x4.Perspective(Cam.fieldOfView, Cam.aspect, Cam.nearClipPlane, Cam.farClipPlane);
                     curFov = curPorj.ComputeFieldOfView();
                 }
                 else

@@ -8,20 +8,17 @@ namespace Lorsavo.MagicLens.MLC
 	{
 		private static readonly Core.Logger.ILogger Log = LoggerFactory.GetLoggerForClass();
 
-		private static string ShaderName;
-
-		public UniformShaderSwitcher(string shaderName) : base(LoadShader)
+		public UniformShaderSwitcher(string shaderName) : base(material => LoadShader(shaderName))
 		{
-			ShaderName = shaderName;
 		}
 
-		private static Shader LoadShader(Material material)
+		private static Shader LoadShader(string shaderName)
 		{
-			Shader shader = Shader.Find(ShaderName);
+			Shader shader = Shader.Find(shaderName);
 
             if (shader == null)
             {
-                Log.Error("Could not load shader: " + ShaderName);
+                Log.Error("Could not load shader: " + shaderName);
 
                 return null;
             }

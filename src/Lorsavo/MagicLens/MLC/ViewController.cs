@@ -60,7 +60,7 @@ namespace Lorsavo.MagicLens.MLC
             {
                 Log.ErrorFormat(
                     "The scene '{0}' of the view '{1}' is not active. The active scene is: '{2}'",
-                    view.Scene.Id, view.Id, sceneManager.ActiveScene.Id);
+                    view.Scene.Id, view.Id, sceneManager.ActiveScene?.Id);
                 return;
             }
 
@@ -163,6 +163,7 @@ namespace Lorsavo.MagicLens.MLC
         {
             foreach (Model model in view.Models)
             {
+                model.UnityModel.ModelLoadedEvent -= HandleModelLoaded;
                 model.UnityModel.ModelLoadedEvent += HandleModelLoaded;
 
                 if (model.LoadLevel == ModelLoadLevel.ViewShow)

@@ -71,8 +71,8 @@ namespace Lorsavo.MagicLens.MLC.Parameters
 
 			protected override void SetValue(object value)
 			{
-				var vt = value.GetType();
-				if (vt == FieldInfo.FieldType)
+				var vt = value?.GetType();
+				if (value == null || vt == FieldInfo.FieldType)
 				{
 					FieldInfo.SetValue(TargetObject, value);
 				}
@@ -94,8 +94,8 @@ namespace Lorsavo.MagicLens.MLC.Parameters
 
 			protected override void SetValue(object value)
 			{
-				var vt = value.GetType();
-				if (vt == PropertyInfo.PropertyType)
+				var vt = value?.GetType();
+				if (value == null || vt == PropertyInfo.PropertyType)
 				{
 					PropertyInfo.SetValue(TargetObject, value, null);
 				}

@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace Lorsavo.MagicLens.MLC.Parameters
 {
 	public class ParameterFloat : IParameter, IEntity
@@ -5,7 +7,7 @@ namespace Lorsavo.MagicLens.MLC.Parameters
 		private string id;
 		private float value;
 
-		public ParameterFloat(string id, string stringValue) : this(id, float.Parse(stringValue))
+		public ParameterFloat(string id, string stringValue) : this(id, float.Parse(stringValue, CultureInfo.InvariantCulture))
 		{
 		}	
 
