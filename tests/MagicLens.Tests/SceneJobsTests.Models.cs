@@ -5,6 +5,8 @@ using MagicLens.Host;
 using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.Core.MLLayerStack;
 using Lorsavo.MagicLens.MLC;
+using Lorsavo.MagicLens.MLC.Graphs;
+using Lorsavo.MagicLens.MLC.Graphs.Renderers;
 using Lorsavo.MagicLens.MLC.Parameters;
 using Lorsavo.MagicLens.MLC.Session;
 using UnityEngine;
@@ -19,7 +21,7 @@ namespace MagicLens.Tests
         private const string GridItem = "GridMenuRendererCanvas/Pages/Content/Page0/Grid/Item";
 
         [Fact]
-        public void TheTreeMenuShowsItsStartNodesOpensALevelOnATapAndClosesItOnBack()
+        public void TheTreeMenuShowsItsStartNodesOpensALevelOnATapAndClosesItOnBackAndOnHome()
         {
             using (HostSession host = new HostSession(new MagicLensScene.Options { ConfigResourceId = "mlc_config_tree.xml" }))
             {
@@ -36,6 +38,17 @@ namespace MagicLens.Tests
                 Assert.Contains("    Label \"Introduction\"\n", opened);
                 Assert.DoesNotContain("Machines", host.Type("screen"));
                 Assert.DoesNotContain("Exception", log.ToString());
+
+                // Home from the level's slideshow closes the level and leaves no back entry for it
+                host.Type("tap TreeRendererLayer(Clone)/" + Level + "0/TreeNode(Clone)/Icon");
+                host.Type("wait 2");
+                host.Type("tap TreeRendererLayer(Clone)/" + Level + "1/TreeNode(Clone)#2/Icon");
+                host.Type("wait 3");
+                host.Type("tap " + FileBrowserTests.Menu);
+                host.Type("wait 1");
+                host.Type("tap " + FileBrowserTests.MenuItem);
+                host.Type("wait 3");
+                Assert.DoesNotContain("Header/Buttons/Back", host.Type("screen"));
             }
         }
 
@@ -198,6 +211,13 @@ namespace MagicLens.Tests
                 host.Type("wait 2");
                 Assert.Contains("Item0/Label \"Start\"\n", host.Type("screen"));
                 Assert.DoesNotContain("Menu item count", log.ToString());
+
+                // an item given another entry before its thumbnail came shows the new entry's background only
+                GridMenuItemBehaviour item = GameObject.Find(GridItem + "0").GetComponent<GridMenuItemBehaviour>();
+                item.SetMenuItem(new GridMenuItem { Node = new Node("a", "A", false, "images/thumbs/factory.png") });
+                item.SetMenuItem(new GridMenuItem { Node = new Node("b", "B", false, null), BackgroundColor = Color.gray });
+                host.Type("wait 1");
+                Assert.DoesNotContain("factory.png", host.Type("screen"));
             }
         }
 

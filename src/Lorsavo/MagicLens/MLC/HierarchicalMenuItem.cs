@@ -269,6 +269,7 @@ namespace Lorsavo.MagicLens.MLC
         private void HandleLanguageChanged(ILocalizationManager sender, string languageCode)
         {                        
             LocalizeText();
+            LocalizeIcon();
         }
 
         private string NewLineSymbol = "\n";        

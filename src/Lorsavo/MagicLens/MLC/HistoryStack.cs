@@ -44,6 +44,14 @@ namespace Lorsavo.MagicLens.MLC
             return null;
         }
 
+        public void Remove(IExecutable historyItem)
+        {
+            if (history.Remove(historyItem))
+            {
+                OnChanged();
+            }
+        }
+
         public int RemoveHistoryAfter(IExecutable historyItem)
         {
             int result = 0;

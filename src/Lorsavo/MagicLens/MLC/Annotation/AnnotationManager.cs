@@ -289,12 +289,12 @@ namespace Lorsavo.MagicLens.MLC.Annotation
         public void SetRawData(List<AnnotationLine> lines, Texture originalScreenshot, List<TextBoxManager.TextBoxData> textboxes)
         {
             this.Clear();
-            this.list = lines;
+            this.list = new List<AnnotationLine>(lines);
 
             this.annotationLayer.SetBackground((Texture2D)originalScreenshot);
             foreach (AnnotationLine line in lines)
             {
-                this.SetColor(line.color);
+                this.annotationLayer.Output.SetColor(line.color);
                 this.annotationLayer.Output.AddLine(this.GetNormalizedPoints(line.points));
             }
 

@@ -26,7 +26,10 @@ namespace Lorsavo.MagicLens.MLC.Annotation
 
         void DrawPoints(IList<Vector2> points)
         {
+            RenderTexture previous = RenderTexture.active;
             Graphics.SetRenderTarget(rt);
+            GL.PushMatrix();
+            GL.LoadPixelMatrix(0, Screen.width, Screen.height, 0);
 
             foreach (var p in points)
             {
@@ -36,6 +39,9 @@ namespace Lorsavo.MagicLens.MLC.Annotation
                         brushSize, brushSize),
                     textureBrush, matBrush);
             }
+
+            GL.PopMatrix();
+            RenderTexture.active = previous;
         }
 
         void UpdateCurrent()
@@ -52,6 +58,8 @@ namespace Lorsavo.MagicLens.MLC.Annotation
 
         public override void AddLine()
         {
+            current.Clear();
+            de = new DoubleExponentialV3(alpha);
         }
 
         public override void AddLine(IList<Vector2> points)

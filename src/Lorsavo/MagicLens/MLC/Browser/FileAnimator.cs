@@ -116,6 +116,10 @@ namespace Lorsavo.MagicLens.MLC.Browser {
                 if(!animationFinished) { // cleanup during animation, revert to start
                     file.Transform.localScale = file.StartScale;
                     file.Transform.anchoredPosition = file.StartPosition;
+                    if(file.Text != null) {
+                        Color currentColor = file.Text.color;
+                        file.Text.color = new Color (currentColor.r, currentColor.g, currentColor.b, file.StartAlphaText);
+                    }
                 }
             }
         }

@@ -182,7 +182,8 @@ namespace Lorsavo.MagicLens.MLC.Graphs
 		/// <returns> A list of nodes connected to the specified node. </returns>
 		public List<T> GetConnectedNodes(string nodeId)
 		{
-			return GetConnectedNodes(GetNode(nodeId));
+			T node = GetNode(nodeId);
+			return node != null ? GetConnectedNodes(node) : new List<T>();
 		}
 
 		/// <summary>

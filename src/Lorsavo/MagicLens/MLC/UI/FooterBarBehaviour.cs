@@ -420,7 +420,7 @@ namespace Lorsavo.MagicLens.MLC.UI
             InitializeIcons(VisibleIconsCount);
         }
         
-        private void Destroy()
+        private void OnDestroy()
         {
             videoProgressSlider.SliderChangedEvent -= HandleVideoSliderChanged;
         }

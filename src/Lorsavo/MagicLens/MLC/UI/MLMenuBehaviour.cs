@@ -120,6 +120,11 @@ namespace Lorsavo.MagicLens.MLC.UI {
 			buttonGroup.ButtonPressedEvent += HandleButtonPressedEvent;
 		}
 
+		private void OnDestroy() {
+			buttonGroup.ChangedEvent -= HandleButtonGroupEventChanged;
+			buttonGroup.ButtonPressedEvent -= HandleButtonPressedEvent;
+		}
+
 		private HierarchicalMenu CreateHierarchicalMenu() {
 			GameObject hierarchicalMenuPrototype = uiLayerBehaviour.HierarchicalMenuPrototype;
 			hierarchicalMenuPrototype.SetActive(false);

@@ -102,7 +102,10 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
                 this.Repository.LoadSprite(item.Thumbnail, generateMipMaps: false, uncompressed: true).OnResolved(
                     (Sprite s) =>
                     {
-                        this.SetBackground(s);
+                        if (this.item == item)
+                        {
+                            this.SetBackground(s);
+                        }
                     }
                     );
             }

@@ -284,7 +284,10 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 
 		void BackToStart()
 		{
-			headerController.HideHomeButton();
+			if (headerController != null)
+			{
+				headerController.HideHomeButton();
+			}
 			if (history.Count > 0)
 			{
 				var from = history.Peek();

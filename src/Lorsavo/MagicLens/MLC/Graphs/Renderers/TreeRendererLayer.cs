@@ -237,10 +237,7 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
             while (levelActions.Count > Mathf.Max(0, openedLevels))
             {
                 ActionHideTreeLevel hideLevelAction = levelActions.Pop();
-                if (HistoryStack.Peek() == hideLevelAction)
-                {
-                    HistoryStack.Pop();
-                }
+                HistoryStack.Remove(hideLevelAction);
             }
 
             UpdateHomeButton();
