@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
 using Lorsavo.MagicLens.Core.IoC;
+using Lorsavo.MagicLens.Core.UnityUtils;
+using Lorsavo.MagicLens.MLC;
 using Lorsavo.MagicLens.MLC.Authorization;
 using MagicLens.Host;
 using UnityEngine;
@@ -69,6 +74,16 @@ namespace MagicLens.Tests
                 Assert.Contains("\"name\":\"documents/release-notes.txt\"", File.ReadAllText(Path.Combine(host.Data, "installed-content.json")));
                 Assert.Contains("\"contentVersion\":\"2\"", File.ReadAllText(Path.Combine(host.Data, "project-settings.json")));
                 Assert.Equal(1, PlayerPrefs.GetInt("hide_changelog", 0));
+
+                string folder = Path.Combine(host.Data, "content");
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, ".keep"), "");
+                File.WriteAllText(Path.Combine(folder, "old.txt"), "removed by the release");
+                DeploymentFileManager files = new DeploymentFileManager(IoCContainer.Instance.Resolve<IUnityProvider>(), folder);
+                files.Synchronize(Path.Combine(host.Data, "no-download"), new List<string> { "old.txt" }, new List<string>());
+                Backend.RunUntil(host, () => files.IsFinished);
+                Assert.False(File.Exists(Path.Combine(folder, "old.txt")));
+                Assert.True(File.Exists(Path.Combine(folder, ".keep")));
             }
         }
 
@@ -107,6 +122,14 @@ namespace MagicLens.Tests
                 Assert.Contains("ErrorScreen/Cancel [button]", error);
                 Assert.Equal(4, backend.Log.Split("GET /deployment/files/Release/mlc_config.xml 200").Length - 1);
                 Assert.False(File.Exists(Path.Combine(host.Data, "mlc_config.xml")));
+
+                host.Type("tap DeploymentService/ErrorScreen/Cancel");
+                Backend.WaitForMainMenu(host);
+                ((MagicLensSetup)IoCContainer.Instance.Resolve<IMagicLensSetup>()).DeploymentServiceBehaviour.CheckForUpdate();
+                Backend.WaitFor(host, "Content update");
+                host.Type("tap DeploymentService/UpdateScreen/Update");
+                Assert.DoesNotContain("ErrorScreen", Backend.WaitFor(host, "ChangelogScreen"));
+                Assert.True(File.Exists(Path.Combine(host.Data, "mlc_config.xml")));
             }
         }
 
@@ -137,6 +160,22 @@ namespace MagicLens.Tests
                 Assert.Equal(new[] { "Reports" }, System.Array.ConvertAll(Directory.GetDirectories(Path.Combine(home, "alice")), Path.GetFileName));
                 Assert.False(File.Exists(Path.Combine(home, "alice", "Reports", "old.csv")));
                 Assert.True(File.Exists(Path.Combine(home, "alice", "guide.txt")));
+
+                DownloadManager downloads = new DownloadManager(IoCContainer.Instance.Resolve<IUnityProvider>(), backend.Server.BaseUrl, 2);
+                string copy = Path.Combine(host.Data, "copy");
+                downloads.Download(new[] { new FileSrcDst(new Uri(backend.Server.BaseUrl + "/resource/static/alice/none.txt"), Path.Combine(copy, "none.txt")) });
+                Backend.RunUntil(host, () => downloads.IsFinished);
+                Assert.NotNull(downloads.ErrorMessage);
+                FileSrcDst present = new FileSrcDst(new Uri(backend.Server.BaseUrl + "/resource/static/alice/guide.txt"), Path.Combine(home, "alice", "guide.txt"));
+                present.setCheckDestMd5(Convert.ToHexString(MD5.HashData(File.ReadAllBytes(present.dst))));
+                downloads.Download(new[] { present });
+                Assert.True(downloads.IsFinished);
+                Assert.Null(downloads.ErrorMessage);
+                Assert.Equal(1f, downloads.GetProgress());
+                downloads.Download(new[] { new FileSrcDst(present.src, Path.Combine(copy, "guide.txt")) });
+                Backend.RunUntil(host, () => downloads.IsFinished);
+                Assert.Null(downloads.ErrorMessage);
+                Assert.Equal(File.ReadAllText(present.dst), File.ReadAllText(Path.Combine(copy, "guide.txt")));
             }
         }
 

@@ -58,6 +58,7 @@ namespace MagicLens.Tests
             File.WriteAllBytes(shared, new Texture2D(2, 2).EncodeToPNG());
             sessionManager.SaveSharedScreenshot(shared);
             Session recorded = sessionManager.CurrentSession;
+            sessionManager.SaveSession();
             app.MeetingNotes.Text = Uri.EscapeDataString("Next steps: ä & 'b'");
             sessionManager.StartSession(app);
 
@@ -82,6 +83,8 @@ namespace MagicLens.Tests
             Assert.Equal(new Vector2(5, 6), read.TextBoxes[0].pos);
             Assert.Equal(8, read.OriginalScreenshot.width);
             Assert.Equal(4, read.AnnotatedScreenshot.height);
+            string delivered = session.Id + "/annotation/0/annotation_data.json?type=annotation&screenId=annotation/0/annotated_screenshot.png";
+            Assert.Equal("look", Resolve(sessionManager.LoadAnnotation(session, delivered)).TextBoxes[0].text);
         }
 
         private static T Resolve<T>(IPromise<T> promise)

@@ -6,7 +6,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using System.Threading;
+using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.Core.UI.WebView;
+using Lorsavo.MagicLens.MLC;
 using Lorsavo.MagicLens.MLC.OnlineSync;
 using Lorsavo.MagicLens.MLC.Settings;
 using MagicLens.Host;
@@ -161,7 +164,7 @@ namespace MagicLens.Tests
         /// <summary>Cancel stops a running upload (its progress -1, the file stays); an upload sends each local
         /// session as the multipart field the replacement stores byte for byte (its progress up to 100), then moves
         /// it to synced/, which the page lists with the session's date; deleting the synced sessions empties that
-        /// list.</summary>
+        /// list; an upload goes on to 100 when the page is closed before it ends.</summary>
         [Fact]
         public void UploadSendsTheSessionsToTheServerAndMovesThemToSyncedCancelStopsIt()
         {
@@ -190,6 +193,15 @@ namespace MagicLens.Tests
                 host.Type("webmessage uniwebview://deleteSyncedSessions");
                 Assert.False(File.Exists(synced));
                 Assert.Equal("setSyncedSessions({\"Items\":[]})", page.EvaluatedScripts.Last());
+
+                FileBrowserTests.Then(host, "key Escape");
+                package = SaveSession(host);
+                synced = Path.Combine(Path.GetDirectoryName(package), "synced", Path.GetFileName(package));
+                StartSlowUpload(backend, host);
+                FileBrowserTests.Then(host, "webmessage uniwebview://close");
+                Backend.RunUntil(host, () => File.Exists(synced));
+                Thread.Sleep(200);
+                Assert.Equal(100, IoCContainer.Instance.Resolve<IMagicLensSetup>().MagicLensApp.SettingsScreen.sessionUpload.Single().progress);
             }
         }
 
@@ -241,7 +253,8 @@ namespace MagicLens.Tests
         }
 
         /// <summary>A model's online pose: unchanged after its initial save, changed once moved; the update patches
-        /// its transform in the experience's scene on the server and saves the pose again.</summary>
+        /// its transform in the experience's scene on the server and saves the pose again, also after an update
+        /// that found the scene without views; destroyed models leave the list of online objects.</summary>
         [Fact]
         public void AMovedModelSendsItsPoseToTheExperienceScene()
         {
@@ -256,6 +269,12 @@ namespace MagicLens.Tests
                 engine.transform.eulerAngles = new Vector3(0f, 90f, 0f);
                 Assert.True(engine.hasChanges());
 
+                string scenes = Path.Combine(backend.DataFolder, "scenes", "1.json");
+                string stored = File.ReadAllText(scenes);
+                File.WriteAllText(scenes, "[{\"id\": 1, \"sceneRef\": \"workshop\"}]");
+                engine.doUpdate();
+                Backend.RunUntil(host, () => engine.www == null);
+                File.WriteAllText(scenes, stored);
                 engine.doUpdate();
                 Backend.RunUntil(host, () => !engine.hasChanges());
                 JsonNode transform = JsonNode.Parse(File.ReadAllText(Path.Combine(backend.DataFolder, "scenes", "1.json")))[0]["views"][0]["modelInstances"][0]["transform"];
@@ -263,6 +282,9 @@ namespace MagicLens.Tests
                     .Select(field => Math.Round((double)transform[field], 3)));
                 Assert.Contains("GET /experience/scenesForExperience/1 200", backend.Log);
                 Assert.Contains("POST /experience/scenes 200", backend.Log);
+
+                EngineHost.Reset();
+                Assert.DoesNotContain(engine, ObjectOnline.listAll);
             }
         }
 

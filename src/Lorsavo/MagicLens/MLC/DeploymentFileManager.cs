@@ -123,12 +123,13 @@ namespace Lorsavo.MagicLens.MLC
     }
 
     private void MoveFileSync(string sourcePath, string destPath) {
-      var fileSource = new FileStream(sourcePath, FileMode.Open);
-      var fileDestination = new FileStream(destPath, FileMode.Create);
-      fileSource.CopyTo(fileDestination);
-      fileDestination.Flush();
-      fileDestination.Close();
-      fileSource.Close();
+      using (var fileSource = new FileStream(sourcePath, FileMode.Open))
+      using (var fileDestination = new FileStream(destPath, FileMode.Create)) {
+        fileSource.CopyTo(fileDestination);
+        fileDestination.Flush();
+        fileDestination.Close();
+        fileSource.Close();
+      }
     }
 
     private void OnSynchronizationCompleted()
@@ -146,7 +147,7 @@ namespace Lorsavo.MagicLens.MLC
         directoryQueue.Enqueue(path);
       }
       foreach (var directoryPath in directoryQueue) {
-        if (IsDirectoryEmpty(directoryPath)) {
+        if (IsInsideDirectory(rootPath, directoryPath) && IsDirectoryEmpty(directoryPath)) {
           Log.Debug("Delete empty directory: " + directoryPath);
           DeleteExistingDirectory(directoryPath);
         }

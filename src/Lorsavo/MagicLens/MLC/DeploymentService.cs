@@ -199,6 +199,7 @@ namespace Lorsavo.MagicLens.MLC
 
         private void SynchronizeContent(ReleaseInfo releaseInfo, bool isFullSynchronization)
         {
+            SynchronizationError = null;
             if (isFullSynchronization)
             {
                 Log.Info("Full synchronization, ignore installed content");

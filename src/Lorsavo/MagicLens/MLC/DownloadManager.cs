@@ -250,6 +250,7 @@ namespace Lorsavo.MagicLens.MLC
                 }
 
                 this.IsFinished = false;
+                this.ErrorMessage = null;
 
                 foreach (var file in files)
                 {
@@ -269,7 +270,7 @@ namespace Lorsavo.MagicLens.MLC
 
                 foreach (var file in files)
                 {
-                    this.downloadProgressForFiles[file.dst] = 0.0f;
+                    this.downloadProgressForFiles[file.dst] = this.downloadFiles.Contains(file) ? 0.0f : 1.0f;
                 }
                 if (this.downloadFiles.Count == 0)
                 {
@@ -384,7 +385,7 @@ namespace Lorsavo.MagicLens.MLC
                 {
                     this.ErrorMessage = e.Error;
                 }
-                else if (CheckSingleFile(downloadState.FileInfo))
+                else if ((downloadState.FileInfo.isCheckDestMd5Active() || downloadState.FileInfo.isCheckDestFileSizeActive()) && CheckSingleFile(downloadState.FileInfo))
                 {
                     this.ErrorMessage = new Exception("File checksum error: " + downloadState.FileInfo.src);
                 }

@@ -195,7 +195,7 @@ namespace Lorsavo.MagicLens.MLC.Authorization {
 
          UserFilesResponse response = GetUserFilesResponse(userFilesRequest.text);
 
-         if (string.IsNullOrEmpty(userFilesRequest.error)) {
+         if (string.IsNullOrEmpty(userFilesRequest.error) && response.code != -1) {
             foldersCache = response.result;
             OnUserFilesRequestFinished(UserFilesRequestStatus.OK, response.result);
          }
@@ -210,6 +210,7 @@ namespace Lorsavo.MagicLens.MLC.Authorization {
                log.Error(userFilesRequest.error);
             }
          }
+         userFilesRequest.Dispose();
       }
 
       //---------------------------------------------------------------

@@ -20,7 +20,7 @@ namespace Lorsavo.MagicLens.MLC.OnlineSync
             listAll.Add(this);
         }
 
-        public void Destroy()
+        public void OnDestroy()
         {
             listAll.Remove(this);
         }
@@ -100,7 +100,9 @@ namespace Lorsavo.MagicLens.MLC.OnlineSync
             }
 
             // Find which scene has my ref
-            JObject j = JObject.Parse(www.text);
+            string text = www.text;
+            www = null;
+            JObject j = JObject.Parse(text);
 
             // First part is always "result"
             JToken scenes = j["result"];

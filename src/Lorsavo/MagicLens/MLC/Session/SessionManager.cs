@@ -102,7 +102,7 @@ namespace Lorsavo.MagicLens.MLC.Session
 				sessionSerialization.WriteSessionEntries (fileStream, currentSessionEntries);
 			}
 			string sessionDialogFilePath = GetSessionFilePath("session_dialog.json");
-			Stream fileStreamDialog = new FileStream(sessionDialogFilePath, FileMode.CreateNew);
+			Stream fileStreamDialog = new FileStream(sessionDialogFilePath, FileMode.Create);
 			StreamWriter writer = new StreamWriter(fileStreamDialog);
 
 			writer.WriteLine(currentSession.SessionDialog);
@@ -327,6 +327,10 @@ namespace Lorsavo.MagicLens.MLC.Session
 			int pos = annotationId.IndexOf (".mls/");
 			if (pos > 0) {
 				annotationId = annotationId.Remove(0, pos + 5);
+			}
+			pos = annotationId.IndexOf ("?");
+			if (pos > 0) {
+				annotationId = annotationId.Remove(pos);
 			}
 			pos = annotationId.LastIndexOf ("/");
 			if (pos > 0) {

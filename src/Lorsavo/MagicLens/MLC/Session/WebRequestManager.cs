@@ -104,12 +104,16 @@ namespace Lorsavo.MagicLens.MLC.Session {
 
         public void AddRequest (Uri uri, string data = null) {
             var requestTask = new RequestTask (uri, data);
-            requestQueue.Enqueue (requestTask);
+            lock (currentThreads) {
+                requestQueue.Enqueue (requestTask);
+            }
             TryToStartThread ();
         }
 
         public void CancelAll () {
-            requestQueue.Clear ();
+            lock (currentThreads) {
+                requestQueue.Clear ();
+            }
             while (true) {
                 Thread thread = null;
                 lock (currentThreads) {

@@ -184,7 +184,9 @@ namespace Lorsavo.MagicLens.MLC.Settings
         {
             uploadManager.UploadManagerFinishedEvent -= HandleUploadManagerFinishedEvent;
 
-            UpdateProgress();   
+            if (webViewLayer != null) {
+                UpdateProgress();
+            }
         }
 
         private void UpdateProgress()

@@ -151,13 +151,17 @@ namespace Lorsavo.MagicLens.MLC.Settings
         {
             var uploadTask = new UploadTask(url, file, token, progress);
 
-            uploadQueue.Enqueue(uploadTask);
+            lock (currentThreads) {
+                uploadQueue.Enqueue(uploadTask);
+            }
 
             TryToStartUpload();
         }
 
         public void CancelAll() {
-            uploadQueue.Clear();
+            lock (currentThreads) {
+                uploadQueue.Clear();
+            }
 
             while (true) {
                 Thread thread = null;
