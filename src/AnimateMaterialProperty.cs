@@ -81,13 +81,13 @@ public class AnimateMaterialProperty : MonoBehaviour
 
 			// to support two different behaviours controlled by this component on same or different properties
 			// of shared materials of renderers this component will skip all the renderes which are controlled
-			// by other components of same type (if present)
+			// by other components of same type on child objects (if present)
 			AnimateMaterialProperty[] animProps = GetComponentsInChildren<AnimateMaterialProperty>();
 			HashSet<Renderer> excludedRenderers = new HashSet<Renderer>();
 			for (int i = 0; i < animProps.Length; i++)
 			{
 				AnimateMaterialProperty animProp = animProps[i];
-				if (animProp == this)
+				if (animProp.gameObject == gameObject)
 					continue;
 
 				Renderer[] aRenderers = animProp.gameObject.GetComponentsInChildren<Renderer>(true);

@@ -247,7 +247,8 @@ public class AnimateableCullPlaneFader : MonoBehaviour
         }
 
         // Update materials
-        UpdateMaterials();
+        if (start && end)
+            UpdateMaterials();
     }
 
     /// <summary>  

@@ -126,12 +126,12 @@ public class BlitOnPrerender : MonoBehaviour
         this.enabled = false;
         for (int i = 0; i < this.listBefore.Count; i++)
         {
-            this.listBefore[i].handler(this.textureBefore);
+            this.listBefore[i].handler(this.listBefore[i].texture != null ? this.listBefore[i].texture : this.textureBefore);
         }
 
         for (int i = 0; i < this.listAfter.Count; i++)
         {
-            this.listAfter[i].handler(this.textureAfter);
+            this.listAfter[i].handler(this.listAfter[i].texture != null ? this.listAfter[i].texture : this.textureAfter);
         }
 
         this.listBefore.Clear();

@@ -93,7 +93,7 @@ public class DiagrammController : MonoBehaviour {
         line.transform.parent = this.transform;
         line.SetActive(true);
         line.transform.localPosition = Vector3.zero;
-        line.transform.localRotation = new Quaternion(0, 0, 0, 0);
+        line.transform.localRotation = Quaternion.identity;
 
         if (lines == null)
         {
@@ -158,7 +158,7 @@ public class DiagrammController : MonoBehaviour {
         line.transform.parent = this.transform;
         line.SetActive(true);
         line.transform.localPosition = Vector3.zero;
-        line.transform.localRotation = new Quaternion(0, 0, 0, 0);
+        line.transform.localRotation = Quaternion.identity;
 
         if (lines == null)
         {

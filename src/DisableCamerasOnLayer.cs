@@ -42,6 +42,11 @@ public class DisableCamerasOnLayer : MonoBehaviour
 
     private void LayerFadeOutStartEvent(object sender, MLLayerStack.LayerStackArgs e)
     {
+        if (!(e.Layer is SlideshowLayer))
+        {
+            return;
+        }
+
         var layers = layerStackManager.LayerStack.Layers;
         for (int i = 0; i < layers.Length; i++)
         {
@@ -52,6 +57,11 @@ public class DisableCamerasOnLayer : MonoBehaviour
 
     private void LayerFadeOutEndEvent(object sender, MLLayerStack.LayerStackArgs e)
     {
+        if (!(e.Layer is SlideshowLayer))
+        {
+            return;
+        }
+
         var layers = layerStackManager.LayerStack.Layers;
         for (int i = 0; i < layers.Length; i++)
         {
@@ -62,11 +72,11 @@ public class DisableCamerasOnLayer : MonoBehaviour
 
     private void DisableCameras(IMLLayer layer)
     {
-        if (layer is VRSceneLayer || layer is ARSceneLayer)
+        if ((layer is VRSceneLayer || layer is ARSceneLayer) && !layerCameras.ContainsKey(layer))
         {
             layerCameras[layer] = layer.Cameras.ConvertAll((c) =>
             {
-                return new KeyValuePair<Camera, bool>(c, c.gameObject.activeInHierarchy);
+                return new KeyValuePair<Camera, bool>(c, c.gameObject.activeSelf);
             });
 
             foreach (var camera in layer.Cameras)
@@ -86,6 +96,7 @@ public class DisableCamerasOnLayer : MonoBehaviour
             {
                 camera.Key.gameObject.SetActive(camera.Value);
             }
+            layerCameras.Remove(layer);
         }
     }
 }

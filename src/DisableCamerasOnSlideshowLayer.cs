@@ -36,6 +36,11 @@ public class DisableCamerasOnSlideshowLayer : MonoBehaviour
 
     private void LayerFadeOutStartEvent(object sender, MLLayerStack.LayerStackArgs e)
     {
+        if (!(e.Layer is Lorsavo.MagicLens.MLC.SlideshowLayer))
+        {
+            return;
+        }
+
         var layers = layerStackManager.LayerStack.Layers;
 
         for (int i = 0; i < layers.Length; i++)
@@ -46,6 +51,11 @@ public class DisableCamerasOnSlideshowLayer : MonoBehaviour
 
     private void LayerFadeOutEndEvent(object sender, MLLayerStack.LayerStackArgs e)
     {
+        if (!(e.Layer is Lorsavo.MagicLens.MLC.SlideshowLayer))
+        {
+            return;
+        }
+
         var layers = layerStackManager.LayerStack.Layers;
 
         for (int i = 0; i < layers.Length; i++)
@@ -56,9 +66,9 @@ public class DisableCamerasOnSlideshowLayer : MonoBehaviour
 
     private void DisableCameras(IMLLayer layer)
     {
-        if (layer is VRSceneLayer || layer is ARSceneLayer)
+        if ((layer is VRSceneLayer || layer is ARSceneLayer) && !layerCameras.ContainsKey(layer))
         {
-            layerCameras[layer] = layer.Cameras.ConvertAll<KeyValuePair<Camera, bool>>(c => new KeyValuePair<Camera, bool>(c, c.gameObject.activeInHierarchy));
+            layerCameras[layer] = layer.Cameras.ConvertAll<KeyValuePair<Camera, bool>>(c => new KeyValuePair<Camera, bool>(c, c.gameObject.activeSelf));
             foreach (Camera camera in layer.Cameras)
             {
                 camera.gameObject.SetActive(false);
@@ -75,6 +85,7 @@ public class DisableCamerasOnSlideshowLayer : MonoBehaviour
             {
                 cameraWithStatus.Key.gameObject.SetActive(cameraWithStatus.Value);
             }
+            layerCameras.Remove(layer);
         }
     }
 }

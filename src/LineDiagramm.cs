@@ -60,7 +60,7 @@ public class LineDiagramm : MonoBehaviour {
             line.transform.parent = this.transform;
             line.SetActive(true);
             line.transform.localPosition = Vector3.zero;
-            line.transform.localRotation = new Quaternion(0, 0, 0, 0);
+            line.transform.localRotation = Quaternion.identity;
 
             LineRenderer renderer = line.GetComponent<LineRenderer>();
 
@@ -90,9 +90,14 @@ public class LineDiagramm : MonoBehaviour {
             Destroy(point);
         }
 
+        foreach (LineRenderer line in lines)
+        {
+            Destroy(line.gameObject);
+        }
+
         points.Clear();
         lines.Clear();
-        values.Clear() ;
+        values = new Dictionary<float, float>();
 
     }
 

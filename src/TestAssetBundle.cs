@@ -38,7 +38,7 @@ public class TestAssetBundle : MonoBehaviour
             repository.LoadAssetBundle(resourceId)
              .OnResolved(delegate (AssetBundleResource assetBundle)
              {
-
+                 assetBundle.Dispose();
              });
         }
     }

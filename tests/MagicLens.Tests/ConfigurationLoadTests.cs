@@ -246,6 +246,7 @@ namespace MagicLens.Tests
             {
                 MagicLensApp app = Load(Config);
 
+                Assert.Equal(new Color(0.1f, 0.2f, 0.3f), app.Settings.ClearColor);
                 Assert.Equal(2.5f, (float)app.Parameters["speed"].Value);
                 Assert.Equal(0.5f, app.Scenes["factory"].NearPlane);
             }

@@ -18,9 +18,9 @@ namespace MagicLens.Tests
         internal const string Menu = "UICanvas/Header/Buttons/MagicLensMenu";
         internal const string MenuItem = Menu + "/HierarchicalMenu(Clone)/Panel/Scroll/Items/Mask/Content/Item(Clone)";
         private const string Crumbs = "UICanvas/Header/Breadcrumbs/BreadcrumbsButton";
-        private const string Page = "FileBrowserCanvas/Panel/Pages/Content/Page(Clone)";
+        internal const string Page = "FileBrowserCanvas/Panel/Pages/Content/Page(Clone)";
 
-        private static void Files(string content, params string[] files)
+        internal static void Files(string content, params string[] files)
         {
             foreach (string file in files)
             {
@@ -30,7 +30,7 @@ namespace MagicLens.Tests
             }
         }
 
-        private static string OpenBrowser(HostSession host)
+        internal static string OpenBrowser(HostSession host)
         {
             host.Type("tap " + Menu);
             host.Type("tap " + MenuItem + "#3");

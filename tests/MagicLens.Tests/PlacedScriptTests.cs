@@ -4,10 +4,12 @@ using System.IO;
 using System.Reflection;
 using System.Xml.Serialization;
 using Lorsavo.MagicLens.Core.IoC;
+using Lorsavo.MagicLens.Core.MLLayerStack;
 using Lorsavo.MagicLens.Core.Serialization;
 using Lorsavo.MagicLens.Core.UnityUtils;
 using Lorsavo.MagicLens.Experience.PageGallery;
 using Lorsavo.MagicLens.Experience.Scene;
+using Lorsavo.MagicLens.MLC;
 using Lorsavo.MagicLens.Project;
 using UnityEngine;
 using UnityEngine.UI;
@@ -139,6 +141,60 @@ namespace MagicLens.Tests
                 Assert.Equal(8, model.layer);
                 Assert.Equal(9, part.layer);
             }
+        }
+
+        /// <summary>A scene's DisableCamerasOnLayer (the host's twin, DisableCamerasOnSlideshowLayer, taken off the layer
+        /// stack) gives a camera under an inactive rig its own state back after a slideshow.</summary>
+        [Fact]
+        public void ACameraUnderAnInactiveRigIsActiveAgainAfterASlideshow()
+        {
+            using (HostSession host = new HostSession())
+            {
+                MLLayerStack stack = IoCContainer.Instance.Resolve<LayerStackManager>().LayerStack;
+                DisableCamerasOnSlideshowLayer twin = UnityEngine.Object.FindObjectOfType<DisableCamerasOnSlideshowLayer>();
+                foreach (string handler in new[] { "HandleLayerFadeInEndEvent", "LayerFadeOutStartEvent", "LayerFadeOutEndEvent" })
+                {
+                    EventInfo fade = typeof(MLLayerStack).GetEvent(handler.Replace("Handle", ""));
+                    fade.RemoveEventHandler(stack, Delegate.CreateDelegate(fade.EventHandlerType, twin, handler));
+                }
+                EngineHost.LoadScene(Placed("Cameras", typeof(DisableCamerasOnLayer)));
+                host.Type("tap MainMenuCanvas/Buttons/SceneButton(Clone)");
+                host.Type("wait 2");
+                Scene workshop = IoCContainer.Instance.Resolve<IMagicLensSetup>().MagicLensApp.Scenes["workshop"];
+                GameObject camera = ((VRSceneLayer)workshop.Controller.Layer).VirtualObjectsCamera.gameObject;
+                GameObject rig = new GameObject("Rig");
+                rig.transform.SetParent(camera.transform.parent, false);
+                camera.transform.SetParent(rig.transform, false);
+                rig.SetActive(false);
+                host.Type("tap VRSceneLayer(Clone)/actionPointsContent/ap-slideshow");
+                host.Type("wait 2");
+                host.Type("key Escape");
+                host.Type("wait 2");
+                rig.SetActive(true);
+
+                Assert.True(camera.activeInHierarchy);
+            }
+        }
+
+        [Fact]
+        public void AShownLineDiagrammHiddenLeavesNoLinesOrPointsBehind()
+        {
+            EngineHost.Reset();
+            GameObject placed = Placed("Diagramm", typeof(LineDiagramm));
+            LineDiagramm diagramm = placed.GetComponent<LineDiagramm>();
+            SetField(diagramm, "linePrefab", new GameObject("Line", typeof(LineRenderer)));
+            SetField(diagramm, "pointPrefab", new GameObject("Point"));
+            EngineHost.LoadScene(placed);
+            diagramm.SetValues(new Dictionary<float, float> { { 0f, 0f }, { 1f, 2f }, { 2f, 1f } });
+            diagramm.Show();
+            int shown = placed.transform.childCount;
+            diagramm.Hide();
+            EngineHost.Step();
+            int hidden = placed.transform.childCount;
+            EngineHost.Reset();
+
+            Assert.Equal(5, shown);
+            Assert.Equal(0, hidden);
         }
 
         [Fact]

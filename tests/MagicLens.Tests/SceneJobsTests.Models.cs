@@ -100,7 +100,7 @@ namespace MagicLens.Tests
         [Fact]
         public void TheSceneCamerasSwitchOffUnderASlideshowAndComeBackAfterIt()
         {
-            using (HostSession host = Workshop())
+            using (HostSession host = Workshop(content => FileBrowserTests.Files(content, "Pictures/a.png")))
             {
                 GameObject camera = ((VRSceneLayer)Scene("workshop").Controller.Layer).VirtualObjectsCamera.gameObject;
                 host.Type(Markers + "ap-slideshow");
@@ -110,6 +110,18 @@ namespace MagicLens.Tests
                 host.Type("wait 2");
 
                 Assert.False(underSlideshow);
+                Assert.True(camera.activeSelf);
+
+                // a picture opened in the file browser over the slideshow is a second slideshow
+                host.Type(Markers + "ap-slideshow");
+                host.Type("wait 2");
+                FileBrowserTests.OpenBrowser(host);
+                FileBrowserTests.Then(host, "tap " + FileBrowserTests.Page + "/Directory(Clone)");
+                FileBrowserTests.Then(host, "tap " + FileBrowserTests.Page + "/Directory(Clone)");
+                FileBrowserTests.Then(host, "tap " + FileBrowserTests.Page + "/File(Clone)");
+                FileBrowserTests.Then(host, "key Escape");
+                FileBrowserTests.Then(host, "key Escape");
+                FileBrowserTests.Then(host, "key Escape");
                 Assert.True(camera.activeSelf);
             }
         }
