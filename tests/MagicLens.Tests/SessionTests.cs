@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Lorsavo.MagicLens.Core.IoC;
 using Lorsavo.MagicLens.Core.UI.WebView;
 using Lorsavo.MagicLens.MLC;
@@ -199,9 +198,9 @@ namespace MagicLens.Tests
                 synced = Path.Combine(Path.GetDirectoryName(package), "synced", Path.GetFileName(package));
                 StartSlowUpload(backend, host);
                 FileBrowserTests.Then(host, "webmessage uniwebview://close");
-                Backend.RunUntil(host, () => File.Exists(synced));
-                Thread.Sleep(200);
-                Assert.Equal(100, IoCContainer.Instance.Resolve<IMagicLensSetup>().MagicLensApp.SettingsScreen.sessionUpload.Single().progress);
+                Func<int> progress = () => IoCContainer.Instance.Resolve<IMagicLensSetup>().MagicLensApp.SettingsScreen.sessionUpload.Single().progress;
+                Backend.RunUntil(host, () => File.Exists(synced) && progress() == 100);
+                Assert.Equal(100, progress());
             }
         }
 
