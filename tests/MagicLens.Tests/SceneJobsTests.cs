@@ -361,8 +361,7 @@ namespace MagicLens.Tests
 
         private static void AddToConfig(string content, string before, string element)
         {
-            string config = Path.Combine(content, "mlc_config.xml");
-            File.WriteAllText(config, File.ReadAllText(config).Replace(before, element + before));
+            Replace(Path.Combine(content, "mlc_config.xml"), before, element + before);
         }
 
         private static void Replace(string file, string text, string replacement)
