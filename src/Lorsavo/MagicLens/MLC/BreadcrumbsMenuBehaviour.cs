@@ -147,7 +147,7 @@ namespace Lorsavo.MagicLens.MLC
             // deactivating it here to avoid flicker on creating a copy
             hierarchicalMenuPrototype.SetActive(false);
 
-            GameObject hierarchicalMenuCopy = UnityEngine.Object.Instantiate(hierarchicalMenuPrototype) as GameObject;
+            GameObject hierarchicalMenuCopy = UnityEngine.Object.Instantiate(hierarchicalMenuPrototype);
             HierarchicalMenu menu = hierarchicalMenuCopy.GetComponent<HierarchicalMenu>();
             menu.SetMenuButton(breadcrumbsButton);
             menu.MenuVisibleEvent += HandleMenuVisible;

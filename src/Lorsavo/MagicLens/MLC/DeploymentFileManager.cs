@@ -68,14 +68,14 @@ namespace Lorsavo.MagicLens.MLC
           if (!IsInsideDirectory(destDirectory, deleteFilePath)) {
             Log.Warn("File is outside of the content directory. Ignore: " + deleteFile);
             jobsDone++;
-            Progress = ((float)jobsDone) / (float)totalJobs;
+            Progress = ((float)jobsDone) / totalJobs;
             continue;
           }
           Log.Info("Delete file: " + deleteFilePath);
           DeleteExistingFile(deleteFilePath);
           DeleteEmptyDirectories(destDirectory, deleteFilePath);
           jobsDone++;
-          Progress = ((float)jobsDone) / (float)totalJobs;
+          Progress = ((float)jobsDone) / totalJobs;
         }
         foreach (var copyFile in copyFiles) {
           var copyFilePath = PathUtils.CombinePathForward(sourceDirectory, copyFile);
@@ -84,7 +84,7 @@ namespace Lorsavo.MagicLens.MLC
           if (!IsInsideDirectory(sourceDirectory, copyFilePath) || !IsInsideDirectory(destDirectory, destFilePath)) {
             Log.Warn("File is outside of the content directory. Ignore: " + copyFile);
             jobsDone++;
-            Progress = ((float)jobsDone) / (float)totalJobs;
+            Progress = ((float)jobsDone) / totalJobs;
             continue;
           }
           Log.Info("Update file: " + copyFilePath);
@@ -99,13 +99,13 @@ namespace Lorsavo.MagicLens.MLC
             File.Delete(copyFilePath);
           }
           jobsDone++;
-          Progress = ((float)jobsDone) / (float)totalJobs;
+          Progress = ((float)jobsDone) / totalJobs;
         }
         if (Directory.Exists(sourceDirectory)) {
           Directory.Delete(sourceDirectory, true);
         }
         jobsDone++;
-        Progress = ((float)jobsDone) / (float)totalJobs;
+        Progress = ((float)jobsDone) / totalJobs;
       } catch (Exception ex) {
         ErrorMessage = ex;
       } finally {

@@ -78,13 +78,13 @@ namespace Lorsavo.MagicLens.MLC
 
         public void Show()
         {
-            SessionManager.LogEntry((IEntity)this, ActionType.Show);
+            SessionManager.LogEntry(this, ActionType.Show);
             ViewPointController.Show();
         }
 
         public void Hide()
         {
-            SessionManager.LogEntry((IEntity)this, ActionType.Hide);
+            SessionManager.LogEntry(this, ActionType.Hide);
             ViewPointController.Hide();
         }
     }
