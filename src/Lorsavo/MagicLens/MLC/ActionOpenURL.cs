@@ -26,15 +26,15 @@ namespace Lorsavo.MagicLens.MLC
 
         private void OpenURL(ITextLocalizer localizer)
         {
-            string locatedURL = localizer.GetText(url);
-            locatedURL = string.IsNullOrEmpty(locatedURL) ? url : locatedURL;
-            if (!System.Uri.IsWellFormedUriString(locatedURL, System.UriKind.Absolute))
+            string localizedUrl = localizer.GetText(url);
+            localizedUrl = string.IsNullOrEmpty(localizedUrl) ? url : localizedUrl;
+            if (!System.Uri.IsWellFormedUriString(localizedUrl, System.UriKind.Absolute))
             {
-                Log.WarnFormat("Miss formed url {0}", locatedURL);
+                Log.WarnFormat("Miss formed url {0}", localizedUrl);
             }
 
-            Log.InfoFormat("Open URL {0}", locatedURL);
-            UnityEngine.Application.OpenURL(locatedURL);
+            Log.InfoFormat("Open URL {0}", localizedUrl);
+            UnityEngine.Application.OpenURL(localizedUrl);
         }
     }
 }

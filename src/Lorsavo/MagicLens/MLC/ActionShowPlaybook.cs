@@ -12,15 +12,15 @@ namespace Lorsavo.MagicLens.MLC
         private string graphRendererId;
         private string graphId;
 
-        public ActionShowPlaybook(MagicLensApp magicLensApp, string animationParameter)
+        public ActionShowPlaybook(MagicLensApp magicLensApp, string actionParameter)
         {
             this.magicLensApp = magicLensApp;
             
-            var separatorIndex = animationParameter.IndexOf(':');
+            var separatorIndex = actionParameter.IndexOf(':');
             if (separatorIndex > 0)
             {
-                graphRendererId = animationParameter.Substring(0, separatorIndex);
-                graphId = animationParameter.Substring(separatorIndex + 1);
+                graphRendererId = actionParameter.Substring(0, separatorIndex);
+                graphId = actionParameter.Substring(separatorIndex + 1);
             }
         }
 

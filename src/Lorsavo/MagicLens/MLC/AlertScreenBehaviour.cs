@@ -36,20 +36,20 @@ namespace Lorsavo.MagicLens.MLC
 
         private bool isSwitchUser;
 
-        private Fader testFader;
+        private Fader fader;
 
         public void Show(string title, string text)
         {
             this.headline.text = title;
             this.info.text = text;
-            this.testFader.FadeIn();
+            this.fader.FadeIn();
             this.container.SetActive(true);
             this.background.SetActive(true);
         }
 
         public void Hide()
         {
-            this.testFader.FadeOut();
+            this.fader.FadeOut();
         }
 
         private void HideFinally()
@@ -64,17 +64,17 @@ namespace Lorsavo.MagicLens.MLC
             IoCContainer.Instance.BuildUp(this);
             this.backgroundImage = this.background.GetComponent<Image>();
             this.ok.onClick.AddListener(HandleOkButtonClick);
-            this.testFader = Fader.Create(this.testAnimationCurve, this.unityProvider);
-            this.testFader.SetFaderValue(FadeState.FadedOut);
-            this.testFader.FadeInEvent += ConnectionFader_FadeEvent;
-            this.testFader.FadeOutEvent += ConnectionFader_FadeEvent;
+            this.fader = Fader.Create(this.testAnimationCurve, this.unityProvider);
+            this.fader.SetFaderValue(FadeState.FadedOut);
+            this.fader.FadeInEvent += HandleFadeEvent;
+            this.fader.FadeOutEvent += HandleFadeEvent;
             this.Hide();
         }
 
-        private void ConnectionFader_FadeEvent(object sender, FadeEventArgs e)
+        private void HandleFadeEvent(object sender, FadeEventArgs e)
         {
-            RectTransform temp = this.container.transform as RectTransform;
-            temp.localScale = (Vector3.one * e.FadeValue);
+            RectTransform containerTransform = this.container.transform as RectTransform;
+            containerTransform.localScale = (Vector3.one * e.FadeValue);
             this.backgroundImage.color = new Color(0, 0, 0, (e.FadeValue * 0.7f));
             if (e.FadeState == FadeState.FadedOut)
             {

@@ -22,7 +22,7 @@ namespace Lorsavo.MagicLens.MLC
 
         private Texture2D maskTexture;
 
-        private Vector4 clipingRect;
+        private Vector4 clippingRect;
 
         private Vector4 textureScaleAndOffset;
 
@@ -98,7 +98,7 @@ namespace Lorsavo.MagicLens.MLC
             borderInUV.z *= uvSizeInverse;
             borderInUV.w *= uvSizeInverseY;
 
-            clipingRect = new Vector4(canvasRect.min.x, canvasRect.min.y, canvasRect.max.x, canvasRect.max.y);
+            clippingRect = new Vector4(canvasRect.min.x, canvasRect.min.y, canvasRect.max.x, canvasRect.max.y);
 
             var borderWidth = spriteSize / sprite.pixelsPerUnit;
             if (canvasScaler != null)
@@ -155,7 +155,7 @@ namespace Lorsavo.MagicLens.MLC
                 }
 
                 material.SetVector(maskTextureSTId, textureScaleAndOffset);
-                material.SetVector(clippingRectId, clipingRect);
+                material.SetVector(clippingRectId, clippingRect);
                 material.SetTexture(maskTextureId, maskTexture);
                 material.SetMatrix(borderParametersId, borderParameters);
             }

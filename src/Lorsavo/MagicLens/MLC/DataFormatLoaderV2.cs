@@ -840,13 +840,13 @@ namespace Lorsavo.MagicLens.MLC
 			SlideshowPageRow row = modelFactory.CreateSlideshowPageRow(page);
 			foreach (MLCConfigV2SlideshowPageItem itemConfig in rowConfig.Items)
 			{
-				SlideshowPageItem item = LoadSlideShowPageItem(row, itemConfig);
+				SlideshowPageItem item = LoadSlideshowPageItem(row, itemConfig);
 				row.SlideshowItems.Add(item);
 			}
 			return row;
 		}
 
-		private SlideshowPageItem LoadSlideShowPageItem(SlideshowPageRow row, MLCConfigV2SlideshowPageItem itemConfig)
+		private SlideshowPageItem LoadSlideshowPageItem(SlideshowPageRow row, MLCConfigV2SlideshowPageItem itemConfig)
 		{
 			MLCConfigV2SlideshowPageItemText textConfig = itemConfig as MLCConfigV2SlideshowPageItemText;
 			MLCConfigV2SlideshowPageItemImage imageConfig = itemConfig as MLCConfigV2SlideshowPageItemImage;

@@ -54,9 +54,9 @@ namespace Lorsavo.MagicLens.MLC
             return builder;
         }
 
-        public SlideshowPageItemTextBuilder CreateTextBuilder(SlideshowPageItemText imageItem)
+        public SlideshowPageItemTextBuilder CreateTextBuilder(SlideshowPageItemText textItem)
         {
-            return new SlideshowPageItemTextBuilder(imageItem);
+            return new SlideshowPageItemTextBuilder(textItem);
         }
     }
 }

@@ -463,12 +463,12 @@ namespace Lorsavo.MagicLens.MLC
             changelogs.Clear();
             changelogLanguages.Clear();
 
-            var changeLogLanguages = PlayerPrefs.GetString(ChangelogLanguages, string.Empty);
-            if (!string.IsNullOrEmpty(changeLogLanguages))
+            var storedLanguages = PlayerPrefs.GetString(ChangelogLanguages, string.Empty);
+            if (!string.IsNullOrEmpty(storedLanguages))
             {
-                var langugageArray = changeLogLanguages.Split(new[] { ',' });
+                var languageCodes = storedLanguages.Split(new[] { ',' });
 
-                foreach (var languageCode in langugageArray)
+                foreach (var languageCode in languageCodes)
                 {
                     var text = PlayerPrefs.GetString(ChangelogTextKey + languageCode, string.Empty);
                     changelogs.Add(languageCode, text);

@@ -48,10 +48,10 @@ namespace Lorsavo.MagicLens.MLC
         /// Inserts an item at the specified index.
         /// </summary>
         /// <param name="index">The index.</param>
-        /// <param name="s">The s.</param>
-        public void Insert(int index, T s)
+        /// <param name="item">The item.</param>
+        public void Insert(int index, T item)
         {
-            this.items.Insert(index, s);
+            this.items.Insert(index, item);
         }
 
         /// <summary>

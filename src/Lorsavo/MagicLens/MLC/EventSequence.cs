@@ -75,8 +75,8 @@ namespace Lorsavo.MagicLens.MLC
         {
             var go = new GameObject("EventSequenceImpl", typeof(AnimationEventDelegator), typeof(Animation));
             go.transform.parent = gameObject.transform;
-            var e = go.GetComponent<AnimationEventDelegator>();
-            e.EventSequence = this;
+            var delegator = go.GetComponent<AnimationEventDelegator>();
+            delegator.EventSequence = this;
 
             sequenceAnim = go.GetComponent<Animation>();
             sequenceAnim.playAutomatically = false;

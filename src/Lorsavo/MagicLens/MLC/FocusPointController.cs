@@ -126,13 +126,13 @@ namespace Lorsavo.MagicLens.MLC
 
         private float ComputeModelDistance(Vector2 projectedSize, float fieldOfView, float aspectRatio, float nearPlane)
         {
-            float sinFactor = Mathf.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
-            float viewPlaneH = sinFactor * nearPlane * focusPoint.ScreenCoverage * 2;
+            float tanHalfFov = Mathf.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
+            float viewPlaneH = tanHalfFov * nearPlane * focusPoint.ScreenCoverage * 2;
             float viewPlaneW = viewPlaneH * aspectRatio;
-            float direction1 = projectedSize.x * nearPlane / viewPlaneW;
-            float direction2 = projectedSize.y * nearPlane / viewPlaneH;
+            float distanceToFitWidth = projectedSize.x * nearPlane / viewPlaneW;
+            float distanceToFitHeight = projectedSize.y * nearPlane / viewPlaneH;
 
-            return Mathf.Max(direction1, direction2);
+            return Mathf.Max(distanceToFitWidth, distanceToFitHeight);
         }
 
         private Vector3 ComputeCameraPosition(float cameraDistance)

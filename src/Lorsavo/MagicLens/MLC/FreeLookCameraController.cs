@@ -108,14 +108,14 @@ namespace Lorsavo.MagicLens.MLC
             unityProvider.UpdateEvent -= HandleFrameUpdate;
         }
 
-        public void SetPerspective(float fov, float aspect, float zFar, float zNear)
+        public void SetPerspective(float fov, float aspect, float zNear, float zFar)
         {
             FieldOfView = fov;
             AspectRatio = aspect;
-            NearClipPlane = zFar;
-            FarClipPlane = zNear;
+            NearClipPlane = zNear;
+            FarClipPlane = zFar;
 
-            ProjectionMatrix = Matrix4x4.Perspective(fov, aspect, zFar, zNear);
+            ProjectionMatrix = Matrix4x4.Perspective(fov, aspect, zNear, zFar);
             OnCameraProjection();
         }
 
@@ -150,10 +150,10 @@ namespace Lorsavo.MagicLens.MLC
             UpdateCameraPose(horizontalRotation.currentAngle, verticalRotation.currentAngle);
         }
 
-        private Quaternion ComputeRotation(float horizontalRotation, float verticalRotation)
+        private Quaternion ComputeRotation(float horizontalAngle, float verticalAngle)
         {
-            Quaternion horizontal = Quaternion.AngleAxis(horizontalRotation, Vector3.up);
-            Quaternion vertical = Quaternion.AngleAxis(verticalRotation, horizontal * Vector3.left);
+            Quaternion horizontal = Quaternion.AngleAxis(horizontalAngle, Vector3.up);
+            Quaternion vertical = Quaternion.AngleAxis(verticalAngle, horizontal * Vector3.left);
             return vertical * horizontal;
         }
 

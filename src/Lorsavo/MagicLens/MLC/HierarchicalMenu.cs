@@ -107,10 +107,10 @@ namespace Lorsavo.MagicLens.MLC
 
         public void SetBackground(Texture background)
         {
-            var materialTextureName = Shader.PropertyToID("_BackgroundTex");
+            var backgroundTexId = Shader.PropertyToID("_BackgroundTex");
             foreach (Image blurImage in this.blurBackgroundImages)
             {
-                blurImage.material.SetTexture(materialTextureName, background);
+                blurImage.material.SetTexture(backgroundTexId, background);
             }
         }
 
@@ -213,9 +213,9 @@ namespace Lorsavo.MagicLens.MLC
 
         private void UpdateMask()
         {
-            var menuWidth = this.anchorTransform.sizeDelta.x;
+            var anchorWidth = this.anchorTransform.sizeDelta.x;
             var width = this.GetComponent<RectTransform>().sizeDelta.x;
-            if (width <= menuWidth)
+            if (width <= anchorWidth)
             {
                 this.mask.Sprite = this.narrowMask;
             }

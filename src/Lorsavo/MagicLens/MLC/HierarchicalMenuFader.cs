@@ -284,10 +284,10 @@ namespace Lorsavo.MagicLens.MLC
 
         private void TransformButton(float lerpFactor)
         {   			
-			float tmpHeight = subMenuHeight * lerpFactor;
-			float totalHeight = menu.MenuItems.ContentHeight + tmpHeight;
+			float currentSubMenuHeight = subMenuHeight * lerpFactor;
+			float totalHeight = menu.MenuItems.ContentHeight + currentSubMenuHeight;
 			
-			menu.MenuItems.ContentTransform.SetSizeDeltaY(menu.MenuItems.ContentHeight + tmpHeight);          
+			menu.MenuItems.ContentTransform.SetSizeDeltaY(menu.MenuItems.ContentHeight + currentSubMenuHeight);          
             UpdateViewPort();
             
             if (totalHeight > maxMenuHeight)
@@ -302,7 +302,7 @@ namespace Lorsavo.MagicLens.MLC
             for (int i = 0; i < animateTransforms.Count; ++i)
             {
                 Vector3 startPos = startPositions[i];
-                startPos.y -= tmpHeight;
+                startPos.y -= currentSubMenuHeight;
                 animateTransforms[i].localPosition = startPos;
             }
         }

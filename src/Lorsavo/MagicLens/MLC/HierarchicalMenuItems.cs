@@ -89,8 +89,8 @@ namespace Lorsavo.MagicLens.MLC
             if (itemCount >= MenuItems.Count)
             {
                 menuItemPrototype.gameObject.SetActive(false);
-                GameObject tmpItem = GameObject.Instantiate(menuItemPrototype.gameObject);
-                HierarchicalMenuItem item = tmpItem.GetComponent<HierarchicalMenuItem>();
+                GameObject itemObject = GameObject.Instantiate(menuItemPrototype.gameObject);
+                HierarchicalMenuItem item = itemObject.GetComponent<HierarchicalMenuItem>();
                 MenuItems.Add(item);
             }
 

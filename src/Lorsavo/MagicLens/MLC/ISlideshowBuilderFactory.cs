@@ -12,6 +12,6 @@ namespace Lorsavo.MagicLens.MLC
 
         SlideshowPageItemVideoBuilder CreateVideoBuilder(SlideshowPageItemVideo videoItem);
 
-        SlideshowPageItemTextBuilder CreateTextBuilder(SlideshowPageItemText imageItem);
+        SlideshowPageItemTextBuilder CreateTextBuilder(SlideshowPageItemText textItem);
     }
 }
