@@ -220,8 +220,7 @@ namespace Lorsavo.MagicLens.MLC
 		private void ShowModel()
 		{
 			// Check if the model should still be visible
-			var modelView = model.View;
-			if (model.UnityModel.ActiveView != modelView)
+			if (model.UnityModel.ActiveView != model.View)
 			{
 				return;
 			}

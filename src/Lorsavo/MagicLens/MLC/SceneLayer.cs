@@ -185,7 +185,7 @@ namespace Lorsavo.MagicLens.MLC
             }
             else
             {
-                GameObject go = GameObject.Instantiate(sceneBehaviour.TemplateActionPoint) as GameObject;
+                GameObject go = GameObject.Instantiate(sceneBehaviour.TemplateActionPoint);
                 AddActionPointInternal(p, go);
             }
         }
@@ -231,7 +231,7 @@ namespace Lorsavo.MagicLens.MLC
         {
             if (headerController == null)
             {
-                headerController = magicLensSetup.MagicLensApp.Header.AcquireHeaderController() as IHeaderBarController;
+                headerController = magicLensSetup.MagicLensApp.Header.AcquireHeaderController();
                 headerController.PathItemClickedEvent += HandlePathItemUpClickedEvent;
                 headerController.HideTrackerButton();
                 magicLensSetup.MagicLensApp.Header.Push(headerController);
@@ -262,23 +262,23 @@ namespace Lorsavo.MagicLens.MLC
         protected override void SetupUnityLayers()
         {
             unityLayers = layerStack.AcquireUnityLayers(4);
-            int backgroundLayerMask = unityLayers[0];
-            SetupUnityLayers(sceneBehaviour.BackgroundCamera, sceneBehaviour.BackgroundContent.gameObject, backgroundLayerMask, true);
+            int backgroundLayer = unityLayers[0];
+            SetupUnityLayers(sceneBehaviour.BackgroundCamera, sceneBehaviour.BackgroundContent.gameObject, backgroundLayer, true);
 
-            int objectsLayerMask = unityLayers[1];
-            SetupUnityLayers(sceneBehaviour.VirtualObjectsCamera, sceneBehaviour.VirtualObjectsContent.gameObject, objectsLayerMask, true);
+            int objectsLayer = unityLayers[1];
+            SetupUnityLayers(sceneBehaviour.VirtualObjectsCamera, sceneBehaviour.VirtualObjectsContent.gameObject, objectsLayer, true);
             
-            int toonLayerMask = unityLayers[2];
+            int toonLayer = unityLayers[2];
 
-            SetupUnityLayers(sceneBehaviour.ToonDepthCamera, sceneBehaviour.ToonObjectsContent.gameObject, toonLayerMask, true);
-            SetupUnityLayers(sceneBehaviour.ToonObjectsCamera, sceneBehaviour.ToonObjectsContent.gameObject, toonLayerMask, true);
+            SetupUnityLayers(sceneBehaviour.ToonDepthCamera, sceneBehaviour.ToonObjectsContent.gameObject, toonLayer, true);
+            SetupUnityLayers(sceneBehaviour.ToonObjectsCamera, sceneBehaviour.ToonObjectsContent.gameObject, toonLayer, true);
 
-            sceneBehaviour.ToonDepthCamera.cullingMask = 1 << toonLayerMask;
-            sceneBehaviour.ToonObjectsCamera.cullingMask = 1 << toonLayerMask;
+            sceneBehaviour.ToonDepthCamera.cullingMask = 1 << toonLayer;
+            sceneBehaviour.ToonObjectsCamera.cullingMask = 1 << toonLayer;
 
-            int uiLayerMask = unityLayers[3];
-            sceneBehaviour.ActionPointsCamera.gameObject.layer = uiLayerMask;
-            SetupUnityLayers(sceneBehaviour.ActionPointsCamera, sceneBehaviour.ActionPointsContent.gameObject, uiLayerMask, true);
+            int uiLayer = unityLayers[3];
+            sceneBehaviour.ActionPointsCamera.gameObject.layer = uiLayer;
+            SetupUnityLayers(sceneBehaviour.ActionPointsCamera, sceneBehaviour.ActionPointsContent.gameObject, uiLayer, true);
         }
 
         protected override IMLLayerTransition SetupTransition()
@@ -493,12 +493,12 @@ namespace Lorsavo.MagicLens.MLC
             actionPoints[p] = instance;
         }
 
-        void HandleActionPointLoadedEvent(object sender, ActionPointEventArgs EventArgs)
+        void HandleActionPointLoadedEvent(object sender, ActionPointEventArgs e)
         {
             ActionPoint ap = sender as ActionPoint;
             ap.ActionPointLoadedEvent -= HandleActionPointLoadedEvent;
 
-            GameObject go = GameObject.Instantiate(ap.Model.GameObject) as GameObject;
+            GameObject go = GameObject.Instantiate(ap.Model.GameObject);
 
             AddActionPointInternal(ap, go);
             ShowActionPoint(ap, true, false);

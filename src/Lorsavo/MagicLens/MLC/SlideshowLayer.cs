@@ -152,7 +152,7 @@ namespace Lorsavo.MagicLens.MLC
 				footerController.FirstPageClickedEvent += HandleFirstPageClickedEvent;
 				footerController.IconClickedEvent += HandleIconClickedEvent;
 				footerController.LastPageClickedEvent += HandleLastPageClickedEvent;
-				footerController.PlayVideoClickedEvent += PlayVideoClickedEvent;
+				footerController.PlayVideoClickedEvent += HandlePlayVideoClickedEvent;
 				footerController.VideoSliderChangedEvent += HandleVideoSliderChangedEvent;
 				footerController.VideoBookmarkEvent += HandleVideoBookmarkEvent;
 			}
@@ -274,7 +274,7 @@ namespace Lorsavo.MagicLens.MLC
 			Hide();
 		}
 
-		private void PlayVideoClickedEvent(object sender, EventArgs e)
+		private void HandlePlayVideoClickedEvent(object sender, EventArgs e)
 		{
 			if (pageCurrent < 0 || pageCurrent >= pages.Count) { return; }
 
@@ -363,8 +363,7 @@ namespace Lorsavo.MagicLens.MLC
 		{
 			var videoController = sender as ISlideshowPageController;
 			videoController.OnVideoPlayerAvailableEvent -= HandleOnVideoPlayerAvailable;
-			var videoPlayer = videoController.GetVideoPlayer();
-			ResetVideoPlayer(videoPlayer, true);
+			ResetVideoPlayer(videoController.GetVideoPlayer(), true);
 		}
 
 		private void ResetVideoPlayer(IVideoPlayer player, bool visible)
@@ -390,7 +389,7 @@ namespace Lorsavo.MagicLens.MLC
 			UpdateVideoBarIcons();
 		}
 
-		private void HandlePageVisibilityChangedEvent(object arg1, int pageIndex, bool visible)
+		private void HandlePageVisibilityChangedEvent(object sender, int pageIndex, bool visible)
 		{
 			var page = pages[pageIndex];
 			if (page.Controller.HasVideoItem())
@@ -461,7 +460,7 @@ namespace Lorsavo.MagicLens.MLC
 				footerController.FirstPageClickedEvent -= HandleFirstPageClickedEvent;
 				footerController.IconClickedEvent -= HandleIconClickedEvent;
 				footerController.LastPageClickedEvent -= HandleLastPageClickedEvent;
-				footerController.PlayVideoClickedEvent -= PlayVideoClickedEvent;
+				footerController.PlayVideoClickedEvent -= HandlePlayVideoClickedEvent;
 				footerController.VideoSliderChangedEvent -= HandleVideoSliderChangedEvent;
 				footerController.VideoBookmarkEvent -= HandleVideoBookmarkEvent;
 				setup.MagicLensApp.Footer.Pop(footerController);
@@ -613,7 +612,7 @@ namespace Lorsavo.MagicLens.MLC
 		private void HandleLayerFadeOutStart(object sender, MLLayerStack.LayerStackArgs e)
 		{
 			Vector2 center = slideShowBehaviour.CameraZoomBehaviour.ZoomCenter;
-			slideShowBehaviour.Transition.EndScale = new Vector2(1, 1);
+			slideShowBehaviour.Transition.EndScale = Vector2.one;
 			slideShowBehaviour.Transition.EndPosition = center;
 		}
 

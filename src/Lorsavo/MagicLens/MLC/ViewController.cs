@@ -211,9 +211,7 @@ namespace Lorsavo.MagicLens.MLC
                 return;
             }
 
-            bool notLoadingAsync = !view.Scene.LoadAsync;
-
-            if (notLoadingAsync && AllModelsLoaded())
+            if (!view.Scene.LoadAsync && AllModelsLoaded())
             {
                 view.Scene.MagicLensApp.HideLoadingScreen();
                 ShowView();
