@@ -164,9 +164,9 @@ namespace Lorsavo.MagicLens.MLC
                 var list = GetOrCreateList(typeof(T));
 
                 var layer = new T();
-                var instantiateBehaviour = Instantiate(behaviour);
+                var instantiatedBehaviour = Instantiate(behaviour);
 
-                layer.InitializeLayer(layerStack, instantiateBehaviour);
+                layer.InitializeLayer(layerStack, instantiatedBehaviour);
 
                 list.Add(new LayerDesc(layer, false));
             }

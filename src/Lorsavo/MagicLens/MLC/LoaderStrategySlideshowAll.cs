@@ -8,30 +8,30 @@ namespace Lorsavo.MagicLens.MLC
   public class LoaderStrategySlideshowAll : ISlideshowItemsLoaderStrategy
   {
     private IMagicLensSetup setup;
-    private SlideshowManager slideshowController;
+    private SlideshowManager slideshowManager;
 
-    public LoaderStrategySlideshowAll (IMagicLensSetup setup, SlideshowManager slideshowController)
+    public LoaderStrategySlideshowAll (IMagicLensSetup setup, SlideshowManager slideshowManager)
     {
       this.setup = setup;
       this.setup.MagicLensAppLoadedEvent += HandleMagicLensAppLoadedEvent;
-      this.slideshowController = slideshowController;
-      this.slideshowController.SlideshowOpenedEvent += HandleSlideshowOpenedEvent;
-      this.slideshowController.SlideshowClosedEvent += HandleSlideshowClosedEvent;
+      this.slideshowManager = slideshowManager;
+      this.slideshowManager.SlideshowOpenedEvent += HandleSlideshowOpenedEvent;
+      this.slideshowManager.SlideshowClosedEvent += HandleSlideshowClosedEvent;
     }
 
     private void HandleSlideshowOpenedEvent (object sender, Slideshow slideshow)
     {
-      slideshowController.LoadAllAssets(slideshow);
+      slideshowManager.LoadAllAssets(slideshow);
     }
 
     private void HandleSlideshowClosedEvent (object sender, Slideshow slideshow)
     {
-      slideshowController.UnloadAllAssets(slideshow);
+      slideshowManager.UnloadAllAssets(slideshow);
     }
 
     private void HandleMagicLensAppLoadedEvent (object sender, EventArgs e)
     {
-      slideshowController.UnloadAllAssets();
+      slideshowManager.UnloadAllAssets();
     }
   }
 }

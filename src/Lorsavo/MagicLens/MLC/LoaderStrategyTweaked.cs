@@ -12,13 +12,13 @@ namespace Lorsavo.MagicLens.MLC
     private SlideshowManager slideshowManager;
     private HashSet<int> loadedPages;
 
-    public LoaderStrategyTweaked (IMagicLensSetup setup, SlideshowManager slideshowController)
+    public LoaderStrategyTweaked (IMagicLensSetup setup, SlideshowManager slideshowManager)
     {
       this.setup = setup;
       this.setup.MagicLensAppLoadedEvent += HandleMagicLensAppLoadedEvent;
-      this.slideshowManager = slideshowController;
+      this.slideshowManager = slideshowManager;
       this.slideshowManager.PageShownEvent += HandlePageShownEvent;
-      this.slideshowManager.SlideshowClosedEvent += slideshowController_SlideshowClosedEvent;
+      this.slideshowManager.SlideshowClosedEvent += HandleSlideshowClosedEvent;
       this.loadedPages = new HashSet<int> ();
     }
 
@@ -38,7 +38,7 @@ namespace Lorsavo.MagicLens.MLC
       }
     }
 
-    private void slideshowController_SlideshowClosedEvent (object sender, Slideshow slideshow)
+    private void HandleSlideshowClosedEvent (object sender, Slideshow slideshow)
     {
       slideshowManager.UnloadAllAssets(slideshow);
       loadedPages.Clear();

@@ -43,11 +43,11 @@ namespace Lorsavo.MagicLens.MLC
             CurrentController = viewMenuController;
         }
 
-        public void Pop(IViewMenuController footerController)
+        public void Pop(IViewMenuController viewMenuController)
         {
             if (controllerStack.Count > 0)
             {
-                if (controllerStack.Peek() != footerController)
+                if (controllerStack.Peek() != viewMenuController)
                 {
                     // Popping a view menu that is not active now -> ignore it.
                     return;

@@ -29,7 +29,7 @@ namespace Lorsavo.MagicLens.MLC
             IResourceManager resourceManager,
             SceneManager sceneManager,
             HistoryStack historyStack,
-            PinManager pointerManager)
+            PinManager pinManager)
         {
             this.layerStackManager = layerStackManager;
             this.annotationManager = annotationManager;
@@ -37,7 +37,7 @@ namespace Lorsavo.MagicLens.MLC
             this.sessionManager = sessionManager;
             this.resourceManager = resourceManager;
             this.historyStack = historyStack;
-            this.pinManager = pointerManager;
+            this.pinManager = pinManager;
             this.hideAction = new ActionHideAnnotation(this);
 
             modelCollector = new ModelCollector();

@@ -253,13 +253,13 @@ namespace Lorsavo.MagicLens.MLC
 
 			iocContainer.Register<IResourceManager>(
 				SingletonProvider.Create<IResourceManager>(
-					delegate (TinyIoCContainer liocc)
+					delegate (TinyIoCContainer iocCont)
 					{
 						IResourceManager rm = this.CreateResourceManager();
 
 						// When the device runs low on memory, for example when a Magic Lens app with many 
 						// resources is installed, the resource manager will remove all unused resources.
-						LowMemoryWarningReceiverBehaviour.LowMemoryEvent += delegate (object a, EventArgs b)
+						LowMemoryWarningReceiverBehaviour.LowMemoryEvent += delegate (object sender, EventArgs e)
 						{
 							rm.RemoveUnusedResources();
 						};
@@ -483,14 +483,14 @@ namespace Lorsavo.MagicLens.MLC
 
 		public void SetupDeviceOrientations()
 		{
-			// Check/load angle of the display
-			float displayAngle = ScreenUtils.ScreenDiagonalInInches;
-			this.Log.InfoFormat("Size of screen diagonal: {0} dots per inch: {1}", displayAngle, ScreenUtils.DotsPerInch);
+			// Check/load diagonal of the display
+			float displayDiagonal = ScreenUtils.ScreenDiagonalInInches;
+			this.Log.InfoFormat("Size of screen diagonal: {0} dots per inch: {1}", displayDiagonal, ScreenUtils.DotsPerInch);
 
 			// Compare the display diagonal with the user selected diagonal
-			if (displayAngle > this.onlyLandscapeModeInchThreshold)
+			if (displayDiagonal > this.onlyLandscapeModeInchThreshold)
 			{
-				this.Log.InfoFormat("The device diagonal ({0} inch) is larger than {1} inch => Portrait and Landscape mode will be enabled!", displayAngle, this.onlyLandscapeModeInchThreshold);
+				this.Log.InfoFormat("The device diagonal ({0} inch) is larger than {1} inch => Portrait and Landscape mode will be enabled!", displayDiagonal, this.onlyLandscapeModeInchThreshold);
 
 				Screen.autorotateToLandscapeLeft = true;
 				Screen.autorotateToLandscapeRight = true;

@@ -7,18 +7,18 @@ namespace Lorsavo.MagicLens.MLC
 	{
 		public static void SetupGlobalShaderVariable()
 		{
-			bool isAntiAlisingAndroidIosMetal = false;
+			bool flipRenderTextureUV = false;
 			
 			switch(SystemInfo.graphicsDeviceType)
 			{
 				case GraphicsDeviceType.Direct3D11:
 				case GraphicsDeviceType.Direct3D12:
 				case GraphicsDeviceType.Metal:
-					isAntiAlisingAndroidIosMetal = (QualitySettings.antiAliasing == 0);
+					flipRenderTextureUV = (QualitySettings.antiAliasing == 0);
 					break;
 			}
 
-			if (isAntiAlisingAndroidIosMetal)
+			if (flipRenderTextureUV)
 			{
 				Shader.EnableKeyword("MLC_FLIP_RT_UV");
 			}

@@ -46,11 +46,11 @@ namespace Lorsavo.MagicLens.MLC
 			return traversal;
 		}
 
-		private bool HasLoadLevel(ModelLoadLevel modelLoadlevel, params ModelLoadLevel[] loadLevels)
+		private bool HasLoadLevel(ModelLoadLevel modelLoadLevel, params ModelLoadLevel[] loadLevels)
 		{
 			foreach (var loadLevel in loadLevels) 
 			{
-				if (loadLevel == modelLoadlevel) 
+				if (loadLevel == modelLoadLevel) 
 				{
 					return true;
 				}

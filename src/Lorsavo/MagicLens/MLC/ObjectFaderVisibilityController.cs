@@ -48,13 +48,13 @@ namespace Lorsavo.MagicLens.MLC
 
 		private FaderBehaviour CreateFaderBehaviour(GameObject fadeObject)
 		{
-			var fader = fadeObject.GetComponent<FaderBehaviour>();
-			if (fader == null)
+			var behaviour = fadeObject.GetComponent<FaderBehaviour>();
+			if (behaviour == null)
 			{
-				fader = fadeObject.AddComponent<FaderBehaviour>();
+				behaviour = fadeObject.AddComponent<FaderBehaviour>();
 			}
 
-			return fader;
+			return behaviour;
 		}
 
 		protected void EnableFaderShader(bool enable)

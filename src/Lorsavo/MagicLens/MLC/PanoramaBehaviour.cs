@@ -72,13 +72,13 @@ namespace Lorsavo.MagicLens.MLC
 
 		private void UpdateCylinder()
 		{
-			float fPI = 2 * Mathf.PI;
+			float twoPi = 2 * Mathf.PI;
 			float fYScale = 1.0f;
 			float panoAspectRatio = orginalPanoramResolution.x / orginalPanoramResolution.y;
 			horizontalRange = new Vector2(-360, 360);
-			if (isThreeSixty || panoAspectRatio >= fPI)
+			if (isThreeSixty || panoAspectRatio >= twoPi)
 			{
-				fYScale = fPI / panoAspectRatio;
+				fYScale = twoPi / panoAspectRatio;
 			}
 			else
 			{
@@ -90,7 +90,7 @@ namespace Lorsavo.MagicLens.MLC
 
 				var textureScale = Material.mainTextureScale;
 				var textureOffset = Material.mainTextureOffset;
-				textureScale.x = fPI / panoAspectRatio;
+				textureScale.x = twoPi / panoAspectRatio;
 				textureOffset.x = -0.5f * textureScale.x + 0.5f;
 				Material.mainTextureScale = textureScale;
 				Material.mainTextureOffset = textureOffset;
@@ -107,9 +107,9 @@ namespace Lorsavo.MagicLens.MLC
 			Bounds b = meshFilter.sharedMesh.bounds;
 			localHeight = b.size.y;
 			localRadius = b.extents.x;
-			var scaleHorizonzal = 1.0f / localRadius;
+			var scaleHorizontal = 1.0f / localRadius;
 			var scaleVertical = 1.0f / localHeight;
-			cylinderRenderer.transform.localScale = new Vector3(scaleHorizonzal, scaleVertical * fYScale, scaleHorizonzal);
+			cylinderRenderer.transform.localScale = new Vector3(scaleHorizontal, scaleVertical * fYScale, scaleHorizontal);
 		}
 	}
 }

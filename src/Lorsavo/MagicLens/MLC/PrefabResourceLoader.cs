@@ -22,10 +22,10 @@ namespace Lorsavo.MagicLens.MLC
 
 		public GameObject LoadPrefabObject(string resourceId)
 		{
-			GameObject gameObject;
-			if (prefabResources.TryGetValue(resourceId, out gameObject))
+			GameObject prefab;
+			if (prefabResources.TryGetValue(resourceId, out prefab))
 			{
-				return gameObject;
+				return prefab;
 			}
 
 			return null;

@@ -80,7 +80,7 @@ namespace Lorsavo.MagicLens.MLC
 
             if (oldMatrix != Cam.projectionMatrix || Mathf.Abs(oldFov - Cam.fieldOfView) > float.Epsilon)
             {
-                OnProjectMatrixChanged();
+                OnProjectionMatrixChanged();
             }
         }
 
@@ -90,7 +90,7 @@ namespace Lorsavo.MagicLens.MLC
             float oldFov = fov;
 
             float curFov = 0;
-            Matrix4x4 curPorj = Matrix4x4.identity;
+            Matrix4x4 curProj = Matrix4x4.identity;
 
             if (listChangers.Count > 0)
             {
@@ -103,21 +103,21 @@ namespace Lorsavo.MagicLens.MLC
 
                 if (multiplyDefaultCamMatrix)
                 {
-                    curPorj = totalMatrix * Matrix4x4.Perspective(Cam.fieldOfView, Cam.aspect, Cam.nearClipPlane, Cam.farClipPlane);
-                    curFov = curPorj.ComputeFieldOfView();
+                    curProj = totalMatrix * Matrix4x4.Perspective(Cam.fieldOfView, Cam.aspect, Cam.nearClipPlane, Cam.farClipPlane);
+                    curFov = curProj.ComputeFieldOfView();
                 }
                 else
                 {
                     curFov = listChangers[listChangers.Count - 1].GetProjectionMatrix().ComputeFieldOfView();
-                    curPorj = totalMatrix;
+                    curProj = totalMatrix;
                 }
             }
 
-            if (oldMatrix != curPorj || Mathf.Abs(oldFov - curFov) > float.Epsilon)
+            if (oldMatrix != curProj || Mathf.Abs(oldFov - curFov) > float.Epsilon)
             {
-                proj = curPorj;
+                proj = curProj;
                 fov = curFov;
-                OnProjectMatrixChanged();
+                OnProjectionMatrixChanged();
             }
         }
 
@@ -133,7 +133,7 @@ namespace Lorsavo.MagicLens.MLC
             UpdateCameraMatrixWithoutAfterEffect();
         }
 
-        private void OnProjectMatrixChanged()
+        private void OnProjectionMatrixChanged()
         {
             if (EventCameraSettingsChanged != null)
             {

@@ -81,14 +81,14 @@ namespace Lorsavo.MagicLens.MLC
             if (!emptyPath)
             {
                 IPromise<Sprite> promise = Repository.LoadSprite(targetLostPath, false, true);
-                promise.OnResolved(obj =>
+                promise.OnResolved(sprite =>
                 {
-                    EnableCustomTargetLostScreen(obj);
+                    EnableCustomTargetLostScreen(sprite);
                 });
-                promise.Catch(obj =>
+                promise.Catch(ex =>
                 {
                     EnableDefaultTargetLostScreen();
-                    Log.Error("Faild to load target lost image", obj);
+                    Log.Error("Faild to load target lost image", ex);
                 });
             }
             else

@@ -158,10 +158,10 @@ namespace Lorsavo.MagicLens.MLC
 
             float a = layer.VirtualObjectsCamera.projectionMatrix.m22;
             float c = layer.VirtualObjectsCamera.projectionMatrix.m23;
-            float g = (2 * c) / (2 * a - 2);
-            float l = ((a - 1) * g) / (a + 1);
+            float nearPlane = (2 * c) / (2 * a - 2);
+            float farPlane = ((a - 1) * nearPlane) / (a + 1);
 
-            layer.BackgroundCanvas.planeDistance = l - 1;
+            layer.BackgroundCanvas.planeDistance = farPlane - 1;
 
             return layer;
         }
@@ -310,10 +310,10 @@ namespace Lorsavo.MagicLens.MLC
 
             OnResetProjectionMatrix();
 
-            Matrix4x4 rm = activeCameraController.ZoomMatrix;
+            Matrix4x4 zoomMatrix = activeCameraController.ZoomMatrix;
 
-            vrSceneCameraController.InitializeProjectionFromCamera(dynamicCameras[0], rm);
-            staticCameraController.InitializeProjectionFromCamera(dynamicCameras[0], rm);
+            vrSceneCameraController.InitializeProjectionFromCamera(dynamicCameras[0], zoomMatrix);
+            staticCameraController.InitializeProjectionFromCamera(dynamicCameras[0], zoomMatrix);
         }
 
         private void UpdateCameraPose(Vector3 position, Quaternion rotation)
