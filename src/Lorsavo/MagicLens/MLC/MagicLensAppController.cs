@@ -71,7 +71,7 @@ namespace Lorsavo.MagicLens.MLC
             get { return this.uiLayer; }
         }
 
-        #endregion Layer Accesor
+        #endregion Layer Accessor
 
         public PinManager PinManager
         {
