@@ -37,7 +37,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
         /// <summary>
         /// The list of annotation lines.
         /// </summary>
-        private List<AnnotationLine> list = new List<AnnotationLine>();
+        private List<AnnotationLine> annotationLines = new List<AnnotationLine>();
 
         /// <summary>
         /// the current line.
@@ -118,7 +118,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
                 List<AnnotationLine> lines;
                 List<TextBoxManager.TextBoxData> textboxes;
                 this.GetRawData(out lines, out originalScreenshot, out fullScreenshot, out textboxes);
-                AnnotationData data = new AnnotationData()
+                return new AnnotationData()
                                           {
                                               OriginalScreenshot =
                                                   originalScreenshot,
@@ -127,7 +127,6 @@ namespace Lorsavo.MagicLens.MLC.Annotation
                                               Lines = lines,
                                               TextBoxes = textboxes
                                           };
-                return data;
             }
         }
 
@@ -198,12 +197,12 @@ namespace Lorsavo.MagicLens.MLC.Annotation
         {
             if (this.current != null)
             {
-                this.list.Add(this.current);
+                this.annotationLines.Add(this.current);
             }
 
             this.current = new AnnotationLine();
             this.current.color = this.colorCurrent;
-            this.list.Add(this.current);
+            this.annotationLines.Add(this.current);
             this.annotationLayer.Output.SetColor(this.colorCurrent);
             this.annotationLayer.Output.AddLine();
         }
@@ -231,7 +230,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
         /// </summary>
         public void Clear()
         {
-            this.list.Clear();
+            this.annotationLines.Clear();
             this.annotationLayer.Output.Clear();
             this.annotationLayer.TextBoxes.Clear();
         }
@@ -257,7 +256,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
             out Texture2D fullScreenshot,
             out List<TextBoxManager.TextBoxData> textboxes)
         {
-            lines = new List<AnnotationLine>(this.list);
+            lines = new List<AnnotationLine>(this.annotationLines);
 
             originalScreenshot = this.annotationLayer.GetBackground();
 
@@ -289,7 +288,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
         public void SetRawData(List<AnnotationLine> lines, Texture originalScreenshot, List<TextBoxManager.TextBoxData> textboxes)
         {
             this.Clear();
-            this.list = new List<AnnotationLine>(lines);
+            this.annotationLines = new List<AnnotationLine>(lines);
 
             this.annotationLayer.SetBackground((Texture2D)originalScreenshot);
             foreach (AnnotationLine line in lines)
@@ -340,7 +339,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
             if (result.Count > 0)
             {
                 this.annotationLayer.Output.RemoveLine(result[0]);
-                this.list.RemoveAt(result[0]);
+                this.annotationLines.RemoveAt(result[0]);
                 return true;
             }
 
@@ -430,7 +429,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
             this.inputCanceled = true;
             if (this.current != null)
             {
-                this.list.Remove(this.current);
+                this.annotationLines.Remove(this.current);
             }
 
             this.current = null;

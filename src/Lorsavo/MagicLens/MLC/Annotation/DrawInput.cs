@@ -12,10 +12,10 @@ namespace Lorsavo.MagicLens.MLC.Annotation
     {
         public event EventHandler<InputEventArgs> InputEvent;
 
-        void OnInputEvent(GestureState b, Vector2 position)
+        void OnInputEvent(GestureState state, Vector2 position)
         {
             EventHandler<InputEventArgs> handler = InputEvent;
-            if (handler != null) handler(this, new InputEventArgs(b, position));
+            if (handler != null) handler(this, new InputEventArgs(state, position));
         }
 
         public class InputEventArgs : EventArgs

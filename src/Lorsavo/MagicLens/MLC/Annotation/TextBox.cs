@@ -26,7 +26,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
             inputField.onEndEdit.AddListener(HandleEditEnded);
         }
 
-        void HandleEditEnded(string arg0)
+        void HandleEditEnded(string text)
         {
             inputField.enabled = false;
             OnInputFinishedEvent();
@@ -59,15 +59,15 @@ namespace Lorsavo.MagicLens.MLC.Annotation
 
         public bool ContainsPoint(Vector2 pos)
         {
-            var cradt = GetComponent<RectTransform>();
+            var boxRect = GetComponent<RectTransform>();
 
-            var rtif = inputField.GetComponent<RectTransform>();
+            var inputRect = inputField.GetComponent<RectTransform>();
 
             return new Rect(
-                    cradt.anchoredPosition.x - rtif.sizeDelta.x/2,
-                    cradt.anchoredPosition.y - rtif.sizeDelta.y/2,
-                    rtif.sizeDelta.x,
-                    rtif.sizeDelta.y)
+                    boxRect.anchoredPosition.x - inputRect.sizeDelta.x/2,
+                    boxRect.anchoredPosition.y - inputRect.sizeDelta.y/2,
+                    inputRect.sizeDelta.x,
+                    inputRect.sizeDelta.y)
                 .Contains(pos);
         }
 

@@ -41,16 +41,16 @@ namespace Lorsavo.MagicLens.MLC.Annotation
 
         public void AddTextBox(Vector2 pos)
         {
-            var obj = CreateTextBoxInternal(ToLocal(pos));
-            textBoxes.Add(obj);
+            var textBox = CreateTextBoxInternal(ToLocal(pos));
+            textBoxes.Add(textBox);
         }
 
         public void AddTextBox(TextBoxData data)
         {
-            var obj = CreateTextBoxInternal(data.pos);
-            obj.SetTextColor(data.color);
-            obj.Text = data.text;
-            textBoxes.Add(obj);
+            var textBox = CreateTextBoxInternal(data.pos);
+            textBox.SetTextColor(data.color);
+            textBox.Text = data.text;
+            textBoxes.Add(textBox);
         }
 
         public void Clear()
@@ -156,8 +156,7 @@ namespace Lorsavo.MagicLens.MLC.Annotation
         {
             var go = Instantiate(itemTemplate);
             go.transform.SetParent(transform, false);
-            var tt = go.GetComponent<RectTransform>();
-            tt.anchoredPosition = p;
+            go.GetComponent<RectTransform>().anchoredPosition = p;
             var tb = go.GetComponent<TextBox>();
             tb.SetTextColor(currentColor);
             tb.ClickedEvent += HandleTBClickedEvent;

@@ -37,11 +37,11 @@ namespace Lorsavo.MagicLens.MLC.Authorization
 
         public const string LastLoginTimeFormat = "yyyy-MM-dd HH:mm";
 
-        public AuthenticationService(IUnityProvider unityProvider, IMagicLensSetup magicLensSetup, WebViewBehaviour wvb)
+        public AuthenticationService(IUnityProvider unityProvider, IMagicLensSetup magicLensSetup, WebViewBehaviour webViewBehaviour)
         {
             this.unityProvider = unityProvider;
             this.magicLensSetup = magicLensSetup;
-            this.wvb = wvb;
+            this.webViewBehaviour = webViewBehaviour;
 
             if (Application.platform != RuntimePlatform.IPhonePlayer)
             {
@@ -98,7 +98,7 @@ namespace Lorsavo.MagicLens.MLC.Authorization
 
         public void Logout()
         {
-            wvb.WebView.CleanCache();
+            webViewBehaviour.WebView.CleanCache();
 
             SecurePlayerPrefs.DeleteKey(UsernameKey);
             SecurePlayerPrefs.DeleteKey(PasswordKey);
@@ -232,7 +232,7 @@ namespace Lorsavo.MagicLens.MLC.Authorization
                 yield break;
             }
 
-            wvb.WebView.CleanCache();
+            webViewBehaviour.WebView.CleanCache();
             Logout();
 
             if (string.IsNullOrEmpty(Token))
@@ -326,19 +326,19 @@ namespace Lorsavo.MagicLens.MLC.Authorization
 
         public DateTime GetLastLoginTimeForUser(string user)
         {
-            String currentTimeString = SecurePlayerPrefs.GetString("lastLoginTime/" + user);
+            String lastLoginTimeString = SecurePlayerPrefs.GetString("lastLoginTime/" + user);
 
-            if(currentTimeString != null)
+            if(lastLoginTimeString != null)
             {
                 DateTime result = System.DateTime.Now;
 
-                if (System.DateTime.TryParseExact(currentTimeString, LastLoginTimeFormat, null, System.Globalization.DateTimeStyles.AssumeLocal, out result))
+                if (System.DateTime.TryParseExact(lastLoginTimeString, LastLoginTimeFormat, null, System.Globalization.DateTimeStyles.AssumeLocal, out result))
                 {
                     return result;
                 }
                 else
                 {
-                    Debug.LogWarning("could not parse lastloginTime:" + currentTimeString);
+                    Debug.LogWarning("could not parse lastloginTime:" + lastLoginTimeString);
                 }
             }
 
@@ -351,9 +351,9 @@ namespace Lorsavo.MagicLens.MLC.Authorization
             string rawData = token.Split('.')[1];
             int missingChars = (4 - rawData.Length % 4) % 4;
             rawData = rawData.PadRight(rawData.Length + missingChars, '=');
-            byte[] encoded = Convert.FromBase64String(rawData);
+            byte[] payloadBytes = Convert.FromBase64String(rawData);
 
-            return Encoding.UTF8.GetString(encoded);
+            return Encoding.UTF8.GetString(payloadBytes);
         }
 
         private bool HasRootRight(TokenPayload tokenPayload)
@@ -391,9 +391,9 @@ namespace Lorsavo.MagicLens.MLC.Authorization
         {
             byte[] hashData = SHA512.Create().ComputeHash(Encoding.UTF8.GetBytes(plainPassword));
             StringBuilder hashString = new StringBuilder();
-            foreach (byte build in hashData)
+            foreach (byte hashByte in hashData)
             {
-                hashString.Append(build.ToString("x2"));
+                hashString.Append(hashByte.ToString("x2"));
             }
 
             return hashString.ToString();
@@ -414,7 +414,7 @@ namespace Lorsavo.MagicLens.MLC.Authorization
         {
             while (true)
             {
-                wvb.EvaluatingJavaScript("getToken()");
+                webViewBehaviour.EvaluatingJavaScript("getToken()");
                 yield return new WaitForSeconds(0.5f);
             }
         }
@@ -452,23 +452,23 @@ namespace Lorsavo.MagicLens.MLC.Authorization
         {
             azurePollTokenCoroutine = unityProvider.StartCoroutine(AzurePollTokenAsync());
 
-            wvb.WebView.ClosedEventHandler += HandleWebViewClosed;
-            wvb.EvalJavaScriptFinishedEvent += HandleAuthorizeAzureFinished;
-            wvb.LoadWebView(url);
+            webViewBehaviour.WebView.ClosedEventHandler += HandleWebViewClosed;
+            webViewBehaviour.EvalJavaScriptFinishedEvent += HandleAuthorizeAzureFinished;
+            webViewBehaviour.LoadWebView(url);
         }
 
         private void CloseWebView(bool cleanCache)
         {
             unityProvider.StopCoroutine(azurePollTokenCoroutine);
 
-            wvb.WebView.ClosedEventHandler -= HandleWebViewClosed;
-            wvb.EvalJavaScriptFinishedEvent -= HandleAuthorizeAzureFinished;
+            webViewBehaviour.WebView.ClosedEventHandler -= HandleWebViewClosed;
+            webViewBehaviour.EvalJavaScriptFinishedEvent -= HandleAuthorizeAzureFinished;
 
             if(cleanCache)
             {
-                wvb.WebView.CleanCache();
+                webViewBehaviour.WebView.CleanCache();
             }
-            wvb.CloseWebView();
+            webViewBehaviour.CloseWebView();
         }
 
         private string GetServerPath()
@@ -477,7 +477,7 @@ namespace Lorsavo.MagicLens.MLC.Authorization
         }
 
         private static readonly Lorsavo.MagicLens.Core.Logger.ILogger log = LoggerFactory.GetLoggerForClass();
-        private WebViewBehaviour wvb;
+        private WebViewBehaviour webViewBehaviour;
         private Coroutine azurePollTokenCoroutine;
 
         private struct AuthResponse

@@ -174,14 +174,14 @@ namespace Lorsavo.MagicLens.MLC.Authorization
                 deviceId = deviceId
             };
 
-            authService.AuthRequestFinishedEvent -= HandleAuthRequestFinsished;
-            authService.AuthRequestFinishedEvent += HandleAuthRequestFinsished;
+            authService.AuthRequestFinishedEvent -= HandleAuthRequestFinished;
+            authService.AuthRequestFinishedEvent += HandleAuthRequestFinished;
             authService.Authorize(credentials);
         }
 
-        private void HandleAuthRequestFinsished(object sender, AuthRequestEventArgs e)
+        private void HandleAuthRequestFinished(object sender, AuthRequestEventArgs e)
         {
-            authService.AuthRequestFinishedEvent -= HandleAuthRequestFinsished;
+            authService.AuthRequestFinishedEvent -= HandleAuthRequestFinished;
             HideConnectionOverlayForm();
 
             switch (e.Status)

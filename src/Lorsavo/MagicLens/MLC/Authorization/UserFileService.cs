@@ -158,8 +158,7 @@ namespace Lorsavo.MagicLens.MLC.Authorization {
       }
 
       private string GetPlatformName() {
-         string platformName = DeploymentPlatform.GetPlatformName();
-         return platformName;
+         return DeploymentPlatform.GetPlatformName();
       }
 
       //---------------------------------------------------------------
@@ -345,13 +344,13 @@ namespace Lorsavo.MagicLens.MLC.Authorization {
          localDir.Sort();
          localDir.Reverse();
          //cleanup all obsolete directories
-         foreach (string dstLocalFile in localDir)
+         foreach (string dstLocalDir in localDir)
          {
-            string fileShort = dstLocalFile.Substring(localRootPathCurrentUser.Length);
-            if (!downloadedResourceIdsDirs.Contains(fileShort))
+            string dirShort = dstLocalDir.Substring(localRootPathCurrentUser.Length);
+            if (!downloadedResourceIdsDirs.Contains(dirShort))
             {
-               Debug.LogWarning("User files cleanup (dir):" + dstLocalFile);
-               Directory.Delete(dstLocalFile, true);
+               Debug.LogWarning("User files cleanup (dir):" + dstLocalDir);
+               Directory.Delete(dstLocalDir, true);
             }
          }
       }

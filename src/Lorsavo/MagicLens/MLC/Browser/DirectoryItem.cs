@@ -59,16 +59,16 @@ namespace Lorsavo.MagicLens.MLC.Browser {
             set {
                 base.FileSystemObject = value;
 
-                bool hasDirectory = true;
+                bool hasNoFiles = true;
                 foreach(FileSystemObject subFile in FileSystemObject.Children) {
                     if(subFile.Type == FileSystemObject.FileSystemType.File) {
-                        hasDirectory = false;
+                        hasNoFiles = false;
                         break;
                     }
                 }
 
-                this.backImage.SetActive (!hasDirectory);
-                this.backWithTabsImage.SetActive (hasDirectory);
+                this.backImage.SetActive (!hasNoFiles);
+                this.backWithTabsImage.SetActive (hasNoFiles);
             }
         }
 

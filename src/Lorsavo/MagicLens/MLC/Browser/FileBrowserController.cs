@@ -83,8 +83,8 @@ namespace Lorsavo.MagicLens.MLC.Browser
 
 				RectTransform menuItemRect = magicLensApp.Menu.FileBrowserTransform;
 				Canvas parentCanvas = menuItemRect.GetComponentInParent<Canvas>();
-				Vector3 worldSpacePosition = parentCanvas.transform.InverseTransformPoint(menuItemRect.position);
-				fileBrowserLayer.Show(worldSpacePosition.normalized);
+				Vector3 canvasLocalPosition = parentCanvas.transform.InverseTransformPoint(menuItemRect.position);
+				fileBrowserLayer.Show(canvasLocalPosition.normalized);
 			});
 
 			historyStack.Push(HideAction);

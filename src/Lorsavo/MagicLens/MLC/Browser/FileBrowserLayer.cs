@@ -128,26 +128,26 @@ namespace Lorsavo.MagicLens.MLC.Browser
         {
             return children.Where(fso =>
             {
-                string extension = fso.Name.ToLowerInvariant();
+                string lowerName = fso.Name.ToLowerInvariant();
 
-                if (extension.EndsWith(".pvr"))
+                if (lowerName.EndsWith(".pvr"))
                 {
-                    string basename = extension.Substring(0, fso.Name.Length - 3);
+                    string basename = lowerName.Substring(0, fso.Name.Length - 3);
 
-                    var n = children.Find((childFso) =>
+                    var matchingImage = children.Find((childFso) =>
                     {
-                        string imageExtension = childFso.Name.ToLowerInvariant();
+                        string childLowerName = childFso.Name.ToLowerInvariant();
 
-                        if (imageExtension.StartsWith(basename))
+                        if (childLowerName.StartsWith(basename))
                         {
-                            string filetype = imageExtension.Substring(basename.Length);
+                            string filetype = childLowerName.Substring(basename.Length);
                             return filetype == "png" || filetype == "jpg";
                         }
 
                         return false;
                     });
 
-                    return n == null;
+                    return matchingImage == null;
                 }
                 return true;
             }).ToList();
@@ -626,7 +626,7 @@ namespace Lorsavo.MagicLens.MLC.Browser
 
         RectTransform InstantiateTemplate(GameObject template, RectTransform parent)
         {
-            GameObject newGameObject = (GameObject)UnityEngine.Object.Instantiate(template);
+            GameObject newGameObject = UnityEngine.Object.Instantiate(template);
 
             if (parent != null)
             {

@@ -404,14 +404,14 @@ namespace Lorsavo.MagicLens.MLC.DataFormat{
 		public MLCConfigV2Focuspoint CreateFromTemplate(List<MLCConfigV2TemplateParameter> parameters)
 		{
 			MLCConfigV2Focuspoint p = Copy();
-			Func<string, string, string, string> dv = delegate(string param,string key,string value){ return (param != null) ? param.Replace(key, value) : param; };
-			foreach (MLCConfigV2TemplateParameter pa in parameters)
+			Func<string, string, string, string> replaceParameters = delegate(string param,string key,string value){ return (param != null) ? param.Replace(key, value) : param; };
+			foreach (MLCConfigV2TemplateParameter parameter in parameters)
 			{
-				string key = "["+pa.Key+"]";
-				string value = pa.Value;
-				p.Id = dv(p.Id, key, value);
-				p.Name = dv(p.Name, key, value);
-				p.ModelRef = dv(p.ModelRef, key, value);
+				string key = "["+parameter.Key+"]";
+				string value = parameter.Value;
+				p.Id = replaceParameters(p.Id, key, value);
+				p.Name = replaceParameters(p.Name, key, value);
+				p.ModelRef = replaceParameters(p.ModelRef, key, value);
 			}
 			return p;
 		}
@@ -458,14 +458,14 @@ namespace Lorsavo.MagicLens.MLC.DataFormat{
 		public MLCConfigV2PanoPoint CreateFromTemplate(List<MLCConfigV2TemplateParameter> parameters)
 		{
 			MLCConfigV2PanoPoint p = Copy();
-			Func<string, string, string, string> dv = delegate(string param,string key,string value){ return (param != null) ? param.Replace(key, value) : param; };
-			foreach (MLCConfigV2TemplateParameter pa in parameters)
+			Func<string, string, string, string> replaceParameters = delegate(string param,string key,string value){ return (param != null) ? param.Replace(key, value) : param; };
+			foreach (MLCConfigV2TemplateParameter parameter in parameters)
 			{
-				string key = "["+pa.Key+"]";
-				string value = pa.Value;
-				p.Id = dv(p.Id, key, value);
-				p.Name = dv(p.Name, key, value);
-				p.ModelRef = dv(p.ModelRef, key, value);
+				string key = "["+parameter.Key+"]";
+				string value = parameter.Value;
+				p.Id = replaceParameters(p.Id, key, value);
+				p.Name = replaceParameters(p.Name, key, value);
+				p.ModelRef = replaceParameters(p.ModelRef, key, value);
 			}
 			return p;
 		}
