@@ -48,7 +48,7 @@ namespace Lorsavo.MagicLens.MLC.Localization
 
         private void HandleFadeOutEnd(object sender, MLLayerStack.LayerStackArgs e)
         {
-            if ((object)historyStack.Peek() == (object)hideAction)
+            if (historyStack.Peek() == hideAction)
             {
                 historyStack.Pop();
             }

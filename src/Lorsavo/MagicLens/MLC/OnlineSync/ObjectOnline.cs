@@ -102,10 +102,10 @@ namespace Lorsavo.MagicLens.MLC.OnlineSync
             // Find which scene has my ref
             string text = www.text;
             www = null;
-            JObject j = JObject.Parse(text);
+            JObject response = JObject.Parse(text);
 
             // First part is always "result"
-            JToken scenes = j["result"];
+            JToken scenes = response["result"];
             JToken foundScene = null;
 
             foreach (JToken s in scenes.Children())

@@ -10,7 +10,7 @@ namespace Lorsavo.MagicLens.MLC.Parameters
 		[Inject]
 		protected ParameterManager parameterManager;
 
-		private List<BindingBase> boundFields;
+		private List<BindingBase> bindings;
 
 		private static readonly ILogger Log = LoggerFactory.GetLoggerForClass();
 
@@ -71,14 +71,14 @@ namespace Lorsavo.MagicLens.MLC.Parameters
 
 			protected override void SetValue(object value)
 			{
-				var vt = value?.GetType();
-				if (value == null || vt == FieldInfo.FieldType)
+				var valueType = value?.GetType();
+				if (value == null || valueType == FieldInfo.FieldType)
 				{
 					FieldInfo.SetValue(TargetObject, value);
 				}
 				else
 				{
-					Log.ErrorFormat("Binding type missmatch! Field {0} Expected {1} received {2}", FieldInfo.Name, FieldInfo.FieldType, vt);
+					Log.ErrorFormat("Binding type missmatch! Field {0} Expected {1} received {2}", FieldInfo.Name, FieldInfo.FieldType, valueType);
 				}
 			}
 
@@ -94,14 +94,14 @@ namespace Lorsavo.MagicLens.MLC.Parameters
 
 			protected override void SetValue(object value)
 			{
-				var vt = value?.GetType();
-				if (value == null || vt == PropertyInfo.PropertyType)
+				var valueType = value?.GetType();
+				if (value == null || valueType == PropertyInfo.PropertyType)
 				{
 					PropertyInfo.SetValue(TargetObject, value, null);
 				}
 				else
 				{
-					Log.ErrorFormat("Binding type missmatch! Property {0} Expected {1} received {2}", PropertyInfo.Name, PropertyInfo.PropertyType, vt);
+					Log.ErrorFormat("Binding type missmatch! Property {0} Expected {1} received {2}", PropertyInfo.Name, PropertyInfo.PropertyType, valueType);
 				}
 			}
 
@@ -118,7 +118,7 @@ namespace Lorsavo.MagicLens.MLC.Parameters
 		{
 			IoCContainer.Instance.BuildUp(this);
 
-			boundFields = new List<BindingBase>();
+			bindings = new List<BindingBase>();
 
 			var t = target.GetType();
 			var fields = t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
@@ -132,7 +132,7 @@ namespace Lorsavo.MagicLens.MLC.Parameters
 					bf.IdHash = attribute.IdHash;
 					bf.FieldInfo = field;
 					bf.TargetObject = target;
-					boundFields.Add(bf);
+					bindings.Add(bf);
 				}
 			}
 
@@ -147,7 +147,7 @@ namespace Lorsavo.MagicLens.MLC.Parameters
 					bp.IdHash = attribute.IdHash;
 					bp.PropertyInfo = prop;
 					bp.TargetObject = target;
-					boundFields.Add(bp);
+					bindings.Add(bp);
 				}
 			}
 		}
@@ -159,17 +159,17 @@ namespace Lorsavo.MagicLens.MLC.Parameters
 
 		public void Bind()
 		{
-			foreach (var bf in boundFields)
+			foreach (var binding in bindings)
 			{
-				bf.Bind(parameterManager);
+				binding.Bind(parameterManager);
 			}
 		}
 
 		public void Unbind(bool restore = true)
 		{
-			foreach (var bf in boundFields)
+			foreach (var binding in bindings)
 			{
-				bf.Unbind(parameterManager, restore);
+				binding.Unbind(parameterManager, restore);
 			}
 		}
 	}

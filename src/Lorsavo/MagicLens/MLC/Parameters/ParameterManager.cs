@@ -125,8 +125,8 @@ namespace Lorsavo.MagicLens.MLC.Parameters
         {
             foreach (IParameter p in entityCollection)
             {
-                int id = ParameterIdToHash(p.Id);
-                dict[id] = p;
+                int idHash = ParameterIdToHash(p.Id);
+                dict[idHash] = p;
             }
         }
 

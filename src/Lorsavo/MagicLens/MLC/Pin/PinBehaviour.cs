@@ -41,7 +41,7 @@ namespace Lorsavo.MagicLens.MLC.Pin
 
         private void Awake()
         {
-            meshSize = new Vector3(1, 1, 1);
+            meshSize = Vector3.one;
         }
 
         private void Update()
@@ -124,7 +124,7 @@ namespace Lorsavo.MagicLens.MLC.Pin
 
         #endregion
 
-        #region - IDragGestureHandler implmentation -
+        #region - IDragGestureHandler implementation -
         void IDragGestureHandler.OnDrag(DragEventData eventData)
         {
             Camera camera = eventData.PointerEvent.pressEventCamera;

@@ -126,7 +126,7 @@ namespace Lorsavo.MagicLens.MLC.Pin
             return (float)(packedInt / 256.0);
         }
 
-        private static void LogSuportedTextureFormats()
+        private static void LogSupportedTextureFormats()
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("TextureFormat:");
@@ -173,13 +173,13 @@ namespace Lorsavo.MagicLens.MLC.Pin
         {
             IoCContainer.Instance.BuildUp(this);
 
-            GameObject prefab = UnityEngine.Object.Instantiate(pinManagerBehaviour.PinBehaviour.GameObject, new Vector3(0.0f, 0.0f, 0.0f), Quaternion.identity);
+            GameObject pinObject = UnityEngine.Object.Instantiate(pinManagerBehaviour.PinBehaviour.GameObject, Vector3.zero, Quaternion.identity);
             
-            pinBehaviour = prefab.GetComponent<IPinBehaviour>();
-            prefab.transform.parent = pinManagerBehaviour.transform;
-            prefab.SetActive(false);
+            pinBehaviour = pinObject.GetComponent<IPinBehaviour>();
+            pinObject.transform.parent = pinManagerBehaviour.transform;
+            pinObject.SetActive(false);
             CreateDepthCamera();
-            LogSuportedTextureFormats();
+            LogSupportedTextureFormats();
         }
 
         private void ShowPin(View activeView)
@@ -285,7 +285,7 @@ namespace Lorsavo.MagicLens.MLC.Pin
                 if (!SystemInfo.SupportsTextureFormat(format))
                 {
                     Debug.LogErrorFormat("Texture Format {0} not supported.", format);
-                    LogSuportedTextureFormats();
+                    LogSupportedTextureFormats();
                 }
 
                 Texture2D texture = new Texture2D(1, 1, format, false);
@@ -359,7 +359,7 @@ namespace Lorsavo.MagicLens.MLC.Pin
                 }
             }
 
-            List<KeyValuePair<Model, Renderer>> modelRenderes = new List<KeyValuePair<Model, Renderer>>();
+            List<KeyValuePair<Model, Renderer>> modelRenderers = new List<KeyValuePair<Model, Renderer>>();
 
             foreach (Model m in models)
             {
@@ -371,19 +371,19 @@ namespace Lorsavo.MagicLens.MLC.Pin
                     bounds.Expand(bounds.size * 0.1f);
                     if (bounds.Contains(worldPosition))
                     {
-                        modelRenderes.Add(new KeyValuePair<Model, Renderer>(m, r));
+                        modelRenderers.Add(new KeyValuePair<Model, Renderer>(m, r));
                     }
                 }
             }
 
-            if (modelRenderes.Count > 0)
+            if (modelRenderers.Count > 0)
             {
-                modelRenderes.Sort(delegate (KeyValuePair<Model, Renderer> a, KeyValuePair<Model, Renderer> b)
+                modelRenderers.Sort(delegate (KeyValuePair<Model, Renderer> a, KeyValuePair<Model, Renderer> b)
                 {
                     return Comparer.Default.Compare(a.Value.bounds.size.magnitude, b.Value.bounds.size.magnitude);
                 });
 
-                KeyValuePair<Model, Renderer> first = modelRenderes[0];
+                KeyValuePair<Model, Renderer> first = modelRenderers[0];
 
 
                 pin.Space = Pin.PositionSpace.ObjectSpace;
@@ -417,7 +417,7 @@ namespace Lorsavo.MagicLens.MLC.Pin
         {
             Pin pin = ((IPinBehaviour)sender).Pin;
             GestureState state = e.State;
-            Vector2 normalizedscreenPosition = e.NormalizedPosition;
+            Vector2 normalizedScreenPosition = e.NormalizedPosition;
 
             switch (state)
             {
@@ -425,7 +425,7 @@ namespace Lorsavo.MagicLens.MLC.Pin
                 case GestureState.Update:
                     pin.Space = Pin.PositionSpace.ViewSpace;
                     pin.Scale = 1.5f;
-                    pin.Position = normalizedscreenPosition;
+                    pin.Position = normalizedScreenPosition;
                     break;
 
                 case GestureState.Ended:

@@ -60,7 +60,7 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
         public void SetPageItems(List<GridMenuItem> sourceItems, List<GridMenuItem> targetItems, int sourceItemIndex, int targetPageIndex)
         {
             int page = 0;
-            this.itemIndex = -1;
+            this.itemIndex = AnimationStartCenter;
             if (sourceItemIndex >= 0)
             {
                 page = GridMenuPageBehaviour.ItemIndexToPageIndex(sourceItemIndex);
@@ -104,8 +104,8 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
             this.endPosition = this.startPage.transform.position;
             this.startPosition = this.itemIndex >= 0 ? this.startPage.GetMenuItemBehaviour(this.itemIndex).transform.position : this.endPosition;
 
-            Vector3 minimalScale = new Vector3(0, 0, 0);
-            Vector3 maximalScale = new Vector3(1, 1, 1);
+            Vector3 minimalScale = Vector3.zero;
+            Vector3 maximalScale = Vector3.one;
 
             // update transform
             this.endPage.transform.position = LerpCustom(this.startPosition, this.endPosition, this.positionCurve.Evaluate(t));

@@ -81,7 +81,7 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
             }
         }
 
-        private void HandleLanguageChangedEvent(ILocalizationManager arg1, string arg2)
+        private void HandleLanguageChangedEvent(ILocalizationManager sender, string languageCode)
         {
             if (this.item != null)
             {

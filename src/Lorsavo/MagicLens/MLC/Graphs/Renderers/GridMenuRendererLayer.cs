@@ -292,7 +292,7 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 			{
 				var from = history.Peek();
 				gridMenuLayerBehaviour.AnimationBehaviour.SetPageItems(graph.GetStartlevelNodes(), graph.GetChildNodes(from),
-															 -1, gridMenuLayerBehaviour.CurrentPageIndex);
+															 GridMenuAnimationBehaviour.AnimationStartCenter, gridMenuLayerBehaviour.CurrentPageIndex);
 
 				gridMenuLayerBehaviour.AnimationBehaviour.FadeOut();
 
@@ -427,10 +427,10 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 				{
 					var key = node.Node.ActionItem.GetType();
 
-					var scene = node.Node.ActionItem as ActionShowScene;
-					if (scene != null)
+					var showSceneAction = node.Node.ActionItem as ActionShowScene;
+					if (showSceneAction != null)
 					{
-						if (scene.Scene.Controller is ARSceneController)
+						if (showSceneAction.Scene.Controller is ARSceneController)
 						{
 							itemStyle = arSceneItemConfig;
 						}

@@ -94,7 +94,7 @@ namespace Lorsavo.MagicLens.MLC.Graphs.Renderers
 
         public void Show()
         {
-            transition = layerStack.Count == 0 ? (IMLLayerTransition)new IdleTransition() : treeLayerBehaviour.Transition;
+            transition = layerStack.Count == 0 ? new IdleTransition() : treeLayerBehaviour.Transition;
 
             layerStack.Push(this);
 
