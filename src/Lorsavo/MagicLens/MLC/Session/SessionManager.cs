@@ -89,8 +89,7 @@ namespace Lorsavo.MagicLens.MLC.Session
 		public void SaveSession() {
 			Log.Info ("Save session: " + currentSession.Id);
 
-			string fileName = this.SessionFileName;
-			string sessionFilePath = GetSessionFilePath(fileName);
+			string sessionFilePath = GetSessionFilePath(this.SessionFileName);
 
 			using(FileStream fileStream = new FileStream(sessionFilePath, FileMode.Create)) {
 				sessionSerialization.WriteSession (fileStream, currentSession);
@@ -136,8 +135,7 @@ namespace Lorsavo.MagicLens.MLC.Session
 				return;
 			}
 
-			string fileName = "sharedScreenshot_";
-			string screenshotId = PathUtils.CombinePathForward ("sharedScreenshots", fileName + this.currentSession.SharedScreenshots.Count + ".png");
+			string screenshotId = PathUtils.CombinePathForward ("sharedScreenshots", "sharedScreenshot_" + this.currentSession.SharedScreenshots.Count + ".png");
 			string targetFilePath = GetSessionFilePath(screenshotId);
 
 			// copy screenshotfile
@@ -259,9 +257,9 @@ namespace Lorsavo.MagicLens.MLC.Session
 
 		public IPromise<SessionEntries> LoadSessionEntries (Session session) {
 			var sessionPath = PathUtils.CombinePathForward(SessionPath, session.Id);
-			var entriessFilePath = PathUtils.CombinePathForward(sessionPath, session.SessionEntriesId);
+			var entriesFilePath = PathUtils.CombinePathForward(sessionPath, session.SessionEntriesId);
 
-			var entriesStream = repository.LoadStream (entriessFilePath);
+			var entriesStream = repository.LoadStream (entriesFilePath);
 			var entries = sessionSerialization.ReadSessionEntries (entriesStream);
 
 			return Promise.Resolved (entries);
@@ -270,20 +268,20 @@ namespace Lorsavo.MagicLens.MLC.Session
 		public IPromise<AnnotationData> LoadAnnotation(Session session, string annotationId) {
 			annotationId = PrepareAnnotationId (annotationId);
 
-			string sessionId = PathUtils.CombinePathForward(SessionPath, session.Id);
-			string annotationDataFilePath = PathUtils.CombinePathForward (sessionId, annotationId);
+			string sessionPath = PathUtils.CombinePathForward(SessionPath, session.Id);
+			string annotationDataFilePath = PathUtils.CombinePathForward (sessionPath, annotationId);
 
 			// load annotation data file
 			var annotationDataStream = repository.LoadStream(annotationDataFilePath);
 			var sessionAnnotationData = sessionSerialization.ReadSessionAnnotation (annotationDataStream);
 			AnnotationData annotationData = sessionAnnotationData.AnnotationData;
 
-			IPromise<Texture> loadScreenshotPromise = LoadTexture (sessionId, sessionAnnotationData.ScreenshotId);
+			IPromise<Texture> loadScreenshotPromise = LoadTexture (sessionPath, sessionAnnotationData.ScreenshotId);
 			loadScreenshotPromise.OnResolved ((t) => {
 				annotationData.OriginalScreenshot = t as Texture2D;
 			});
 
-			IPromise<Texture> loadAnnotatedScreenshot = LoadTexture (sessionId, sessionAnnotationData.AnnotatedScreenId);
+			IPromise<Texture> loadAnnotatedScreenshot = LoadTexture (sessionPath, sessionAnnotationData.AnnotatedScreenId);
 			loadAnnotatedScreenshot.OnResolved ((t) => {
 				annotationData.AnnotatedScreenshot = t as Texture2D;
 			});
@@ -304,8 +302,8 @@ namespace Lorsavo.MagicLens.MLC.Session
 			}
 		}
 
-		private IPromise<Texture> LoadTexture(string sessionId, string textureId) {
-			string filePath = PathUtils.CombinePathForward(sessionId, textureId);
+		private IPromise<Texture> LoadTexture(string sessionPath, string textureId) {
+			string filePath = PathUtils.CombinePathForward(sessionPath, textureId);
 			return repository.LoadTexture(filePath);
 		}
 
@@ -334,7 +332,7 @@ namespace Lorsavo.MagicLens.MLC.Session
 			}
 			pos = annotationId.LastIndexOf ("/");
 			if (pos > 0) {
-				annotationId = annotationId.Substring (0, pos - 0);
+				annotationId = annotationId.Substring (0, pos);
 			}
 			return PathUtils.CombinePathForward(annotationId, AnnotationDataName + sessionSerialization.FileExtension);
 		}

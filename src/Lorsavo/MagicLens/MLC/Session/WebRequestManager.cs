@@ -118,9 +118,9 @@ namespace Lorsavo.MagicLens.MLC.Session {
                 Thread thread = null;
                 lock (currentThreads) {
                     if (currentThreads.Count > 0) {
-                        var eumerator = currentThreads.GetEnumerator ();
-                        eumerator.MoveNext ();
-                        thread = eumerator.Current;
+                        var enumerator = currentThreads.GetEnumerator ();
+                        enumerator.MoveNext ();
+                        thread = enumerator.Current;
                     }
                 }
                 if (thread == null) {

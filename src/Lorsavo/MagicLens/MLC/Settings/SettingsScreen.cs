@@ -11,7 +11,7 @@ namespace Lorsavo.MagicLens.MLC.Settings {
         public SessionUpload[] sessionUpload;
         public SessionUpload[] syncedSessions;
 
-        #region construceted in the Application
+        #region constructed in the Application
         public SettingsScreenController Controller { get; set; }
 		#endregion
 

@@ -103,9 +103,9 @@ namespace Lorsavo.MagicLens.MLC.Settings
                         }
 
                         using (var response = request.EndGetResponse(request.BeginGetResponse(null, null))) {
-                            Stream stream2 = response.GetResponseStream();
-                            StreamReader reader2 = new StreamReader(stream2);
-                            string responseString = reader2.ReadToEnd();
+                            Stream responseStream = response.GetResponseStream();
+                            StreamReader responseReader = new StreamReader(responseStream);
+                            string responseString = responseReader.ReadToEnd();
                             
                             Log.Info("# # # # # # # # # # #");
                             Log.Info("RESPONSE FROM SERVER");
@@ -167,10 +167,10 @@ namespace Lorsavo.MagicLens.MLC.Settings
                 Thread thread = null;
                 lock (currentThreads) {
                     if (currentThreads.Count > 0) {
-                        var hashSetEnumerator = currentThreads.GetEnumerator();
-                        hashSetEnumerator.MoveNext();
-                        thread = hashSetEnumerator.Current.Key;
-                        hashSetEnumerator.Current.Value.request.Abort();
+                        var enumerator = currentThreads.GetEnumerator();
+                        enumerator.MoveNext();
+                        thread = enumerator.Current.Key;
+                        enumerator.Current.Value.request.Abort();
                     }
                 }
 

@@ -35,7 +35,7 @@ namespace Lorsavo.MagicLens.MLC.Share
       this.localizationManager.LanguageChangedEvent += HandleLanguageChanged;
     }
 
-    private void HandleLanguageChanged(ILocalizationManager arg1, string arg2)
+    private void HandleLanguageChanged(ILocalizationManager sender, string languageCode)
     {
       this.localizationManager.GetCurrentTextLocalizer().OnResolved(current => {localizer = current;});
     }
@@ -84,7 +84,7 @@ namespace Lorsavo.MagicLens.MLC.Share
       
       long prevFileSize = -1;
       long currFileSize = 0;
-      bool errorOccured = false;
+      bool errorOccurred = false;
 
       for(int i = 0, max = 100; i <= max; ++i)
       {
@@ -101,13 +101,13 @@ namespace Lorsavo.MagicLens.MLC.Share
         }
         else if(i == max)
         {
-          errorOccured = true;
+          errorOccurred = true;
           logger.Error("Image to share was not found at target path: " + filePath);
         }
         yield return null;
       }
       
-      if(sessionManager != null && !errorOccured)
+      if(sessionManager != null && !errorOccurred)
       {
         sessionManager.SaveSharedScreenshot(filePath);
       }

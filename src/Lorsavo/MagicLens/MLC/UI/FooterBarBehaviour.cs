@@ -208,10 +208,10 @@ namespace Lorsavo.MagicLens.MLC.UI
             LayoutRebuilder.ForceRebuildLayoutImmediate(videoBarTransform);
 
             AnimationHelper.Stop(gameObject, null);
-            AnimationHelper transistion = AnimationHelper.CreateTimed(gameObject, value, 1f, time, "SetValue");
-            if (transistion != null)
+            AnimationHelper transition = AnimationHelper.CreateTimed(gameObject, value, 1f, time, "SetValue");
+            if (transition != null)
             {
-                transistion.SetHandlerFinished(() =>
+                transition.SetHandlerFinished(() =>
                 {
                     guiSlider.Show();
                 });
@@ -221,9 +221,9 @@ namespace Lorsavo.MagicLens.MLC.UI
         public void Hide()
         {
             AnimationHelper.Stop(gameObject, null);
-          AnimationHelper transistion=       AnimationHelper.CreateTimed(gameObject, value, 0f, time, "SetValue");
-            if (transistion != null) { 
-            transistion.SetDelay(0.5f);
+          AnimationHelper transition=       AnimationHelper.CreateTimed(gameObject, value, 0f, time, "SetValue");
+            if (transition != null) { 
+            transition.SetDelay(0.5f);
             }
             guiSlider.Hide();
         }

@@ -310,7 +310,7 @@ namespace Lorsavo.MagicLens.MLC.UI
             UpdateBackButton();
         }
 
-        private void HandleLanguageChangedEvent(ILocalizationManager arg1, string arg2)
+        private void HandleLanguageChangedEvent(ILocalizationManager sender, string languageCode)
         {
             Repository.LoadSprite(logoResourceId, false, true).OnResolved(spriteResource =>
             {

@@ -283,14 +283,14 @@ namespace Lorsavo.MagicLens.MLC.UI {
 		}
 
 		private void InitializeHierarchicalMenu() {
-			CreateHierachicalMenu();
+			CreateHierarchicalMenu();
 			InitializeMenuItems();
 			RegisterLayerEvents();
 		}
         /// <summary>
         /// Create the hierarchical menu intilizes the SetWidth and SetAnchorWidth based off menuBehaviour.MagicLensMenuButton rect.width
         /// </summary>
-		private void CreateHierachicalMenu()
+		private void CreateHierarchicalMenu()
 		{
 			float width = menuBehaviour.MagicLensMenuButton.GetComponent<RectTransform>().rect.width;
 			hierarchicalMenu.SetWidth(width);
