@@ -20,9 +20,9 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
 
 		#region Public members
 
-		public void SetLerpCameraController(LerpCameraController lerpCameraContorller)
+		public void SetLerpCameraController(LerpCameraController controller)
         {
-			lerpCameraController = lerpCameraContorller;
+			lerpCameraController = controller;
         }
 
 		public override void UpdateTransition(float normalizedTime, bool isFadingIn)

@@ -611,9 +611,9 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
                         if (eventData.ZoomFactor >= 1f)
                         {
                             currentLayer = layerStack.Peek();
-                            IMLLayerTransition currentTransition = currentLayer.Transition;
-                            currentTransition.UpdateTransition(1f, false);
-                            currentTransition.TransitionEnd(true);
+                            IMLLayerTransition layerTransition = currentLayer.Transition;
+                            layerTransition.UpdateTransition(1f, false);
+                            layerTransition.TransitionEnd(true);
                             currentLayer.OnFadeInEnd();
 
                             LayerFadeInEndEvent?.Invoke(this, new LayerStackArgs(currentLayer, 1.0f));

@@ -35,11 +35,9 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
                 drawBackgroundBuffer.name = "DrawBackgroundBuffer";
                 drawBackgroundBuffer.Blit(rt, BuiltinRenderTextureType.CameraTarget, blitMaterial);
 
-                var bufferTarget = BuiltinRenderTextureType.CameraTarget;
-
                 grabBuffer = new CommandBuffer();
                 grabBuffer.name = "GrabBuffer";
-                grabBuffer.Blit(bufferTarget, renderTexture);
+                grabBuffer.Blit(BuiltinRenderTextureType.CameraTarget, renderTexture);
             }
 
             public void Destroy()

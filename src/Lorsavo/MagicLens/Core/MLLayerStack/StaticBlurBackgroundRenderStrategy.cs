@@ -226,10 +226,9 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
 				drawBackgroundBuffer.name = "DrawBackgroundBuffer";
 				drawBackgroundBuffer.Blit(renderTexture, new RenderTargetIdentifier(BuiltinRenderTextureType.CameraTarget), blitMaterial);
 
-				RenderTargetIdentifier cameraTarget = new RenderTargetIdentifier(BuiltinRenderTextureType.CameraTarget);
 				grabBuffer = new CommandBuffer();
 				grabBuffer.name = "GrabBuffer";
-				grabBuffer.Blit(cameraTarget, new RenderTargetIdentifier(renderTexture));
+				grabBuffer.Blit(new RenderTargetIdentifier(BuiltinRenderTextureType.CameraTarget), new RenderTargetIdentifier(renderTexture));
 			}
 
 			public void Destroy()

@@ -51,7 +51,7 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
 
             GestureState state = GestureState.Start;
 
-            bool foundComsumer = false;
+            bool foundConsumer = false;
 
             for (int i = 0; i < receivers.Count; i++)
             {
@@ -71,7 +71,7 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
                 }
                 else
                 {
-                    if (foundComsumer)
+                    if (foundConsumer)
                     {
                         if (wasConsuming)
                         {
@@ -86,13 +86,13 @@ namespace Lorsavo.MagicLens.Core.MLLayerStack
                     if (!wasConsuming && isConsuming)
                     {
                         state = GestureState.Start;
-                        foundComsumer = true;
+                        foundConsumer = true;
                         wasConsumings[i] = true;
                     }
                     else if (wasConsuming && isConsuming)
                     {
                         state = GestureState.Continue;
-                        foundComsumer = true;
+                        foundConsumer = true;
                         wasConsumings[i] = true;
                     }
                     else if (wasConsuming && !isConsuming)

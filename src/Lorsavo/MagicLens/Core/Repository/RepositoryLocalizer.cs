@@ -54,12 +54,12 @@ namespace Lorsavo.MagicLens.Core.Repository
 
         private static string GetVariantId(string resourceId, string languageCode)
         {
-            int extension = resourceId.LastIndexOf('.');
-            if (extension <= resourceId.LastIndexOf('/') + 1)
+            int extensionStart = resourceId.LastIndexOf('.');
+            if (extensionStart <= resourceId.LastIndexOf('/') + 1)
             {
                 return resourceId + "_" + languageCode;
             }
-            return resourceId.Substring(0, extension) + "_" + languageCode + resourceId.Substring(extension);
+            return resourceId.Substring(0, extensionStart) + "_" + languageCode + resourceId.Substring(extensionStart);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Lorsavo.MagicLens.Core.UnityUtils {
         void Awake() {
             IoCContainer.Instance.BuildUp(this);
 
-            matchMaker.AddModuleChecker<SceneFader>(HandlerSceneFaderAppeared);
+            matchMaker.AddModuleChecker<SceneFader>(HandleSceneFaderAppeared);
         }
 
         void OnGUI() {
@@ -32,7 +32,7 @@ namespace Lorsavo.MagicLens.Core.UnityUtils {
             }
         }
 
-        void HandlerSceneFaderAppeared(object sender, MatchMakerArgs e) {
+        void HandleSceneFaderAppeared(object sender, MatchMakerArgs e) {
             sceneFader = (SceneFader)e.Object;
         }
     }

@@ -14,8 +14,8 @@ namespace Lorsavo.MagicLens.Core.UI.WebView
         {
             int start = rawMessage.IndexOf("://");
             string rest = start >= 0 ? rawMessage.Substring(start + 3) : rawMessage;
-            int query = rest.IndexOf('?');
-            path = (query >= 0 ? rest.Substring(0, query) : rest).Trim('/');
+            int queryStart = rest.IndexOf('?');
+            path = (queryStart >= 0 ? rest.Substring(0, queryStart) : rest).Trim('/');
         }
     }
 }
