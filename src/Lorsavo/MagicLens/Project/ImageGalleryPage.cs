@@ -37,12 +37,12 @@ namespace Lorsavo.MagicLens.Project {
 
 
             //Promise to load resources...
-            var promise1 = Promise.Sync(
+            var spritesPromise = Promise.Sync(
                 topLeftImageResource,
                 bottomLeftImageResource,
                 bottomRightImageResource
             );
-            promise1.OnResolved(_ =>
+            spritesPromise.OnResolved(_ =>
                 ResourceLoaded(topLeftImageResource.Data,
                     bottomLeftImageResource.Data,
                     bottomRightImageResource.Data));

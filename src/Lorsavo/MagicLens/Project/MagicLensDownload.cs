@@ -48,7 +48,7 @@ namespace Lorsavo.MagicLens.Project
     /// Variable for the name of the file to prevent a second download when the download is complete.
     /// </summary>
     private const string DownloadCompleteName = "download-complete";
-    private const string CurrentVersion = "installed-version";
+    private const string InstalledVersionName = "installed-version";
     
     /// <summary>
     /// Url for the zip file containing all text files.
@@ -88,7 +88,7 @@ namespace Lorsavo.MagicLens.Project
         return;
       }
 
-      if (!(PlayerPrefs.GetInt(DownloadCompleteName) == 1 && PlayerPrefs.GetString(CurrentVersion) == Application.version))
+      if (!(PlayerPrefs.GetInt(DownloadCompleteName) == 1 && PlayerPrefs.GetString(InstalledVersionName) == Application.version))
       {
         StartCoroutine(DownloadContentAsync());
       }
@@ -159,7 +159,7 @@ namespace Lorsavo.MagicLens.Project
 
         // store values to prevent another download process
         PlayerPrefs.SetInt(DownloadCompleteName, 1);
-        PlayerPrefs.SetString(CurrentVersion, Application.version);
+        PlayerPrefs.SetString(InstalledVersionName, Application.version);
       }
 
       // Enable Loading of Encyclopedia
@@ -244,7 +244,7 @@ namespace Lorsavo.MagicLens.Project
               }
 
               zipSize += zipEntry.Size;
-              progress = (float)zipSize / (float)totalZipSize;
+              progress = (float)zipSize / totalZipSize;
             }
           }
         }
