@@ -19,11 +19,11 @@ public class DisableCamerasOnLayer : MonoBehaviour
         layerStackManager.LayerStack.LayerFadeInEndEvent -= HandleLayerFadeInEndEvent;
         layerStackManager.LayerStack.LayerFadeInEndEvent += HandleLayerFadeInEndEvent;
 
-        layerStackManager.LayerStack.LayerFadeOutStartEvent -= LayerFadeOutStartEvent;
-        layerStackManager.LayerStack.LayerFadeOutStartEvent += LayerFadeOutStartEvent;
+        layerStackManager.LayerStack.LayerFadeOutStartEvent -= HandleLayerFadeOutStartEvent;
+        layerStackManager.LayerStack.LayerFadeOutStartEvent += HandleLayerFadeOutStartEvent;
 
-        layerStackManager.LayerStack.LayerFadeOutEndEvent -= LayerFadeOutEndEvent;
-        layerStackManager.LayerStack.LayerFadeOutEndEvent += LayerFadeOutEndEvent;
+        layerStackManager.LayerStack.LayerFadeOutEndEvent -= HandleLayerFadeOutEndEvent;
+        layerStackManager.LayerStack.LayerFadeOutEndEvent += HandleLayerFadeOutEndEvent;
     }
 
     private void HandleLayerFadeInEndEvent(object sender, MLLayerStack.LayerStackArgs e)
@@ -34,13 +34,12 @@ public class DisableCamerasOnLayer : MonoBehaviour
             // Start from 1, because first one (index = 0) is home layer
             for (int i = 1; i < layers.Length; i++)
             {
-                var layer = layers[i];
-                DisableCameras(layer);
+                DisableCameras(layers[i]);
             }
         }
     }
 
-    private void LayerFadeOutStartEvent(object sender, MLLayerStack.LayerStackArgs e)
+    private void HandleLayerFadeOutStartEvent(object sender, MLLayerStack.LayerStackArgs e)
     {
         if (!(e.Layer is SlideshowLayer))
         {
@@ -50,12 +49,11 @@ public class DisableCamerasOnLayer : MonoBehaviour
         var layers = layerStackManager.LayerStack.Layers;
         for (int i = 0; i < layers.Length; i++)
         {
-            var layer = layers[i];
-            EnableCameras(layer);
+            EnableCameras(layers[i]);
         }
     }
 
-    private void LayerFadeOutEndEvent(object sender, MLLayerStack.LayerStackArgs e)
+    private void HandleLayerFadeOutEndEvent(object sender, MLLayerStack.LayerStackArgs e)
     {
         if (!(e.Layer is SlideshowLayer))
         {
@@ -65,8 +63,7 @@ public class DisableCamerasOnLayer : MonoBehaviour
         var layers = layerStackManager.LayerStack.Layers;
         for (int i = 0; i < layers.Length; i++)
         {
-            var layer = layers[i];
-            EnableCameras(layer);
+            EnableCameras(layers[i]);
         }
     }
 
@@ -92,9 +89,9 @@ public class DisableCamerasOnLayer : MonoBehaviour
 
         if (layerCameras.TryGetValue(layer, out cameras))
         {
-            foreach (var camera in cameras)
+            foreach (var cameraWithStatus in cameras)
             {
-                camera.Key.gameObject.SetActive(camera.Value);
+                cameraWithStatus.Key.gameObject.SetActive(cameraWithStatus.Value);
             }
             layerCameras.Remove(layer);
         }

@@ -15,10 +15,10 @@ public class DisableCamerasOnSlideshowLayer : MonoBehaviour
 
         layerStackManager.LayerStack.LayerFadeInEndEvent -= HandleLayerFadeInEndEvent;
         layerStackManager.LayerStack.LayerFadeInEndEvent += HandleLayerFadeInEndEvent;
-        layerStackManager.LayerStack.LayerFadeOutStartEvent -= LayerFadeOutStartEvent;
-        layerStackManager.LayerStack.LayerFadeOutStartEvent += LayerFadeOutStartEvent;
-        layerStackManager.LayerStack.LayerFadeOutEndEvent -= LayerFadeOutEndEvent;
-        layerStackManager.LayerStack.LayerFadeOutEndEvent += LayerFadeOutEndEvent;
+        layerStackManager.LayerStack.LayerFadeOutStartEvent -= HandleLayerFadeOutStartEvent;
+        layerStackManager.LayerStack.LayerFadeOutStartEvent += HandleLayerFadeOutStartEvent;
+        layerStackManager.LayerStack.LayerFadeOutEndEvent -= HandleLayerFadeOutEndEvent;
+        layerStackManager.LayerStack.LayerFadeOutEndEvent += HandleLayerFadeOutEndEvent;
     }
 
     private void HandleLayerFadeInEndEvent(object sender, MLLayerStack.LayerStackArgs e)
@@ -34,7 +34,7 @@ public class DisableCamerasOnSlideshowLayer : MonoBehaviour
         }
     }
 
-    private void LayerFadeOutStartEvent(object sender, MLLayerStack.LayerStackArgs e)
+    private void HandleLayerFadeOutStartEvent(object sender, MLLayerStack.LayerStackArgs e)
     {
         if (!(e.Layer is Lorsavo.MagicLens.MLC.SlideshowLayer))
         {
@@ -49,7 +49,7 @@ public class DisableCamerasOnSlideshowLayer : MonoBehaviour
         }
     }
 
-    private void LayerFadeOutEndEvent(object sender, MLLayerStack.LayerStackArgs e)
+    private void HandleLayerFadeOutEndEvent(object sender, MLLayerStack.LayerStackArgs e)
     {
         if (!(e.Layer is Lorsavo.MagicLens.MLC.SlideshowLayer))
         {

@@ -152,7 +152,7 @@ namespace MagicLens.Tests
             {
                 MLLayerStack stack = IoCContainer.Instance.Resolve<LayerStackManager>().LayerStack;
                 DisableCamerasOnSlideshowLayer twin = UnityEngine.Object.FindObjectOfType<DisableCamerasOnSlideshowLayer>();
-                foreach (string handler in new[] { "HandleLayerFadeInEndEvent", "LayerFadeOutStartEvent", "LayerFadeOutEndEvent" })
+                foreach (string handler in new[] { "HandleLayerFadeInEndEvent", "HandleLayerFadeOutStartEvent", "HandleLayerFadeOutEndEvent" })
                 {
                     EventInfo fade = typeof(MLLayerStack).GetEvent(handler.Replace("Handle", ""));
                     fade.RemoveEventHandler(stack, Delegate.CreateDelegate(fade.EventHandlerType, twin, handler));
