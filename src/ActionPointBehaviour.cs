@@ -110,7 +110,7 @@ public class ActionPointBehaviour : TapBehaviour
         gameObject.SetActive(true);
         AnimationHelper.Stop(gameObject, "UpdateValue");
 
-        AnimationHelper createVel = null;
+        AnimationHelper fadeAnimation = null;
 
         if (immediate)
         {
@@ -118,14 +118,14 @@ public class ActionPointBehaviour : TapBehaviour
         }
         else
         {
-            createVel = AnimationHelper.CreateVel(gameObject, current, show ? 1 : 0, animationVel, "UpdateValue");
+            fadeAnimation = AnimationHelper.CreateVel(gameObject, current, show ? 1 : 0, animationVel, "UpdateValue");
         }
 
         if (!show)
         {
-            if (createVel != null)
+            if (fadeAnimation != null)
             {
-                createVel.SetHandlerFinished(() => OnActionPointFadedOut());
+                fadeAnimation.SetHandlerFinished(() => OnActionPointFadedOut());
             }
             else
             {
@@ -196,9 +196,7 @@ public class ActionPointBehaviour : TapBehaviour
 
     public void SetRandomStartRotation()
     {
-        float rotation = UnityEngine.Random.value * 360.0f;
-
-        transform.Rotate(Vector3.up, rotation);
+        transform.Rotate(Vector3.up, UnityEngine.Random.value * 360.0f);
     }
 
     public void SetRotating(bool b)

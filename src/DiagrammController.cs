@@ -87,7 +87,7 @@ public class DiagrammController : MonoBehaviour {
         values.Add(3000, 0);
 
 
-        GameObject line = (GameObject)Instantiate(graphPrefab);
+        GameObject line = Instantiate(graphPrefab);
 
         line.SetActive(false);
         line.transform.parent = this.transform;
@@ -152,7 +152,7 @@ public class DiagrammController : MonoBehaviour {
         values.Add(2875, 69.9f);
         values.Add(3000, 0);
 
-        GameObject line = (GameObject)Instantiate(graphPrefab);
+        GameObject line = Instantiate(graphPrefab);
 
         line.SetActive(false);
         line.transform.parent = this.transform;

@@ -6,7 +6,7 @@ using Lorsavo.MagicLens.Core.InputController;
 public class DrawDebug : MonoBehaviour, IDragGestureHandler
 {
     List<Vector2> current;
-    List<List<Vector2>> list = new List<List<Vector2>>(); 
+    List<List<Vector2>> strokes = new List<List<Vector2>>(); 
     public UILineRenderer lr;
 
     [Range (0.3f,1f)]
@@ -28,10 +28,10 @@ public class DrawDebug : MonoBehaviour, IDragGestureHandler
         {
             if (current != null)
             {
-                list.Add(current);
+                strokes.Add(current);
             }
             current = new List<Vector2>();
-            list.Add(current);
+            strokes.Add(current);
         }
         else
         {
@@ -73,7 +73,7 @@ public class DrawDebug : MonoBehaviour, IDragGestureHandler
             camDelete.Render();
         }
 
-        catmullPoints = (int)GUI.HorizontalSlider(new Rect(0, 50, 100, 40), (float) catmullPoints, 0, 20);
+        catmullPoints = (int)GUI.HorizontalSlider(new Rect(0, 50, 100, 40), catmullPoints, 0, 20);
     }
 
     void Start()

@@ -23,8 +23,7 @@ public class FlashTransition : BaseMonoBehaviourTransition, IMLLayerTransition
 	{
 		if (canvas != null && image != null)
 		{
-			Color newColor = new Color(1, 1, 1, 1-normalizedTime);
-			image.color = newColor;
+			image.color = new Color(1, 1, 1, 1-normalizedTime);
 		}
 	}
 

@@ -43,7 +43,7 @@ public class LineDiagramm : MonoBehaviour {
                 isFirst = false;
                 lastKey = key;
 
-                GameObject point = (GameObject)GameObject.Instantiate(pointPrefab);
+                GameObject point = GameObject.Instantiate(pointPrefab);
                 point.transform.parent = this.transform;
                 point.transform.localPosition = new Vector3(key * scaleX, values[key] * scaleY, 0);
                 point.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
@@ -54,7 +54,7 @@ public class LineDiagramm : MonoBehaviour {
             }
 
             //Draw Line
-            GameObject line = (GameObject)Instantiate(linePrefab);
+            GameObject line = Instantiate(linePrefab);
 
             line.SetActive(false);
             line.transform.parent = this.transform;
@@ -71,12 +71,12 @@ public class LineDiagramm : MonoBehaviour {
 
             lines.Add(renderer);
 
-            GameObject point2 = (GameObject)GameObject.Instantiate(pointPrefab);
-            point2.transform.parent = this.transform;
-            point2.transform.localPosition = new Vector3(key * scaleX, values[key] * scaleY, 0);
-            point2.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+            GameObject endPoint = GameObject.Instantiate(pointPrefab);
+            endPoint.transform.parent = this.transform;
+            endPoint.transform.localPosition = new Vector3(key * scaleX, values[key] * scaleY, 0);
+            endPoint.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
 
-            points.Add(point2);
+            points.Add(endPoint);
 
             lastKey = key;
         }
@@ -103,32 +103,32 @@ public class LineDiagramm : MonoBehaviour {
 
     float FindMaximumX () 
     {
-        float rX = 0;
+        float maxX = 0;
 
         foreach (float key in values.Keys)
         {
-            if (key > rX)
+            if (key > maxX)
             {
-                rX = key;
+                maxX = key;
             }
         }
 
-        return rX;
+        return maxX;
     }
 
     float FindMaximumY ()
     {
-        float rY = 0;
+        float maxY = 0;
 
-        foreach (float key in values.Values)
+        foreach (float value in values.Values)
         {
-            if (key > rY)
+            if (value > maxY)
             {
-                rY = key;
+                maxY = value;
             }
         }
 
-        return rY;
+        return maxY;
     }
 
     void ScaleDiagramm(float factor)

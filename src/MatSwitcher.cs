@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 public class MatSwitcher : MonoBehaviour {
-  private bool isset = false;
+  private bool isSet = false;
   public Material mat;
   List<GameObject> gameObjects = new List<GameObject>();
   Dictionary<Renderer, ResetInfo> resetInfo = new Dictionary<Renderer, ResetInfo>();
@@ -11,21 +11,21 @@ public class MatSwitcher : MonoBehaviour {
   }
   public void AddObject(GameObject go) {
     gameObjects.Add(go);
-    if (isset) {
+    if (isSet) {
       SetMaterial(go);
     }
   }
   public void RemoveObject(GameObject go) {
     gameObjects.Remove(go);
-    if (isset) {
+    if (isSet) {
       ResetMaterial(go);
     }
   }
   public void ResetAllMaterials() {
-    if (!isset) {
+    if (!isSet) {
       return;
     }
-    isset = false;
+    isSet = false;
     foreach (var obj in gameObjects) {
       ResetMaterial(obj);
     }
@@ -33,15 +33,14 @@ public class MatSwitcher : MonoBehaviour {
 
   public void ResetMaterial(GameObject go) {
     foreach (var renderer in go.GetComponentsInChildren<Renderer>(true)) {
-      var resetInfo = this.resetInfo[renderer];
-      renderer.materials = resetInfo.mats;
+      renderer.materials = this.resetInfo[renderer].mats;
     }
   }
   public void SetAllMaterials() {
-    if (isset) {
+    if (isSet) {
       return;
     }
-    isset = true;
+    isSet = true;
     foreach (var obj in gameObjects) {
       SetMaterial(obj);
     }

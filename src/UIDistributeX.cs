@@ -1,3 +1,4 @@
+using Lorsavo.MagicLens.MLC;
 using Lorsavo.MagicLens.MLC.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,7 +17,7 @@ public class UIDistributeX : MonoBehaviour
 	void Update()
 	{
 		float aspect = (float) Screen.width / Screen.height;
-		width = 1536f * aspect;
+		width = Constants.GuiHeight * aspect;
 
 		float childWidth = width / transform.childCount;
 		foreach (RectTransform child in transform)
