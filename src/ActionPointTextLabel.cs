@@ -33,18 +33,18 @@ public class ActionPointTextLabel : MonoBehaviour
             textMesh.lineSpacing = 0.8f;
         }
 
-        float lastWidth = marginLeft + textMesh.GetWidth() + marginRight;
+        float backgroundWidth = marginLeft + textMesh.GetWidth() + marginRight;
 
         if (backgroundBody != null)
         {
             var scale = backgroundBody.localScale;
-            scale.x = lastWidth;
+            scale.x = backgroundWidth;
             backgroundBody.localScale = scale;
 
             if (backgroundEnd != null)
             {
                 var pos = backgroundEnd.localPosition;
-                pos.x = backgroundBody.localPosition.x - lastWidth;
+                pos.x = backgroundBody.localPosition.x - backgroundWidth;
                 backgroundEnd.localPosition = pos;
             }
         }

@@ -90,8 +90,8 @@ public class AnimateMaterialProperty : MonoBehaviour
 				if (animProp.gameObject == gameObject)
 					continue;
 
-				Renderer[] aRenderers = animProp.gameObject.GetComponentsInChildren<Renderer>(true);
-				foreach (Renderer renderer in aRenderers)
+				Renderer[] otherRenderers = animProp.gameObject.GetComponentsInChildren<Renderer>(true);
+				foreach (Renderer renderer in otherRenderers)
 				{
 					excludedRenderers.Add(renderer);
 				}

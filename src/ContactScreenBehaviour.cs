@@ -99,7 +99,7 @@ public class ContactScreenBehaviour : MonoBehaviour
 
         canvasScaler = GetComponentInParent<CanvasScaler>();
 
-        // UpdateScaleing for orientation change
+        // UpdateScaling for orientation change
         unityProvider.ScreenChangedEvent -= HandleOrientationChanged;
         unityProvider.ScreenChangedEvent += HandleOrientationChanged;
 
@@ -117,7 +117,7 @@ public class ContactScreenBehaviour : MonoBehaviour
             UpdateButton(topLayer);
         }
 
-        UpdateScaleing();
+        UpdateScaling();
 
         guiButtonGroup.AddButton(openContactsButton, false);
     }
@@ -154,27 +154,27 @@ public class ContactScreenBehaviour : MonoBehaviour
         UpdateButton(e.Layer);
     }
 
-    private void UpdateScaleing()
+    private void UpdateScaling()
     {
-        float sm = canvasScaler.matchWidthOrHeight;
+        float match = canvasScaler.matchWidthOrHeight;
 
         // Current Canvas resolution
         Vector2 currentRes = canvasScaler.referenceResolution;
 
         Vector2 norm = new Vector2(currentRes.x / referenceResolution.x, currentRes.y / referenceResolution.y);
 
-        var usedScale = Vector2.Dot(new Vector2(1 - sm, sm), norm);
+        var usedScale = Vector2.Dot(new Vector2(1 - match, match), norm);
 
-        var ivec = usedScale * Vector3.one;
+        var scale = usedScale * Vector3.one;
 
         // Update scaleing
         foreach (var t in contentTransform)
-            t.localScale = ivec;
+            t.localScale = scale;
     }
 
     private void HandleOrientationChanged(object sender, ScreenEventArgs e)
     {
-        UpdateScaleing();
+        UpdateScaling();
     }
 	 
 	public void CloseContacts()

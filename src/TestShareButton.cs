@@ -21,11 +21,11 @@ public class TestShareButton : MonoBehaviourWithLogger
     {
 
 
-        var screenShot_path = Path.Combine(Application.persistentDataPath, "screenshot.png");
+        var screenshotPath = Path.Combine(Application.persistentDataPath, "screenshot.png");
 
-        if (File.Exists(screenShot_path))
+        if (File.Exists(screenshotPath))
         {
-            File.Delete(screenShot_path);
+            File.Delete(screenshotPath);
             
         }
 
@@ -34,14 +34,14 @@ public class TestShareButton : MonoBehaviourWithLogger
         for (int i = 0; i < 100; ++i)
         {
             yield return null;
-            if (File.Exists(screenShot_path))
+            if (File.Exists(screenshotPath))
             {
                 Log.Debug(string.Format("Created screenshot ({0})", i));
                 break;
             }
         }
         
-        NativeShare.ShareImage(screenShot_path, string.Empty, "Share with App: ");
+        NativeShare.ShareImage(screenshotPath, string.Empty, "Share with App: ");
 
         coroutine = null;
 

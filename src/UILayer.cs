@@ -39,8 +39,8 @@ public class UILayer : MLLayerBase {
     /// <param name="color">colour</param>
     public override void SetBackground(Texture background, float alpha, Color color)
     {
-        UILayerBehaviour UIbehaviour = baseBehaviour as UILayerBehaviour;
-        UIbehaviour.SetBackground(background);
+        UILayerBehaviour uiBehaviour = baseBehaviour as UILayerBehaviour;
+        uiBehaviour.SetBackground(background);
     }
     /// <summary>
     /// connects the Main Menu
